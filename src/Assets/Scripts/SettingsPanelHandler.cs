@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SettingsPanelHandler : MonoBehaviour
+{	
+	void OnBecameVisible()
+	{
+	}
+}

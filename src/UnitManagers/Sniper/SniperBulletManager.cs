@@ -1,0 +1,8 @@
+using System.Xml;
+
+public class SniperBulletManager : ShotManager {
+
+    public override XmlElement GetXMLRoot(XmlNode doc){
+        return XMLHelper.WriteNode(doc, "SniperBullet");
+    }
+}
