@@ -122,7 +122,7 @@ public class MainMenu : MonoBehaviour {
 		Debug.Log("Shader Quality: " + SystemInfo.graphicsShaderLevel);
 		Debug.Log("Quality: " + QualitySettings.GetQualityLevel());
 
-		System.Net.ServicePointManager.CertificatePolicy = new DummyPolicy();
+		System.Net.ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => new DummyPolicy().CheckValidationResult(null, c, null, (int)e);
 		System.Net.ServicePointManager.Expect100Continue = false;
 		
 		if (GameSpace.appStartTime == 0) {

@@ -382,7 +382,7 @@ public class CommandNodeManager : MoveManager, IPacketDispatcher {
 		if( !droppingFromOrbit && !ascendingToOrbit ) {
 			energyManager.GameUpdate();
 			
-			if( enabled && currentState == CommandNodeManager.CommandNodeState.deployed ) {
+			if( enabled && currentState == State.Landed ) {
 				energyManager.energyStash += INTRINSIC_ENERGY_PRODUCTION * (1 + UnitSettings.techEnergyEfficiencyCount*0.2f);
 				networkEnergyProduction += INTRINSIC_ENERGY_PRODUCTION * (1 + UnitSettings.techEnergyEfficiencyCount*0.2f);
 				GameSpace.instance.energyProduction += INTRINSIC_ENERGY_PRODUCTION * (1 + UnitSettings.techEnergyEfficiencyCount*0.2f);

@@ -76,7 +76,7 @@ public class CreeperAAShellManager : AmmoManager {
 		{
 			manager = e.GetComponent<UnitManager>();
 			
-			if (manager is FlyManager && (manager as FlyManager).currentState != FlyManager.FlyState.dead)
+			if (manager is FlyManager && (manager as FlyManager).currentState != FlyManager.State.Landed)
 			{
 				xDist = coordX - manager.coordX;
 				yDist = coordY - manager.coordY;

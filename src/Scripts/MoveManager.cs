@@ -200,7 +200,7 @@ public class MoveManager : UnitManager, IManager
         {
             bool mouseHit = false;
 
-            if (UnitManager.IsMouseOver(gameSpaceX, gameSpaceY, UnitSize.Building) == true)
+            if (UnitManager.IsMouseOver(gameSpaceX, gameSpaceY, 3) == true)
             {
                 mouseHit = true;
 

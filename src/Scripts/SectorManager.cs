@@ -349,11 +349,11 @@ public class SectorManager : MonoBehaviour
 			if( pathIndicatorStar == null && currentStar != null )
 			{
 				StarManager destination = hoveredStar;
-				List<StarManager> path = GalPathFinder.FindNearestStar( hoveredStar, GalPathFinder.StarType.REACHABLE );
+				List<StarManager> path = StarPathFinder.FindNearestStar( hoveredStar, StarPathFinder.StarType.REACHABLE );
 				
 				if( path == null || path.Count == 0 )
 				{
-					path = GalPathFinder.FindNearestStar( hoveredStar, GalPathFinder.StarType.SHIP );
+					path = StarPathFinder.FindNearestStar( hoveredStar, StarPathFinder.StarType.SHIP );
 				}
 
 				if( path != null && path.Count > 0 )
@@ -369,7 +369,7 @@ public class SectorManager : MonoBehaviour
 					destination = path[ path.Count - 1];
 				}
 				
-				path = GalPathFinder.FindPathToStar( currentStar, destination );
+				path = StarPathFinder.FindPathToStar( currentStar, destination );
 				if( path != null && path.Count > 0 )
 				{
 					pathIndicatorStar = hoveredStar;

@@ -450,7 +450,7 @@ public partial class CommandCenter : MonoBehaviour
                     } else if (firePriority == PulseCannonBarrelManager.FIRE_PRIORITY.DIGITALIS) {
                         UberFind.Find("UnitPanelAnchor", "PulseCannonTargetDigitalisCheckbox").GetComponent<UICheckbox>().isChecked
                             = true;
-                    } else if (firePriority == PulseCannonBarrelManager.FIRE_PRIORITY.ENEMY) {
+                    } else if (firePriority == PulseCannonBarrelManager.FIRE_PRIORITY.RUNNERS) {
                         UberFind.Find("UnitPanelAnchor", "PulseCannonTargetRunnersCheckbox").GetComponent<UICheckbox>().isChecked
                             = true;
                     }
@@ -473,7 +473,7 @@ public partial class CommandCenter : MonoBehaviour
                     }
                 }
                 if (!onOffSwitch) {
-                    if (fireMode == MortarBarrelManager.FIRE_MODE.AUTO) {
+                    if (fireMode == MortarBarrelManager.FIRE_MODE.BOTH) {
                         UberFind.Find("UnitPanelAnchor", "MortarTargetBothCheckbox").GetComponent<UICheckbox>().isChecked
                             = true;
                     } else if (fireMode == MortarBarrelManager.FIRE_MODE.CREEPER) {
@@ -2441,5 +2441,51 @@ public partial class CommandCenter : MonoBehaviour
         AudioController.StopAll(0.3f);
         yield return new WaitForSeconds(0.35f);
         Application.LoadLevel(level);
+    }
+
+    // The selected units by kind, as MoveSelectedUnits sorts them, and the centre of the selected movers (a formation keeps its offsets from it).
+    private void GetSelectedUnits(out Vector2 gameSpaceEventPoint, out MoveManager[] moveManagers, out LandingPadManager[] landingPadManagers,
+        out SupplyDroneLandingPadManager[] supplyDroneLandingPadManagers, out CarryAllLandingPadManager[] carryAllLandingPadManagers,
+        out BerthaManager[] berthaManagers, out NumenManager[] numenManagers, out ThorManager[] thorManagers) {
+        List<MoveManager> movers = new List<MoveManager>();
+        List<LandingPadManager> pads = new List<LandingPadManager>();
+        List<SupplyDroneLandingPadManager> supplyPads = new List<SupplyDroneLandingPadManager>();
+        List<CarryAllLandingPadManager> carryAllPads = new List<CarryAllLandingPadManager>();
+        List<BerthaManager> berthas = new List<BerthaManager>();
+        List<NumenManager> numens = new List<NumenManager>();
+        List<ThorManager> thors = new List<ThorManager>();
+        float sumX = 0;
+        float sumY = 0;
+        foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag")) {
+            UnitManager um = go.GetComponent<UnitManager>();
+            if (um == null || !um.selected) {
+                continue;
+            }
+            if (um is SupplyDroneLandingPadManager) {
+                supplyPads.Add(um as SupplyDroneLandingPadManager);
+            } else if (um is CarryAllLandingPadManager) {
+                carryAllPads.Add(um as CarryAllLandingPadManager);
+            } else if (um is LandingPadManager) {
+                pads.Add(um as LandingPadManager);
+            } else if (um is BerthaManager) {
+                berthas.Add(um as BerthaManager);
+            } else if (um is NumenManager) {
+                numens.Add(um as NumenManager);
+            } else if (um is ThorManager) {
+                thors.Add(um as ThorManager);
+            } else if (um is MoveManager) {
+                movers.Add(um as MoveManager);
+                sumX += um.gameSpaceX;
+                sumY += um.gameSpaceY;
+            }
+        }
+        gameSpaceEventPoint = movers.Count > 0 ? new Vector2(Mathf.Round(sumX / movers.Count), Mathf.Round(sumY / movers.Count)) : Vector2.zero;
+        moveManagers = movers.ToArray();
+        landingPadManagers = pads.ToArray();
+        supplyDroneLandingPadManagers = supplyPads.ToArray();
+        carryAllLandingPadManagers = carryAllPads.ToArray();
+        berthaManagers = berthas.ToArray();
+        numenManagers = numens.ToArray();
+        thorManagers = thors.ToArray();
     }
 }

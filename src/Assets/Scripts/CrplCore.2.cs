@@ -251,7 +251,7 @@ public partial class CrplCore
 		foreach(GameObject curObj in objs){
 			UnitManager unit = curObj.GetComponent<UnitManager>();
 			if(unit != null && !unit.isBuilding && !unit.destroyed && GameSpace.instance.IsPlayerUnit(unit) && !(unit is PowerZoneManager)){
-				if(!(unit is MoveManager) || (unit is MoveManager && (unit as MoveManager).currentState == MoveManager.STATE.IDLE)){
+				if(!(unit is MoveManager) || (unit is MoveManager && (unit as MoveManager).currentState == MoveManager.State.Landed)){
 					if(Mathf.Sqrt ((gsx - unit.gameSpaceX) * (gsx - unit.gameSpaceX) + (gsy - unit.gameSpaceY) * (gsy - unit.gameSpaceY)) <= range){
 						count++;
 					}

@@ -209,7 +209,7 @@ public class EmitterManager : UnitManager {
 			// get testUnit's manager
 			testUnit = testObject.GetComponent<UnitManager>();
 			if  (testUnit is FlyManager) {
-				if ((testUnit as FlyManager).currentState != FlyManager.FlyState.RETURNING) {
+				if ((testUnit as FlyManager).currentState != FlyManager.State.Return) {
 					// get deltaX and deltaY
 					tdX = coordX - testUnit.coordX;
 					tdY = coordY - testUnit.coordY;

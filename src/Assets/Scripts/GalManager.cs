@@ -7,6 +7,24 @@ using System.Collections.Generic;
 public class GalManager : MonoBehaviour 
 {
 	public static GalManager instance;
+
+	public const int ID_ARC_ETERNAL = SectorManager.STORY_SECTOR;
+	public const int ID_CREDITS = SectorManager.CREDITS_SECTOR;
+	public const int ID_PROSPECTOR_ZONE = SectorManager.PROSPECTOR_SECTOR;
+	public const int ID_TORMENTED_SPACE = SectorManager.TORMENTED_SECTOR;
+	public const int ID_ALPHA_SECTOR = SectorManager.ALPHA_SECTOR;
+	public const int ID_MY_SECTOR = SectorManager.MY_SECTOR;
+
+	// The systems of the story sector (Arc Eternal), as its sector data names them.
+	public const string STORY_0_GUID = "story_0";
+	public const string STORY_1_GUID = "story_1";
+	public const string STORY_2_GUID = "story_2";
+	public const string STORY_3_GUID = "story_3";
+	public const string STORY_4_GUID = "story_4";
+	public const string STORY_5_GUID = "story_5";
+	public const string STORY_6_GUID = "story_6";
+	public const string STORY_7_GUID = "story_7";
+	public const string STORY_8_GUID = "story_8";
     public static bool editMode
     {
         get

@@ -62,7 +62,7 @@ public class ResultsManager : MonoBehaviour {
 	}
 	void Start () {
 		
-		ServicePointManager.CertificatePolicy = new DummyPolicy();
+		ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => new DummyPolicy().CheckValidationResult(null, c, null, (int)e);
 
 		ServicePointManager.Expect100Continue = false;
 		

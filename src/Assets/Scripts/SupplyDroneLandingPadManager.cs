@@ -340,7 +340,7 @@ public class SupplyDroneLandingPadManager : UnitManager
 			}
 			else if(GameSpace.instance.IsLegalPosition(this, gameSpaceX, gameSpaceY))
 			{
-				if(sdm.currentState == SupplyDroneManager.STATE.LANDED && sdm.gameSpaceX == this.gameSpaceX && sdm.gameSpaceY == this.gameSpaceY || sdm.ammo < 0.0001)
+				if(sdm.currentState == SupplyDroneManager.State.Landed && sdm.gameSpaceX == this.gameSpaceX && sdm.gameSpaceY == this.gameSpaceY || sdm.ammo < 0.0001)
 				{ }
 				else
 				{ sdm.FlyTo(startGameSpaceX, startGameSpaceY); }

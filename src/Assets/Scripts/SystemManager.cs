@@ -634,7 +634,7 @@ public partial class SystemManager : MonoBehaviour
 
         foreach (string mapDir in localMapGUIDs)
         {
-            string dirName = Path.GetFileName(mapDir);
+            string dirName = System.IO.Path.GetFileName(mapDir);
 
             if (!File.Exists(FileManager.GetWorldEditorBaseDir() + dirName + "/save.cw3"))
             {
@@ -1491,5 +1491,14 @@ public partial class SystemManager : MonoBehaviour
     public enum SystemType
     {
         PROCEDURAL, INTERNAL_LOAD, LOCAL_LOAD, REMOTE_LOAD
+    }
+
+    // The orbit (a multiple of R around the sun) nearest to a point: its radius, and the point moved onto it.
+    public int GetOrbitalSlot(Vector3 pos, out Vector3 slotPos, bool unused)
+    {
+        float dist = Mathf.Sqrt(pos.x * pos.x + pos.y * pos.y);
+        int radius = (int)(Mathf.Round(dist / R) * R);
+        slotPos = dist > 0f ? new Vector3(pos.x / dist * radius, pos.y / dist * radius, 0f) : Vector3.zero;
+        return radius;
     }
 }

@@ -60,7 +60,7 @@ public class TerraPodManager : MoveManager
 
         PACKET_REQUEST_RATE = (int)(6 - UnitSettings.techFireRateCount);
 
-        if (currentState == PowerState.On && enabled && armed)
+        if (currentState == State.Landed && enabled && armed)
         {
             if (firingTargetX != -1)
             {

@@ -105,7 +105,7 @@ public class SegmentedBar : MonoBehaviour
 
 	private const int SEGMENTS = 10;
 
-	public void SetValue(float val, float maxValue, bool segmented)
+	public void SetValue(float val, float maxValue, bool segmented = false)
 	{
 		if(val == 0 && maxValue == 0)
 		{

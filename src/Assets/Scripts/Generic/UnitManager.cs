@@ -52,6 +52,8 @@ public class UnitManager : MonoBehaviour, IManager
     public float CREEPER_DAMAGE_RATE = 0.0041666667f;
     [NonSerialized]
     public float HEAL_RATE = 0.001f;
+
+    public const int BLOCK_UPDATE_RATE = 30; // game frames a second
     [NonSerialized]
     public float AMMO_REQUEST_THRESHOLD = 1f;
     [NonSerialized]
@@ -371,7 +373,7 @@ public class UnitManager : MonoBehaviour, IManager
         {
             bool oldSelected = _selected;
 
-            if (overrideNoSelect || ((GameSpace.missionMode == (int)SurvivalModeSettings.GAME_MODES.Survival) && (GameSpace.instance.updateCount >= GameSpace.instance.SURVIVAL_SPAWN_TIME)))
+            if (overrideNoSelect || ((GameSpace.missionMode == (int)MainMenu.MissionMode.SURVIVAL) && (GameSpace.instance.updateCount >= GameSpace.instance.SURVIVAL_SPAWN_TIME)))
                 _selected = false;
             else
                 _selected = value;

@@ -73,13 +73,13 @@ public class SprayerManager : MoveManager
 	{
 		base.GameUpdate();
 		
-		if ((currentState == State.LANDED) && !checkLandedState)
+		if ((currentState == State.Landed) && !checkLandedState)
 		{
 			overPZ = OverPowerZone();
 			
 			checkLandedState = true;
 		}
-		else if (currentState != State.LANDED)
+		else if (currentState != State.Landed)
 		{
 			checkLandedState = false;
 			overPZ = false;
@@ -92,11 +92,11 @@ public class SprayerManager : MoveManager
 		}
 		
 		// If landed and enabled but not yet enabled, do it
-		if (collectionFieldEnabled && (currentState == State.LANDED) && !deployed && !destroyed && !isBuilding && enabled)
+		if (collectionFieldEnabled && (currentState == State.Landed) && !deployed && !destroyed && !isBuilding && enabled)
 		{
 			DeployField(true);
 		}
-		else if ((currentState != State.LANDED) || !enabled || !collectionFieldEnabled)
+		else if ((currentState != State.Landed) || !enabled || !collectionFieldEnabled)
 		{
 			// If deployed but we don't want to be--disable
 			if (deployed)
@@ -111,7 +111,7 @@ public class SprayerManager : MoveManager
 		}
 		
 		// Once on the ground, we start pulling up ore from the cell below
-		if ((currentState == State.LANDED) && (ammoAC < MAX_AMMOAC))
+		if ((currentState == State.Landed) && (ammoAC < MAX_AMMOAC))
 		{
 			if (dispatchOre || deployed)
 			{

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FixedPointy;
 using System;
 using System.Xml.Serialization;
 
@@ -189,9 +188,9 @@ public partial class CrplCore
             else
             {
                 stack.Push(new Data(
-                    (u is MoveManager) ? ((((MoveManager) u).currentState == MoveManager.RobotState.Landed) ? 1 : 0) :
-                    ((u is FlyManager) ? ((((FlyManager) u).currentState == FlyManager.RobotState.Landed) ? 1 : 0) :
-                    ((u is SupplyDroneManager) ? ((((SupplyDroneManager)u).currentState == SupplyDroneManager.RobotState.Landed) ? 1 : 0) :
+                    (u is MoveManager) ? ((((MoveManager) u).currentState == MoveManager.State.Landed) ? 1 : 0) :
+                    ((u is FlyManager) ? ((((FlyManager) u).currentState == FlyManager.State.Landed) ? 1 : 0) :
+                    ((u is SupplyDroneManager) ? ((((SupplyDroneManager)u).currentState == SupplyDroneManager.State.Landed) ? 1 : 0) :
                     1))));
             }
         }
@@ -965,7 +964,7 @@ public partial class CrplCore
 
             if (unitMgr != null && !unitMgr.destroyed)
             {
-                if (!(unitMgr is MoveManager) || (unitMgr is MoveManager && ((MoveManager) unitMgr).currentState == MoveManager.RobotState.Landed))
+                if (!(unitMgr is MoveManager) || (unitMgr is MoveManager && ((MoveManager) unitMgr).currentState == MoveManager.State.Landed))
                 {
                     if (unitMgr.gameSpaceX == gsx && unitMgr.gameSpaceY == gsy)
                     {
@@ -1035,7 +1034,7 @@ public partial class CrplCore
             bool isPlayerUnit = GameSpace.instance.IsPlayerUnit(unitMgr);
 
             if (unitMgr != null && !unitMgr.isBuilding && !unitMgr.destroyed && ((!enemy && isPlayerUnit) || (enemy && !isPlayerUnit)) &&
-                    (!(unitMgr is MoveManager) || (unitMgr is MoveManager && ((MoveManager) unitMgr).currentState == MoveManager.RobotState.Landed)))
+                    (!(unitMgr is MoveManager) || (unitMgr is MoveManager && ((MoveManager) unitMgr).currentState == MoveManager.State.Landed)))
             {
                 if (!unitMgr.ascendingToOrbit)
                 {

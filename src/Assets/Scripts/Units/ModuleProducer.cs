@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ModuleProducer : MonoBehaviour {
+public class ProducerManager : MonoBehaviour {
 	public int productionInterval=36;
 	public int productionBaseAmt=1000000;
 	private int updateCount=0;

@@ -176,7 +176,7 @@ public class OrbitalMassManager : UnitManager
 
 			if (um != null && !um.destroyed && !(um is PowerZoneManager)) {
 				if ((playerUnit && !(um is ShieldKeyManager) && !(um is TechArtifactManager)) || um is RunnerManager) {
-					if (um is MoveManager && !(um is MoveManager && (int)(um as MoveManager).currentState == (int)MoveManager.MOVE_STATE.NORMAL)) {
+					if (um is MoveManager && !(um is MoveManager && (int)(um as MoveManager).currentState == (int)MoveManager.State.Landed)) {
 						continue;
 					} 
 					

@@ -142,7 +142,7 @@ public class MySectorGUI
 			for (int i = 0; i < worldEditorDirectories.Length; i++)
 			{
 				string worldDir = worldEditorDirectories[i];
-				string fileName = Path.GetFileName(worldDir);
+				string fileName = System.IO.Path.GetFileName(worldDir);
 				GUILayout.BeginHorizontal("box", new GUILayoutOption[0]);
 				GUILayout.Label(fileName, new GUILayoutOption[]
 				{
@@ -294,7 +294,7 @@ public class MySectorGUI
 			for (int i = 0; i < finalizedFiles.Length; i++)
 			{
 				string finalizedFile = finalizedFiles[i];
-				string fileName = Path.GetFileName(finalizedFile);
+				string fileName = System.IO.Path.GetFileName(finalizedFile);
 				GUILayout.BeginHorizontal("box", new GUILayoutOption[0]);
 				GUILayout.Label(fileName, new GUILayoutOption[]
 				{
@@ -313,9 +313,9 @@ public class MySectorGUI
 					GUILayout.Width(50f)
 				}))
 				{
-					this.finalizedMapToDelete = FileManager.GetFinalizedDir() + Path.GetFileNameWithoutExtension(fileName);
+					this.finalizedMapToDelete = FileManager.GetFinalizedDir() + System.IO.Path.GetFileNameWithoutExtension(fileName);
 				}
-				if (File.Exists(FileManager.GetFinalizedDir() + Path.GetFileNameWithoutExtension(fileName) + "/uploaded"))
+				if (File.Exists(FileManager.GetFinalizedDir() + System.IO.Path.GetFileNameWithoutExtension(fileName) + "/uploaded"))
 				{
 					GUI.color = Color.green;
 					GUILayout.Label("Uploaded", new GUILayoutOption[]
@@ -337,8 +337,8 @@ public class MySectorGUI
 							GUILayout.Width(65f)
 						}))
 						{
-							this.finalizedMapToUpload = FileManager.GetFinalizedDir() + Path.GetFileNameWithoutExtension(fileName) + "/" + Path.GetFileName(fileName);
-							this.mapName = Path.GetFileNameWithoutExtension(fileName);
+							this.finalizedMapToUpload = FileManager.GetFinalizedDir() + System.IO.Path.GetFileNameWithoutExtension(fileName) + "/" + System.IO.Path.GetFileName(fileName);
+							this.mapName = System.IO.Path.GetFileNameWithoutExtension(fileName);
 							this.mapAuthor = GameSettings.mapAuthor;
 							this.mapEmail = GameSettings.mapEmail;
 							this.mapWidth = 0;

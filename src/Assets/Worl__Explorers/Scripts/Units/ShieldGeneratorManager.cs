@@ -111,11 +111,11 @@ public class ShieldGeneratorManager : MoveManager
 			colorShift += (1.0f / 50.0f);
 		}
 		
-		if((currentState == ConstructableManager.State.ACTIVE) && (deployed == false) && (ammo > 0) && (!destroyed) && !isBuilding && (suppressCount == 0) && enabled && armed)
+		if((currentState == State.Landed) && (deployed == false) && (ammo > 0) && (!destroyed) && !isBuilding && (suppressCount == 0) && enabled && armed)
 		{
 			DeployField(true);
 		}
-		else if(((currentState != ConstructableManager.State.ACTIVE) || (ammo == 0) || !enabled || !armed) && (deployed == true))
+		else if(((currentState != State.Landed) || (ammo == 0) || !enabled || !armed) && (deployed == true))
 		{
 			DeployField(false);
 		}

@@ -1,0 +1,177 @@
+// The start: does Unity's part for the game's scripts. It loads the first scene (Splash, or the one named), runs frames and
+// delivers the input of a command script (a file, or standard input), then quits. It creates nothing of the game itself.
+//   dotnet run --project player -- [SCENE] [SCRIPT]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string scene = args.Length > 0 ? args[0] : "Splash";
+		TextReader script = args.Length > 1 ? File.OpenText(args[1]) : Console.In;
+		Engine.Start(scene);
+		string line;
+		while (!Engine.quitting && (line = script.ReadLine()) != null)
+		{
+			Run(line);
+		}
+		if (!Engine.quitting)
+		{
+			Engine.Quit();
+		}
+		return 0;
+	}
+
+	public static void Run(string line)
+	{
+		List<string> a = Words(line);
+		if (a.Count == 0 || a[0].StartsWith("#"))
+		{
+			return;
+		}
+		switch (a[0])
+		{
+		case "frames":
+			Engine.Frames(int.Parse(a[1]));
+			break;
+		case "key":
+			Input.Press(Key(a[1]));
+			break;
+		case "hold":
+			Input.Hold(Key(a[1]), 1);
+			break;
+		case "release":
+			Input.Release(Key(a[1]), 1);
+			break;
+		case "mouse":
+			Input.mousePosition = new Vector3(float.Parse(a[1]), float.Parse(a[2]), 0f);
+			break;
+		case "click":
+			Input.mousePosition = new Vector3(float.Parse(a[1]), float.Parse(a[2]), 0f);
+			Input.Click(a.Count > 3 ? int.Parse(a[3]) : 0);
+			break;
+		case "press":
+			UICamera.Press(Object(a[1]));
+			break;
+		case "set":
+			UICamera.Set(Object(a[1]), a[2]);
+			break;
+		case "gui":
+			GUIRecorder.Click(a[1]);
+			break;
+		case "type":
+			GUIRecorder.Type(a[1], a.Count > 2 ? a[2] : "");
+			break;
+		case "send":
+			if (a.Count > 3)
+			{
+				Object(a[1]).SendMessage(a[2], a[3]);
+			}
+			else
+			{
+				Object(a[1]).SendMessage(a[2]);
+			}
+			break;
+		case "screen":
+			Console.Write(Screen());
+			break;
+		default:
+			throw new ArgumentException("unknown command: " + line);
+		}
+	}
+
+	private static KeyCode Key(string name)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+	}
+
+	// An object by name, inactive ones too (the first active one when several share the name).
+	private static GameObject Object(string name)
+	{
+		GameObject found = null;
+		foreach (GameObject go in Engine.SceneObjects())
+		{
+			if (go.name == name)
+			{
+				if (go.activeInHierarchy)
+				{
+					return go;
+				}
+				found = found ?? go;
+			}
+		}
+		if (found == null)
+		{
+			throw new ArgumentException("no object named " + name);
+		}
+		return found;
+	}
+
+	public static string Screen()
+	{
+		StringBuilder sb = new StringBuilder();
+		sb.AppendLine("== " + Engine.loadedLevel + " (frame " + Engine.frameCount + ")");
+		foreach (GameObject go in Engine.SceneObjects())
+		{
+			if (!go.activeInHierarchy)
+			{
+				continue;
+			}
+			UIButton b = go.GetComponent<UIButton>();
+			UILabel l = go.GetComponent<UILabel>();
+			if (b != null)
+			{
+				UILabel text = go.GetComponentInChildren<UILabel>();
+				sb.AppendLine("button " + go.name + (b.isEnabled ? "" : " (disabled)") + (text != null ? ": " + text.text : ""));
+			}
+			else if (l != null && (go.transform.parent == null || go.transform.parent.GetComponent<UIButton>() == null))
+			{
+				sb.AppendLine("label " + go.name + ": " + (l.text ?? "").Replace("\n", "\\n"));
+			}
+		}
+		foreach (string s in GUIRecorder.lastPass)
+		{
+			sb.AppendLine("gui " + s);
+		}
+		return sb.ToString();
+	}
+
+	private static List<string> Words(string line)
+	{
+		List<string> list = new List<string>();
+		StringBuilder sb = new StringBuilder();
+		bool quoted = false;
+		bool any = false;
+		foreach (char c in line)
+		{
+			if (c == '"')
+			{
+				quoted = !quoted;
+				any = true;
+			}
+			else if (!quoted && char.IsWhiteSpace(c))
+			{
+				if (any)
+				{
+					list.Add(sb.ToString());
+				}
+				sb.Length = 0;
+				any = false;
+			}
+			else
+			{
+				sb.Append(c);
+				any = true;
+			}
+		}
+		if (any)
+		{
+			list.Add(sb.ToString());
+		}
+		return list;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using UnityEngine;
+
+public class NGUIFollower : MonoBehaviour
+{
+	public Transform target;
+}

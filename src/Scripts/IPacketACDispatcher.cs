@@ -1,0 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using UnityEngine;
+
+public interface IPacketACDispatcher
+{
+}

@@ -1,0 +1,156 @@
+// Stand-in for NGUI 2.x: the widgets that take input (UISlider, UICheckbox, UIInput) and the layout helpers
+// (UIGrid, UIDraggablePanel, UITooltip). As in NGUI, a slider, checkbox or input sends its functionName with the
+// new value to its eventReceiver when its value changes (a functionName of null sends nothing).
+using UnityEngine;
+
+public class UISlider : MonoBehaviour
+{
+	public GameObject eventReceiver;
+
+	public string functionName = "OnSliderChange";
+
+	[SerializeField]
+	private float rawValue = 1f;
+
+	// 0 to 1.
+	public float sliderValue
+	{
+		get { return rawValue; }
+		set
+		{
+			float v = Mathf.Clamp(value, 0f, 1f);
+			if (v == rawValue)
+			{
+				return;
+			}
+			rawValue = v;
+			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+			{
+				eventReceiver.SendMessage(functionName, v, SendMessageOptions.DontRequireReceiver);
+			}
+		}
+	}
+}
+
+public class UICheckbox : MonoBehaviour
+{
+	public GameObject eventReceiver;
+
+	public string functionName = "OnActivate";
+
+	[SerializeField]
+	private bool mChecked = true;
+
+	public bool isChecked
+	{
+		get { return mChecked; }
+		set
+		{
+			if (value == mChecked)
+			{
+				return;
+			}
+			mChecked = value;
+			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+			{
+				eventReceiver.SendMessage(functionName, value, SendMessageOptions.DontRequireReceiver);
+			}
+		}
+	}
+}
+
+public class UIInput : MonoBehaviour
+{
+	public GameObject eventReceiver;
+
+	public string functionName = "OnSubmit";
+
+	[SerializeField]
+	private string mText = "";
+
+	// Set by the game: no message. Typed by the player: see Submit.
+	public string text
+	{
+		get { return mText; }
+		set { mText = value; }
+	}
+
+	// The player typed this text and pressed Return.
+	internal void Submit(string value)
+	{
+		mText = value;
+		if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+		{
+			eventReceiver.SendMessage(functionName, value, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+}
+
+// Lays out its active children in rows of maxPerLine (0: one row), cellWidth apart, rows cellHeight down.
+public class UIGrid : MonoBehaviour
+{
+	public float cellWidth = 200f;
+
+	public float cellHeight = 200f;
+
+	public int maxPerLine;
+
+	public void Reposition()
+	{
+		int i = 0;
+		foreach (Transform child in transform)
+		{
+			if (!child.gameObject.activeSelf)
+			{
+				continue;
+			}
+			int col = maxPerLine > 0 ? i % maxPerLine : i;
+			int row = maxPerLine > 0 ? i / maxPerLine : 0;
+			child.localPosition = new Vector3(cellWidth * col, -cellHeight * row, child.localPosition.z);
+			i++;
+		}
+	}
+}
+
+// A scrolled panel: ResetPosition scrolls back to where the panel started.
+public class UIDraggablePanel : MonoBehaviour
+{
+	private Vector3 start;
+
+	private bool started;
+
+	private void Awake()
+	{
+		start = transform.localPosition;
+		started = true;
+	}
+
+	public void ResetPosition()
+	{
+		if (started)
+		{
+			transform.localPosition = start;
+		}
+	}
+}
+
+// Shows a tooltip text in the label of the scene's UITooltip.
+public class UITooltip : MonoBehaviour
+{
+	private static UITooltip instance;
+
+	public UILabel text;
+
+	private void Awake()
+	{
+		instance = this;
+	}
+
+	public static void ShowText(string tooltipText)
+	{
+		if (instance != null && instance.text != null)
+		{
+			instance.text.text = tooltipText;
+		}
+	}
+}

@@ -1,0 +1,91 @@
+// Stand-in for UnityEngine (Unity 4): WWW and WWWForm as real HTTP requests. The setting CW3_SERVER (e.g. http://127.0.0.1:5055)
+// replaces the scheme, host and port of every URL the game names, so its servers are the stand-in server on this machine;
+// unset, a request fails with an error, as when offline.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		internal List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public void AddField(string fieldName, string value)
+		{
+			fields.Add(new KeyValuePair<string, string>(fieldName, value));
+		}
+	}
+
+	public class WWW
+	{
+		private static HttpClient client = new HttpClient();
+
+		private Task<byte[]> task;
+
+		private string failure;
+
+		public WWW(string url)
+			: this(url, null)
+		{
+		}
+
+		public WWW(string url, WWWForm form)
+		{
+			string server = Environment.GetEnvironmentVariable("CW3_SERVER");
+			if (string.IsNullOrEmpty(server))
+			{
+				failure = "Could not resolve host: " + new Uri(url).Host;
+				return;
+			}
+			Uri u = new Uri(url);
+			string target = server.TrimEnd('/') + u.PathAndQuery;
+			task = Fetch(target, form);
+		}
+
+		private static async Task<byte[]> Fetch(string url, WWWForm form)
+		{
+			HttpResponseMessage r = form == null ? await client.GetAsync(url) : await client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+			r.EnsureSuccessStatusCode();
+			return await r.Content.ReadAsByteArrayAsync();
+		}
+
+		public bool isDone
+		{
+			get { return task == null || task.IsCompleted; }
+		}
+
+		public string error
+		{
+			get
+			{
+				if (failure != null)
+				{
+					return failure;
+				}
+				if (!isDone)
+				{
+					return null;
+				}
+				if (task.IsFaulted)
+				{
+					Exception e = task.Exception.GetBaseException();
+					return e.Message;
+				}
+				return null;
+			}
+		}
+
+		public byte[] bytes
+		{
+			get { return isDone && error == null ? task.Result : new byte[0]; }
+		}
+
+		public string text
+		{
+			get { return Encoding.UTF8.GetString(bytes); }
+		}
+	}
+}
