@@ -1,17 +1,33 @@
 using System;
-using System.Collections.Generic;
-using System.Xml;
-using UnityEngine;
+using System.Text;
 
+// The game's hashes: MD5 as lowercase hex (mission GUIDs of map files, score checks) and as an int (seeds from a GUID).
 public class MD5
 {
-	public static int GetHashInt(string a0)
+	public static string Hash(byte[] data)
 	{
-		throw new System.NotImplementedException();
+		using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+		{
+			byte[] hash = md5.ComputeHash(data);
+			StringBuilder sb = new StringBuilder();
+			foreach (byte b in hash)
+			{
+				sb.Append(b.ToString("x2"));
+			}
+			return sb.ToString();
+		}
 	}
 
-	public static string Hash(object a0)
+	public static string Hash(string s)
 	{
-		throw new System.NotImplementedException();
+		return Hash(Encoding.UTF8.GetBytes(s));
+	}
+
+	public static int GetHashInt(string s)
+	{
+		using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+		{
+			return BitConverter.ToInt32(md5.ComputeHash(Encoding.UTF8.GetBytes(s)), 0);
+		}
 	}
 }
