@@ -75,6 +75,7 @@ namespace UnityEngine
 			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			quitting = false;
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(WWW).TypeHandle);
 			LoadScene(scene);
 		}
 

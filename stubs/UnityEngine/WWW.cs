@@ -23,6 +23,14 @@ namespace UnityEngine
 	{
 		private static HttpClient client = new HttpClient();
 
+		// .NET's own web clients that the scripts use beside WWW (the news check) go by the same setting: through CW3_SERVER
+		// as their proxy, or, unset, to a closed port of this machine, so they fail as offline and no named host is reached.
+		static WWW()
+		{
+			string server = Environment.GetEnvironmentVariable("CW3_SERVER");
+			System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(string.IsNullOrEmpty(server) ? "http://127.0.0.1:9" : server);
+		}
+
 		private Task<byte[]> task;
 
 		private string failure;
