@@ -234,6 +234,10 @@ public partial class CrplCore {
 
 		var compiler = new CrplCompiler();
 		bool success = compiler.Compile(scriptName, text, out result, out commands, out funcTable, out inputVars, false);
+		if (!success && baseUnit != null) {
+			traceQueue.Enqueue(result);
+			baseUnit.showTraceWindow = true;
+		}
 
 		delay = 0;
 		currentDelayCount = 0;

@@ -1,26 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
-using UnityEngine;
 
+// A queue that keeps only the newest `limit` items (a CRPL core's trace log): enqueuing past the limit drops the oldest.
+// Enumerates oldest first.
 public class FixedSizedQueue<T>
 {
-	public FixedSizedQueue(int a0)
+	private Queue<T> queue = new Queue<T>();
+
+	private int limit;
+
+	public FixedSizedQueue(int limit)
 	{
+		this.limit = limit;
 	}
 
 	public void Clear()
 	{
-		throw new System.NotImplementedException();
+		queue.Clear();
 	}
 
-	public void Enqueue(string a0)
+	public void Enqueue(T item)
 	{
-		throw new System.NotImplementedException();
+		queue.Enqueue(item);
+		while (queue.Count > limit)
+		{
+			queue.Dequeue();
+		}
 	}
 
 	public IEnumerator<T> GetEnumerator()
 	{
-		throw new System.NotImplementedException();
+		return queue.GetEnumerator();
 	}
 }
