@@ -83,9 +83,10 @@ public class XMLHelper
 		return WriteNode(parent, name, value.x.ToString("R", inv) + "," + value.y.ToString("R", inv) + "," + value.z.ToString("R", inv));
 	}
 
+	// A child by name, or any XPath ("/Game/UnitSettings").
 	public static bool NodeExists(XmlNode node, string name)
 	{
-		return node != null && node[name] != null;
+		return node != null && node.SelectSingleNode(name) != null;
 	}
 
 	private static string Text(XmlNode node, string name)

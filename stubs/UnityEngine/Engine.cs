@@ -750,6 +750,8 @@ namespace UnityEngine
 
 		public static string persistentDataPath { get { return Engine.DataDir; } }
 
+		public static string loadedLevelName { get { return Engine.loadedLevel; } }
+
 		public static void LoadLevel(string name)
 		{
 			Engine.RequestLevel(name);
@@ -844,6 +846,11 @@ namespace UnityEngine
 		public static void SetString(string key, string value)
 		{
 			Values[key] = value;
+		}
+
+		public static void DeleteKey(string key)
+		{
+			Values.Remove(key);
 		}
 
 		public static void SetInt(string key, int value)

@@ -5,6 +5,10 @@ using UnityEngine;
 
 public class Digitalis
 {
+	public void GameUpdate()
+	{
+	}
+
 	public void AddGrowthSpot(int a0, int a1, bool a2)
 	{
 		throw new System.NotImplementedException();

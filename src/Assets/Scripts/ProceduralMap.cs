@@ -5,6 +5,16 @@ using UnityEngine;
 
 public class ProceduralMap : GameMap
 {
+	public void BuildTerrain(Terrain t)
+	{
+		throw new System.NotImplementedException();
+	}
+
+	public void BuildUnits()
+	{
+		throw new System.NotImplementedException();
+	}
+
 	public ProceduralMap(ProceduralMap.Settings a0)
 	{
 	}

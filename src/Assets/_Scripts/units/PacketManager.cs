@@ -5,6 +5,11 @@ using UnityEngine;
 
 public class PacketManager : MonoBehaviour
 {
+	public void GameUpdate()
+	{
+		throw new System.NotImplementedException();
+	}
+
 	public virtual void Awake()
 	{
 		throw new System.NotImplementedException();
