@@ -405,7 +405,7 @@ public class GameSpace : MonoBehaviour
 			GAMESPACE_WIDTH = map.GAMESPACE_WIDTH;
 			GAMESPACE_HEIGHT = map.GAMESPACE_HEIGHT;
 		}
-		else
+		else if (!GetEditMode())
 		{
 			Debug.Log("No map to load: " + prepFile);
 			LeaveWorld(true);
@@ -439,6 +439,10 @@ public class GameSpace : MonoBehaviour
 			GUID = prepGUID;
 			map.BuildUnits();
 		}
+		else if (data == null)
+		{
+			GUID = System.IO.Path.GetFileName(prepWorldEditorDir);
+		}
 		else
 		{
 			SaveGameManager.LoadMission(data, true);
@@ -462,9 +466,10 @@ public class GameSpace : MonoBehaviour
 		Debug.Log("Mission " + GUID + " loaded (" + GAMESPACE_WIDTH + "x" + GAMESPACE_HEIGHT + ")");
 	}
 
+	// A world-editor project has one save: its project file.
 	private string SlotName(string slot)
 	{
-		return missionBase + "-" + slot + ".cw3";
+		return GetEditMode() ? prepFile : missionBase + "-" + slot + ".cw3";
 	}
 
 	private void Update()
@@ -1003,6 +1008,10 @@ public class GameSpace : MonoBehaviour
 		SaveGameManager.SaveMission(name, true);
 		PlayerPrefs.SetString(name + "-time", DateTime.Now.ToString("o"));
 		PlayerPrefs.Save();
+		if (GetEditMode())
+		{
+			File.WriteAllBytes(name, SaveGameManager.ReadData(name, false));
+		}
 	}
 
 	public string SlotWriteTime(string slot)

@@ -209,7 +209,9 @@ public class CustomImages
 
     public bool LoadUnitImage(int imageNumber, string fileName)
     {
-        return false;
+        if (!System.IO.File.Exists(fileName)) return false;
+        SetUnitImage(imageNumber, System.IO.File.ReadAllBytes(fileName));
+        return customUnitImages[imageNumber] != null;
     }
 
     public Texture2D GetUnitImage(int imageNumber)

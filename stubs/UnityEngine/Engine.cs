@@ -25,7 +25,7 @@ namespace UnityEngine
 
 		private static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 
-		private static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		private static Dictionary<ValueTuple<Type, string, int>, MethodInfo> methods = new Dictionary<ValueTuple<Type, string, int>, MethodInfo>();
 
 		private static string pendingLevel;
 
@@ -168,7 +168,7 @@ namespace UnityEngine
 
 		private static MethodInfo Method(Type type, string name, int args)
 		{
-			string key = type.FullName + ":" + name + ":" + args;
+			ValueTuple<Type, string, int> key = ValueTuple.Create(type, name, args);
 			MethodInfo m;
 			if (methods.TryGetValue(key, out m))
 			{
