@@ -722,7 +722,8 @@ public class GameSpace : MonoBehaviour
 		}
 	}
 
-	// Cell <-> world: a cell is 8 world units, units stand on cell centres.
+	// Cell <-> world: a cell is 8 world units, units stand on cell centres; row 0 is the top row, as the terrain and
+	// creeper are drawn.
 	public float GetWorldX(int gameSpaceX)
 	{
 		return gameSpaceX * 8 + 4;
@@ -730,7 +731,7 @@ public class GameSpace : MonoBehaviour
 
 	public float GetWorldY(int gameSpaceY)
 	{
-		return gameSpaceY * 8 + 4;
+		return (GAMESPACE_HEIGHT - 1 - gameSpaceY) * 8 + 4;
 	}
 
 	public int GetGameSpaceX(float worldX)
@@ -740,7 +741,7 @@ public class GameSpace : MonoBehaviour
 
 	public int GetGameSpaceY(float worldY)
 	{
-		return (int)Mathf.Floor(worldY / 8f);
+		return GAMESPACE_HEIGHT - 1 - (int)Mathf.Floor(worldY / 8f);
 	}
 
 	public bool IsLegalPosition(UnitManager unit, int gsx, int gsy)

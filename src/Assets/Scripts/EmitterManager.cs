@@ -296,6 +296,21 @@ public class EmitterManager : UnitManager {
 		}
 	}
 	
+	public override XmlNode WriteXML(XmlNode doc) {
+		XmlNode node = base.WriteXML(doc);
+		XMLHelper.WriteNode(node, "pba", pm.productionBaseAmt);
+		XMLHelper.WriteNode(node, "pi", pm.productionInterval);
+		return node;
+	}
+
+	public override void ReadXML(XmlNode node) {
+		base.ReadXML(node);
+		if (XMLHelper.NodeExists(node, "pba")) {
+			pm.productionBaseAmt = XMLHelper.ReadIntNode(node, "pba");
+			pm.productionInterval = XMLHelper.ReadIntNode(node, "pi");
+		}
+	}
+
 	public override XmlElement GetXMLRoot (XmlNode doc) {
 		ProducerManager pM = GetComponent<ProducerManager>();
 		if (pM.productionBaseAmt < 0) {
