@@ -3,10 +3,20 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
+// The World Machine of the DMD screen: it makes procedural worlds from settings, kept as a settings code
+// (ProceduralMap.Settings.GetCode) in GameSettings.worldMachineSettings.
 public class WorldMachineManager : MonoBehaviour
 {
-	public void ApplySettngsCode(string a0)
+	// Takes the settings of a world picked by its code (a row of DMDNameViewer's table); a code that holds no settings
+	// leaves the machine's settings as they are.
+	public void ApplySettngsCode(string code)
 	{
-		throw new System.NotImplementedException();
+		ProceduralMap.Settings settings = ProceduralMap.Settings.FromCode(code);
+		if (settings == null)
+		{
+			return;
+		}
+		GameSettings.worldMachineSettings = settings.GetCode();
+		GameSettings.Write();
 	}
 }
