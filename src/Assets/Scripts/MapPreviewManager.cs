@@ -25,10 +25,10 @@ public class MapPreviewManager : MonoBehaviour
 		}
 		
 		GameMap map = null;
-		if (SectorManager.ID == 500 || 
+		if ((SectorManager.ID == 500 || 
 			SectorManager.ID == 1 || 
 			SectorManager.ID == 5 ||
-			SectorManager.ID == 999)
+			SectorManager.ID == 999) && Resources.Load(guid) is TextAsset)
 		{
 			map = new GameMap();
 			
