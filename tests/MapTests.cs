@@ -139,6 +139,10 @@ public class MapTests
 		GameMap.MapUnit emitter = map.units.First(u => u.name == "Emitter");
 		Assert.Equal(new Color(1f, 0.2f, 0.2f), texture.GetPixel(emitter.x, map.GAMESPACE_HEIGHT - 1 - emitter.y));
 
+		// a story or Alpha Sector planet whose map file is not there is drawn from its GUID too
+		Preview("alpha_Nowhere_0", SectorManager.ALPHA_SECTOR, out preview);
+		Assert.Equal(ProceduralMap.GetSettingsForGUID("alpha_Nowhere_0", false).mapHeight, preview.height);
+
 		// the galaxy screen's Finish lets go of its previews
 		GameMap.Finish();
 		Assert.True(texture == null);
