@@ -462,7 +462,14 @@ public class GameSpace : MonoBehaviour
 			menuPanel.SetActiveRecursively(false);
 		}
 		SetZoom(8f);
-		MoveMap(new Vector3(GAMESPACE_WIDTH * 4f, GAMESPACE_HEIGHT * 4f, mainCamera.transform.position.z));
+		if (map != null)
+		{
+			MoveMap(new Vector3(GetWorldX(map.startX), GetWorldY(map.startY), mainCamera.transform.position.z));
+		}
+		else
+		{
+			MoveMap(new Vector3(GAMESPACE_WIDTH * 4f, GAMESPACE_HEIGHT * 4f, mainCamera.transform.position.z));
+		}
 		Debug.Log("Mission " + GUID + " loaded (" + GAMESPACE_WIDTH + "x" + GAMESPACE_HEIGHT + ")");
 	}
 
