@@ -1,35 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using UnityEngine;
 
+// The artifacts the player has collected, by artifact GUID: its kind (a Prospector artifact of one of three types, or
+// a shield key), name, when it was taken, the mission it was taken in and that mission's sector. Read from
+// "artifactstats.dat" on first use and written back on each change, through SaveGameManager (encrypted), as SystemStats.
 public class ArtifactStats
 {
-	public static int GetArtifactCount(int a0, ArtifactStats.ARTIFACT_TYPE a1)
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public static ArtifactStats.ArtifactData GetData(string a0)
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public static void ReadXML(XmlDocument a0)
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public static void SetData(ArtifactStats.ArtifactData a0)
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public static void WriteXML(XmlDocument a0)
-	{
-		throw new System.NotImplementedException();
-	}
-
 	public enum ARTIFACT_TYPE
 	{
 		PROSPECTOR_TYPE0,
@@ -40,21 +17,124 @@ public class ArtifactStats
 
 	public class ArtifactData
 	{
+		public ARTIFACT_TYPE type;
+
+		public string guid;
+
+		public string name;
+
+		public long ticks;
+
+		public string gameGUID;
+
+		public int sectorID;
+
 		public ArtifactData()
 		{
 		}
 
-		public ArtifactData(ArtifactStats.ARTIFACT_TYPE type, string guid, string name, long ticks, string gameGUID, int sectorID)
+		public ArtifactData(ARTIFACT_TYPE type, string guid, string name, long ticks, string gameGUID, int sectorID)
 		{
+			this.type = type;
+			this.guid = guid;
+			this.name = name;
+			this.ticks = ticks;
+			this.gameGUID = gameGUID;
+			this.sectorID = sectorID;
 		}
 
-		public void ReadXML(XmlNode node)
+		public XmlElement GetXMLRoot(XmlNode doc)
 		{
+			return XMLHelper.WriteNode(doc, "ArtifactData");
 		}
 
 		public XmlNode WriteXML(XmlNode node)
 		{
-			return null;
+			XmlElement xMLRoot = GetXMLRoot(node);
+			XMLHelper.WriteNode(xMLRoot, "ty", type.ToString());
+			XMLHelper.WriteNode(xMLRoot, "g", guid);
+			XMLHelper.WriteNode(xMLRoot, "n", name);
+			XMLHelper.WriteNode(xMLRoot, "t", ticks);
+			XMLHelper.WriteNode(xMLRoot, "gg", gameGUID);
+			XMLHelper.WriteNode(xMLRoot, "s", sectorID);
+			return xMLRoot;
+		}
+
+		public void ReadXML(XmlNode node)
+		{
+			type = (ARTIFACT_TYPE)Enum.Parse(typeof(ARTIFACT_TYPE), XMLHelper.ReadStringNode(node, "ty"));
+			guid = XMLHelper.ReadStringNode(node, "g");
+			name = XMLHelper.ReadStringNode(node, "n");
+			ticks = XMLHelper.ReadLongNode(node, "t");
+			gameGUID = XMLHelper.ReadStringNode(node, "gg");
+			sectorID = XMLHelper.ReadIntNode(node, "s");
+		}
+	}
+
+	private static Dictionary<string, ArtifactData> data = new Dictionary<string, ArtifactData>();
+
+	private static bool initialized = false;
+
+	public static ArtifactData GetData(string guid)
+	{
+		if (!initialized)
+		{
+			SaveGameManager.LoadArtifactStats();
+			initialized = true;
+		}
+		if (data == null)
+		{
+			data = new Dictionary<string, ArtifactData>();
+		}
+		if (guid != null && data.ContainsKey(guid))
+		{
+			return data[guid];
+		}
+		return null;
+	}
+
+	public static void SetData(ArtifactData ad)
+	{
+		GetData(ad.guid);
+		data[ad.guid] = ad;
+		SaveGameManager.SaveArtifactStats();
+	}
+
+	// How many artifacts of this type were collected in the sector.
+	public static int GetArtifactCount(int sectorID, ARTIFACT_TYPE type)
+	{
+		GetData(null);
+		int count = 0;
+		foreach (KeyValuePair<string, ArtifactData> item in data)
+		{
+			if (item.Value.sectorID == sectorID && item.Value.type == type)
+			{
+				count++;
+			}
+		}
+		return count;
+	}
+
+	public static XmlNode WriteXML(XmlDocument doc)
+	{
+		XmlElement xmlElement = doc.CreateElement("ArtifactStats");
+		doc.AppendChild(xmlElement);
+		foreach (KeyValuePair<string, ArtifactData> item in data)
+		{
+			item.Value.WriteXML(xmlElement);
+		}
+		return xmlElement;
+	}
+
+	public static void ReadXML(XmlDocument doc)
+	{
+		data = new Dictionary<string, ArtifactData>();
+		XmlNode xmlNode = doc.SelectSingleNode("/ArtifactStats");
+		foreach (XmlNode childNode in xmlNode.ChildNodes)
+		{
+			ArtifactData artifactData = new ArtifactData();
+			artifactData.ReadXML(childNode);
+			data[artifactData.guid] = artifactData;
 		}
 	}
 }
