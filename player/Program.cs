@@ -89,13 +89,14 @@ public static class Program
 		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
 	}
 
-	// An object by name, inactive ones too (the first active one when several share the name).
+	// An object by name, inactive ones too (the first active one when several share the name). "Parent/Name" picks the
+	// one under that parent (the rows of a list share their child names).
 	private static GameObject Object(string name)
 	{
 		GameObject found = null;
 		foreach (GameObject go in Engine.SceneObjects())
 		{
-			if (go.name == name)
+			if (Named(go.transform, name))
 			{
 				if (go.activeInHierarchy)
 				{
@@ -111,6 +112,16 @@ public static class Program
 		return found;
 	}
 
+	private static bool Named(Transform t, string path)
+	{
+		int slash = path.LastIndexOf('/');
+		if (slash < 0)
+		{
+			return t.name == path;
+		}
+		return t.name == path.Substring(slash + 1) && t.parent != null && Named(t.parent, path.Substring(0, slash));
+	}
+
 	public static string Screen()
 	{
 		StringBuilder sb = new StringBuilder();
@@ -123,7 +134,17 @@ public static class Program
 			}
 			UIButton b = go.GetComponent<UIButton>();
 			UILabel l = go.GetComponent<UILabel>();
-			if (b != null)
+			UISlider slider = go.GetComponent<UISlider>();
+			UICheckbox checkbox = go.GetComponent<UICheckbox>();
+			if (slider != null)
+			{
+				sb.AppendLine("slider " + go.name + ": " + slider.sliderValue.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+			}
+			else if (checkbox != null)
+			{
+				sb.AppendLine("checkbox " + go.name + ": " + (checkbox.isChecked ? "[x]" : "[ ]"));
+			}
+			else if (b != null)
 			{
 				UILabel text = go.GetComponentInChildren<UILabel>();
 				sb.AppendLine("button " + go.name + (b.isEnabled ? "" : " (disabled)") + (text != null ? ": " + text.text : ""));

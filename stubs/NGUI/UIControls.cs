@@ -38,6 +38,9 @@ public class UICheckbox : MonoBehaviour
 
 	public string functionName = "OnActivate";
 
+	// Checkboxes with the same radioButtonRoot are one group of radio buttons: checking one unchecks the others first.
+	public Transform radioButtonRoot;
+
 	[SerializeField]
 	private bool mChecked = true;
 
@@ -49,6 +52,16 @@ public class UICheckbox : MonoBehaviour
 			if (value == mChecked)
 			{
 				return;
+			}
+			if (value && radioButtonRoot != null)
+			{
+				foreach (UICheckbox cb in radioButtonRoot.GetComponentsInChildren<UICheckbox>(true))
+				{
+					if (cb != this && cb.radioButtonRoot == radioButtonRoot)
+					{
+						cb.isChecked = false;
+					}
+				}
 			}
 			mChecked = value;
 			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
