@@ -60,9 +60,18 @@ namespace UnityEngine
 			return await r.Content.ReadAsByteArrayAsync();
 		}
 
+		// Frames here take no real time, so a request in flight is given up to a frame's time (1/30 s) each time it is
+		// asked about, as Unity's frames would give it: an answer from this machine arrives a frame or so later.
 		public bool isDone
 		{
-			get { return task == null || task.IsCompleted; }
+			get
+			{
+				if (task != null && !task.IsCompleted)
+				{
+					((IAsyncResult)task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(1.0 / 30.0));
+				}
+				return task == null || task.IsCompleted;
+			}
 		}
 
 		public string error
