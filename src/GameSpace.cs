@@ -952,14 +952,7 @@ public class GameSpace : MonoBehaviour
 		string statsGUID = StatsGUID();
 		if (!GetEditMode())
 		{
-			MissionStats.SetData(statsGUID, MissionStats.MissionStatus.COMPLETED, securedScore);
-			MissionStats.MissionData md = MissionStats.GetData(statsGUID);
-			md.lastCompletionTime = updateCount;
-			if (md.completionTime == 0 || updateCount < md.completionTime)
-			{
-				md.completionTime = updateCount;
-			}
-			SaveGameManager.SaveMissionStats();
+			MissionStats.SetData(statsGUID, MissionStats.MissionStatus.COMPLETED, securedScore, updateCount);
 			foreach (ArtifactStats.ArtifactData artifact in artifactsToApplyOnVictory)
 			{
 				ArtifactStats.SetData(artifact);

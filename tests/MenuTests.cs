@@ -8,20 +8,6 @@ using Xunit;
 // The start, the main menu (mode, unlocks), settings, key bindings, the key screen, and the stats stores they read.
 public class MenuTests
 {
-	public MenuTests()
-	{
-		ForgetStats();
-	}
-
-	// A new run of the program reads the stores again (they are read once and kept, as in the game).
-	private static void ForgetStats()
-	{
-		foreach (Type t in new Type[] { typeof(MissionStats), typeof(ArtifactStats) })
-		{
-			t.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		}
-	}
-
 	// Quits, and starts a new run on what the old one left in its data folder.
 	private static void Restart(string scene)
 	{
@@ -32,7 +18,6 @@ public class MenuTests
 		{
 			File.Copy(f, System.IO.Path.Combine(to, System.IO.Path.GetFileName(f)));
 		}
-		ForgetStats();
 		Play.Start(scene, false);
 	}
 
@@ -102,7 +87,7 @@ public class MenuTests
 	{
 		Play.NewDataDir();
 		MissionsWon("-s", 0);
-		ForgetStats();
+		Play.ForgetStores();
 		Play.Start("Splash", false);
 		Play.Run("frames 130", "press MissionsButton");
 		Assert.Contains("button Mission4Button (disabled)", Play.Screen());
@@ -120,12 +105,12 @@ public class MenuTests
 		Assert.Empty(Engine.exceptions);
 	}
 
-	[Fact(Skip = "needs GameSpace.GetTimeString, which the GameSpace skeleton leaves to the lead")]
+	[Fact]
 	public void WonMissionsOpenTheNextFourAndShowTheirScoreAndTime()
 	{
 		Play.NewDataDir();
 		MissionsWon("", 250);
-		ForgetStats();
+		Play.ForgetStores();
 		Play.Start("Splash", false);
 		Play.Run("frames 130", "press MissionsButton");
 		string screen = Play.Screen();
@@ -211,7 +196,7 @@ public class MenuTests
 		MissionStats.SetSubmittedScore("M", true);
 		MissionStats.SetData("M", MissionStats.MissionStatus.COMPLETED, 300, 600);
 		MissionStats.SetData("Cheat", MissionStats.MissionStatus.COMPLETED, 200000000);
-		ForgetStats();
+		Play.ForgetStores();
 
 		MissionStats.MissionData m = MissionStats.GetData("M");
 		Assert.Equal(new int[] { 500, 600, 300, 600, 2 }, new int[] { m.score, m.completionTime, m.lastScore, m.lastCompletionTime, m.playCount });
@@ -239,7 +224,7 @@ public class MenuTests
 		ArtifactStats.SetData(new ArtifactStats.ArtifactData(ArtifactStats.ARTIFACT_TYPE.PROSPECTOR_TYPE1, "a3", "Mass", 3, "g3", 200));
 		ArtifactStats.SetData(new ArtifactStats.ArtifactData(ArtifactStats.ARTIFACT_TYPE.SHIELD_KEY, "k1", "Key", 4, "g4", 100));
 		ArtifactStats.SetData(new ArtifactStats.ArtifactData(ArtifactStats.ARTIFACT_TYPE.SHIELD_KEY, "k1", "Key", 5, "g4", 100));
-		ForgetStats();
+		Play.ForgetStores();
 
 		Assert.Equal(2, ArtifactStats.GetArtifactCount(100, ArtifactStats.ARTIFACT_TYPE.PROSPECTOR_TYPE1));
 		Assert.Equal(0, ArtifactStats.GetArtifactCount(100, ArtifactStats.ARTIFACT_TYPE.PROSPECTOR_TYPE0));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -22,8 +23,23 @@ public static class Play
 		{
 			NewDataDir();
 		}
+		ForgetStores();
 		Engine.exceptions.Clear();
 		Engine.Start(scene);
+	}
+
+	// A new run of the program reads the game's stores again (each reads its data once and keeps it, as in the game).
+	public static void ForgetStores()
+	{
+		foreach (Type t in new Type[] { typeof(MissionStats), typeof(ArtifactStats), typeof(SystemStats), typeof(DMDStats), typeof(DMDNameCache), typeof(InhibitedManager) })
+		{
+			t.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			FieldInfo data = t.GetField("data", BindingFlags.NonPublic | BindingFlags.Static);
+			if (data != null && data.GetValue(null) != null)
+			{
+				data.FieldType.GetMethod("Clear").Invoke(data.GetValue(null), null);
+			}
+		}
 	}
 
 	public static void Run(params string[] commands)
