@@ -1,43 +1,136 @@
 using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// A power line between two units (or, for the lines shown while placing a unit, between a point and a unit or two
+// points). The third sibling of StarPathManager and GalaxyPathManager: the units keep their lines in UnitManager.paths.
 public class Path : MonoBehaviour
 {
-	public void DestroyPath()
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public UnitManager GetOtherEnd(UnitManager a0)
-	{
-		throw new System.NotImplementedException();
-	}
-
-	public Color endColor;
-
-	public UnitManager endUnit;
-
-	public float endX;
-
-	public float endY;
-
-	public Path.MODE mode;
-
-	public Color startColor;
-
-	public UnitManager startUnit;
-
-	public float startX;
-
-	public float startY;
-
-	public float zBias;
-
 	public enum MODE
 	{
 		FULL,
 		HALF
+	}
+
+	private const float WIDTH = 2f;
+
+	private Mesh lmesh;
+
+	[NonSerialized]
+	public UnitManager startUnit;
+	[NonSerialized]
+	public UnitManager endUnit;
+
+	[NonSerialized]
+	public float startX;
+	[NonSerialized]
+	public float startY;
+	[NonSerialized]
+	public float endX;
+	[NonSerialized]
+	public float endY;
+
+	[NonSerialized]
+	public Color startColor = new Color(0.3f, 0.3f, 0.3f);
+	[NonSerialized]
+	public Color endColor = new Color(0.3f, 0.3f, 0.3f);
+
+	[NonSerialized]
+	public float zBias;
+
+	[NonSerialized]
+	public MODE mode = MODE.FULL;
+
+	[NonSerialized]
+	public bool destroyed;
+
+	private void Awake()
+	{
+		lmesh = new Mesh();
+		lmesh.vertices = new Vector3[4];
+		lmesh.colors = new Color[4];
+		lmesh.uv = new Vector2[] { new Vector2(0, 1), new Vector2(0, 0), new Vector2(1, 1), new Vector2(1, 0) };
+		lmesh.triangles = new int[] { 0, 1, 2, 1, 3, 2 };
+		MeshFilter mf = GetComponent<MeshFilter>();
+		if (mf != null)
+		{
+			mf.sharedMesh = lmesh;
+		}
+	}
+
+	private void Update()
+	{
+		if (destroyed)
+		{
+			return;
+		}
+		if (startUnit != null)
+		{
+			startX = startUnit.transform.localPosition.x;
+			startY = startUnit.transform.localPosition.y;
+		}
+		if (endUnit != null)
+		{
+			endX = endUnit.transform.localPosition.x;
+			endY = endUnit.transform.localPosition.y;
+		}
+		float ex = endX;
+		float ey = endY;
+		if (mode == MODE.HALF)
+		{
+			ex = (startX + endX) / 2f;
+			ey = (startY + endY) / 2f;
+		}
+		SetPositions(new Vector3(startX, startY, 0.5f + zBias), new Vector3(ex, ey, 0.5f + zBias), WIDTH);
+	}
+
+	private void SetPositions(Vector3 s, Vector3 e, float w)
+	{
+		w /= 2f;
+		Vector3 v = new Vector3(e.x - s.x, e.y - s.y, 0);
+		v.Normalize();
+		lmesh.vertices = new Vector3[]
+		{
+			new Vector3(s.x + v.y * w, s.y - v.x * w, s.z),
+			new Vector3(s.x - v.y * w, s.y + v.x * w, s.z),
+			new Vector3(e.x + v.y * w, e.y - v.x * w, e.z),
+			new Vector3(e.x - v.y * w, e.y + v.x * w, e.z)
+		};
+		lmesh.colors = new Color[] { startColor, startColor, endColor, endColor };
+	}
+
+	public UnitManager GetOtherEnd(UnitManager unit)
+	{
+		if (unit == startUnit)
+		{
+			return endUnit;
+		}
+		return startUnit;
+	}
+
+	// Length of the line in world units.
+	public float GetDistance()
+	{
+		float dx = endUnit.coordX - startUnit.coordX;
+		float dy = endUnit.coordY - startUnit.coordY;
+		return Mathf.Sqrt(dx * dx + dy * dy);
+	}
+
+	public void DestroyPath()
+	{
+		if (destroyed)
+		{
+			return;
+		}
+		destroyed = true;
+		if ((object)startUnit != null && startUnit.paths != null)
+		{
+			startUnit.RemovePath(this);
+		}
+		if ((object)endUnit != null && endUnit.paths != null)
+		{
+			endUnit.RemovePath(this);
+		}
+		Destroy(lmesh);
+		Destroy(gameObject);
 	}
 }

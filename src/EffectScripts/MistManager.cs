@@ -1,12 +1,22 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// Puffs of coloured mist (creeper evaporating, ore and AC being made, spores bursting): each call one "Mist"
+// effect at a random spot around the place, fading over its life.
 public class MistManager
 {
-	public static void GetMist(float a0, float a1, float a2, Color a3, int a4 = 0, int a5 = 0, float a6 = 0, float a7 = 0)
+	private const float DEFAULT_SPREAD = 6f;
+	private const int DEFAULT_LIFE = 30;
+
+	// spread: how far from the place (world units); life: steps until gone; minScale/maxScale: its size.
+	public static void GetMist(float x, float y, float z, Color color, int spread = 0, int life = 0, float minScale = 0, float maxScale = 0)
 	{
-		throw new System.NotImplementedException();
+		float r = (spread > 0 ? spread : DEFAULT_SPREAD) * Random.value;
+		float a = Random.value * Mathf.PI * 2f;
+		float s = maxScale > 0f ? Random.Range(minScale, maxScale) : 0.5f;
+		EffectManager e = EffectManager.GetEffect("Mist", new Vector3(x + Mathf.Cos(a) * r, y + Mathf.Sin(a) * r, z - 0.01f), new Vector3(s, s, 1f), 1f / (life > 0 ? life : DEFAULT_LIFE));
+		if (e != null && e.sprite != null)
+		{
+			e.sprite.SetColor(color);
+		}
 	}
 }

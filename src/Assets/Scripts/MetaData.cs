@@ -1,22 +1,24 @@
-using System;
 using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// Values kept on an object by name (a ghost's "owner", an info panel's unit).
 public class MetaData : MonoBehaviour
 {
-	public void Add(string a0, object a1)
+	private Dictionary<string, object> data = new Dictionary<string, object>();
+
+	public void Add(string key, object value)
 	{
-		throw new System.NotImplementedException();
+		data[key] = value;
+	}
+
+	public object Get(string key)
+	{
+		object value;
+		return data.TryGetValue(key, out value) ? value : null;
 	}
 
 	public void Clear()
 	{
-		throw new System.NotImplementedException();
-	}
-
-	public object Get(string a0)
-	{
-		throw new System.NotImplementedException();
+		data.Clear();
 	}
 }

@@ -1,14 +1,35 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// The scene's pool of ready-made objects by prefab name (ObjectPool.instance). Effects come out of EffectManager's
+// pools already in play; anything else is a new copy of its prefab.
 public class ObjectPool : MonoBehaviour
 {
-	public GameObject GetObjectForType(string a0, bool a1)
+	public static ObjectPool instance;
+
+	private void Awake()
 	{
-		throw new System.NotImplementedException();
+		instance = this;
 	}
 
-	public static ObjectPool instance;
+	// An object of the named prefab; with onlyPooled, only one that was put by earlier (else null).
+	public GameObject GetObjectForType(string objectType, bool onlyPooled)
+	{
+		GameObject prefab = Resources.Load(objectType) as GameObject;
+		if (prefab == null)
+		{
+			return null;
+		}
+		if (prefab.GetComponent<EffectManager>() != null)
+		{
+			EffectManager e = EffectManager.Take(objectType, onlyPooled);
+			return e != null ? e.gameObject : null;
+		}
+		if (onlyPooled)
+		{
+			return null;
+		}
+		GameObject go = (GameObject)Instantiate(prefab);
+		go.name = objectType;
+		return go;
+	}
 }

@@ -1,9 +1,24 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// Keeps a UI element over a world object (the HUD over the hovered planet): the target's screen place, seen
+// through the UI camera.
 public class NGUIFollower : MonoBehaviour
 {
 	public Transform target;
+
+	private void LateUpdate()
+	{
+		if (target == null)
+		{
+			return;
+		}
+		Camera worldCam = NGUITools.FindCameraForLayer(target.gameObject.layer);
+		Camera uiCam = NGUITools.FindCameraForLayer(gameObject.layer);
+		if (worldCam == null || uiCam == null)
+		{
+			return;
+		}
+		Vector3 p = uiCam.ScreenToWorldPoint(worldCam.WorldToScreenPoint(target.position));
+		transform.position = new Vector3(p.x, p.y, transform.position.z);
+	}
 }

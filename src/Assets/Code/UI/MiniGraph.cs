@@ -1,12 +1,27 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// A small bar graph of recent values (the Command Node info panel): newest first, scaled to the largest; each
+// child of the graph object is one bar, its height the share of the largest value.
 public class MiniGraph : MonoBehaviour
 {
-	public void SetData(float[] a0)
+	private float[] heights = new float[0];
+
+	public void SetData(float[] data)
 	{
-		throw new System.NotImplementedException();
+		float max = 0f;
+		foreach (float v in data)
+		{
+			max = Mathf.Max(max, v);
+		}
+		heights = new float[data.Length];
+		for (int i = 0; i < data.Length; i++)
+		{
+			heights[i] = max > 0f ? Mathf.Max(0f, data[i]) / max : 0f;
+		}
+		for (int i = 0; i < transform.childCount && i < heights.Length; i++)
+		{
+			Transform bar = transform.GetChild(i);
+			bar.localScale = new Vector3(bar.localScale.x, heights[i], bar.localScale.z);
+		}
 	}
 }
