@@ -1,8 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
-using UnityEngine;
-
+// What sends anti-creeper packets (a Command Node's refinery, a landed Guppy carrying AC): true when one went.
 public interface IPacketACDispatcher
 {
+	bool DispatchPacketAC(UnitManager u);
 }

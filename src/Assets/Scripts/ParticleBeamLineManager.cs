@@ -1,12 +1,58 @@
-using System;
-using System.Collections.Generic;
-using System.Xml;
 using UnityEngine;
 
+// The beam of a Particle Beam or of a Thor's beam guns: a quad from the gun to its target, shown while enabled.
 public class ParticleBeamLineManager : MonoBehaviour
 {
-	public void SetPositions(Vector3 a0, Vector3 a1, int a2)
+	private Mesh lmesh;
+	private Color color = new Color(1f, 0.3f, 1f);
+	private bool _enabled;
+
+	public new bool enabled
 	{
-		throw new System.NotImplementedException();
+		get
+		{
+			return _enabled;
+		}
+		set
+		{
+			_enabled = value;
+			if (renderer != null)
+			{
+				renderer.enabled = value;
+			}
+		}
+	}
+
+	private void Awake()
+	{
+		lmesh = new Mesh();
+		lmesh.vertices = new Vector3[4];
+		lmesh.colors = new Color[] { color, color, color, color };
+		lmesh.uv = new Vector2[] { new Vector2(0, 1), new Vector2(0, 0), new Vector2(1, 1), new Vector2(1, 0) };
+		lmesh.triangles = new int[] { 0, 1, 2, 1, 3, 2 };
+		MeshFilter mf = GetComponent<MeshFilter>();
+		if (mf != null)
+		{
+			mf.sharedMesh = lmesh;
+		}
+	}
+
+	public void SetPositions(Vector3 s, Vector3 e, float w)
+	{
+		w /= 2f;
+		Vector3 v = new Vector3(e.x - s.x, e.y - s.y, 0f);
+		v.Normalize();
+		lmesh.vertices = new Vector3[]
+		{
+			new Vector3(s.x + v.y * w, s.y - v.x * w, s.z),
+			new Vector3(s.x - v.y * w, s.y + v.x * w, s.z),
+			new Vector3(e.x + v.y * w, e.y - v.x * w, e.z),
+			new Vector3(e.x - v.y * w, e.y + v.x * w, e.z)
+		};
+	}
+
+	private void OnDestroy()
+	{
+		Destroy(lmesh);
 	}
 }

@@ -201,10 +201,16 @@ public class PacketManager : MonoBehaviour
 			Finish();
 			return;
 		}
-		float move = Speed;
+		if (nextIndex >= travelPath.Count)
+		{
+			Deliver();
+			return;
+		}
+		// One step of travel; a line between two relays is crossed twice as fast.
+		float time = 1f;
 		float dirX = 0f;
 		float dirY = 0f;
-		while (move > 0f)
+		while (time > 0f)
 		{
 			UnitManager prev = travelPath[nextIndex - 1];
 			UnitManager next = travelPath[nextIndex];
@@ -214,6 +220,7 @@ public class PacketManager : MonoBehaviour
 				Finish();
 				return;
 			}
+			float speed = Speed * (prev is RelayManager && next is RelayManager ? 2f : 1f);
 			float dx = next.coordX - x;
 			float dy = next.coordY - y;
 			float dist = Mathf.Sqrt(dx * dx + dy * dy);
@@ -222,15 +229,15 @@ public class PacketManager : MonoBehaviour
 				dirX = dx / dist;
 				dirY = dy / dist;
 			}
-			if (dist > move)
+			if (dist > speed * time)
 			{
-				x += dirX * move;
-				y += dirY * move;
+				x += dirX * speed * time;
+				y += dirY * speed * time;
 				break;
 			}
 			x = next.coordX;
 			y = next.coordY;
-			move -= dist;
+			time -= dist / speed;
 			nextIndex++;
 			if (nextIndex >= travelPath.Count)
 			{
@@ -434,20 +441,66 @@ public class PacketManager : MonoBehaviour
 		}
 	}
 
-	// The Command Nodes that can send a unit packets: its own first, then the others of its network.
-	private static List<CommandNodeManager> Suppliers(UnitManager u)
+	// Who can send a unit packets: the Command Nodes of its network (its own first, if on, with that kind of
+	// packet allowed), then the landed Guppies carrying packets that reach it.
+	private static List<IPacketDispatcher> Dispatchers(UnitManager u, PACKET_TYPE t)
+	{
+		List<IPacketDispatcher> list = new List<IPacketDispatcher>();
+		foreach (CommandNodeManager cn in CommandNodes(u))
+		{
+			if (t == PACKET_TYPE.CONSTRUCTION ? cn.dispatchConstructionPackets : cn.dispatchAmmoPackets)
+			{
+				list.Add(cn);
+			}
+		}
+		foreach (SupplyDroneManager sd in GameSpace.instance.supplyDrones)
+		{
+			if (!sd.destroyed && sd.CanSupplyPackets() && sd.connectedUnits != null && sd.connectedUnits.Contains(u))
+			{
+				list.Add(sd);
+			}
+		}
+		return list;
+	}
+
+	// The same for anti-creeper: the refineries of its network's Command Nodes, then Guppies carrying AC.
+	private static List<IPacketACDispatcher> ACDispatchers(UnitManager u)
+	{
+		List<IPacketACDispatcher> list = new List<IPacketACDispatcher>();
+		foreach (CommandNodeManager cn in CommandNodes(u))
+		{
+			if (cn.dispatchACPackets && cn.refineryManager != null)
+			{
+				list.Add(cn.refineryManager);
+			}
+		}
+		foreach (SupplyDroneManager sd in GameSpace.instance.supplyDrones)
+		{
+			if (!sd.destroyed && sd.CanSupplyPacketACs() && sd.connectedUnits != null && sd.connectedUnits.Contains(u))
+			{
+				list.Add(sd);
+			}
+		}
+		return list;
+	}
+
+	// The active Command Nodes whose network reaches the unit, its primary one first.
+	private static List<CommandNodeManager> CommandNodes(UnitManager u)
 	{
 		List<CommandNodeManager> list = new List<CommandNodeManager>();
 		CommandNodeManager primary = u.primaryCommandNode;
-		if (primary == null || primary.destroyed || primary.energyManager.connectedCommandNodes == null || !primary.energyManager.connectedUnits.Contains(u))
+		if (primary == null || primary.destroyed || primary.energyManager.connectedUnits == null || !primary.energyManager.connectedUnits.Contains(u))
 		{
 			return list;
 		}
-		list.Add(primary);
+		if (primary.enabled && primary != u)
+		{
+			list.Add(primary);
+		}
 		foreach (UnitManager c in primary.energyManager.connectedCommandNodes)
 		{
 			CommandNodeManager cn = c as CommandNodeManager;
-			if (cn != primary && !cn.destroyed)
+			if (cn != primary && cn != u && !cn.destroyed && cn.enabled)
 			{
 				list.Add(cn);
 			}
@@ -465,29 +518,11 @@ public class PacketManager : MonoBehaviour
 			{
 				continue;
 			}
-			PACKET_TYPE t = u.packetRequestType;
-			bool sent = false;
-			foreach (CommandNodeManager cn in Suppliers(u))
+			foreach (IPacketDispatcher d in Dispatchers(u, u.packetRequestType))
 			{
-				if (!cn.enabled || cn == u)
+				if (d.DispatchPacket(u, u.packetRequestType))
 				{
-					continue;
-				}
-				bool allowed = t == PACKET_TYPE.CONSTRUCTION ? cn.dispatchConstructionPackets : cn.dispatchAmmoPackets;
-				if (allowed)
-				{
-					sent = cn.DispatchPacket(u, t);
-				}
-				break;
-			}
-			if (!sent)
-			{
-				foreach (SupplyDroneManager sd in GameSpace.instance.supplyDrones)
-				{
-					if (!sd.destroyed && sd.CanSupplyPackets() && sd.connectedUnits != null && sd.connectedUnits.Contains(u) && sd.DispatchPacket(u, t))
-					{
-						break;
-					}
+					break;
 				}
 			}
 		}
@@ -500,23 +535,11 @@ public class PacketManager : MonoBehaviour
 			{
 				continue;
 			}
-			bool sent = false;
-			foreach (CommandNodeManager cn in Suppliers(u))
+			foreach (IPacketACDispatcher d in ACDispatchers(u))
 			{
-				if (cn.enabled && cn != u && cn.dispatchACPackets && cn.refineryManager != null && cn.refineryManager.DispatchPacketAC(u))
+				if (d.DispatchPacketAC(u))
 				{
-					sent = true;
 					break;
-				}
-			}
-			if (!sent)
-			{
-				foreach (SupplyDroneManager sd in GameSpace.instance.supplyDrones)
-				{
-					if (!sd.destroyed && sd.CanSupplyPacketACs() && sd.connectedUnits != null && sd.connectedUnits.Contains(u) && sd.DispatchPacketAC(u))
-					{
-						break;
-					}
 				}
 			}
 		}
