@@ -23,6 +23,9 @@ public class EffectManager : MonoBehaviour
 	[NonSerialized]
 	public int zoomInTime;
 
+	// Runs until finished by its owner (a stun, a terp's cell, a forge's target) instead of ending with its animation
+	public bool loop;
+
 	private string effectName;
 	private float progress;
 	private bool finished = true;
@@ -124,6 +127,10 @@ public class EffectManager : MonoBehaviour
 	{
 		updateCount++;
 		progress += SPEED;
+		if (loop && progress >= 1f)
+		{
+			progress -= 1f;
+		}
 		if (anim != null)
 		{
 			anim.SetPosition(Mathf.Min(progress, 1f));
