@@ -25,7 +25,7 @@ namespace UnityEngine
 
 		private static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 
-		private static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		private static Dictionary<ValueTuple<Type, string, int>, MethodInfo> methods = new Dictionary<ValueTuple<Type, string, int>, MethodInfo>();
 
 		private static string pendingLevel;
 
@@ -168,7 +168,7 @@ namespace UnityEngine
 
 		private static MethodInfo Method(Type type, string name, int args)
 		{
-			string key = type.FullName + ":" + name + ":" + args;
+			ValueTuple<Type, string, int> key = ValueTuple.Create(type, name, args);
 			MethodInfo m;
 			if (methods.TryGetValue(key, out m))
 			{
@@ -750,6 +750,8 @@ namespace UnityEngine
 
 		public static string persistentDataPath { get { return Engine.DataDir; } }
 
+		public static string loadedLevelName { get { return Engine.loadedLevel; } }
+
 		public static void LoadLevel(string name)
 		{
 			Engine.RequestLevel(name);
@@ -844,6 +846,11 @@ namespace UnityEngine
 		public static void SetString(string key, string value)
 		{
 			Values[key] = value;
+		}
+
+		public static void DeleteKey(string key)
+		{
+			Values.Remove(key);
 		}
 
 		public static void SetInt(string key, int value)
