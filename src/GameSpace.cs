@@ -543,6 +543,7 @@ public class GameSpace : MonoBehaviour
 		terrain.GameUpdate();
 		creeperSimulation.GameUpdate();
 		digitalis.GameUpdate();
+		PacketManager.NetworkUpdate();
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
 		{
 			UnitManager um = go.GetComponent<UnitManager>();
