@@ -5,7 +5,6 @@ using Xunit;
 public class GameSceneTests
 {
 	// The scene refers to the unit prefabs (SelectionIndicator, TargetIndicator, GameEventWidget...) of branch "units".
-	private const string NeedsUnits = "needs the unit prefabs of branch units merged";
 
 	private static GameSpace Mission0()
 	{
@@ -14,7 +13,7 @@ public class GameSceneTests
 		return GameSpace.instance;
 	}
 
-	[Fact(Skip = NeedsUnits)]
+	[Fact]
 	public void Mission0LoadsItsMapAndShowsTheBuildPanel()
 	{
 		GameSpace gs = Mission0();
@@ -31,7 +30,7 @@ public class GameSceneTests
 	}
 
 	// The bottom 100 pixels are the panels (GameSpace.BOTTOM_MENU_HEIGHT) from edge to edge; above them is the map.
-	[Fact(Skip = NeedsUnits)]
+	[Fact]
 	public void ClicksOnTheBottomPanelsAreNotOnTheMap()
 	{
 		CommandCenter cc = Mission0().commandCenter;
@@ -44,7 +43,7 @@ public class GameSceneTests
 	}
 
 	// Launched, a selected Command Node swaps the build panel for its unit panel; Cancel swaps back.
-	[Fact(Skip = NeedsUnits)]
+	[Fact]
 	public void ASelectedUnitShowsItsPanelAndCancelShowsTheBuildPanel()
 	{
 		GameSpace gs = Mission0();
