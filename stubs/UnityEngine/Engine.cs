@@ -98,12 +98,18 @@ namespace UnityEngine
 				fixedTime += 0.02f;
 				Broadcast("FixedUpdate", true);
 			}
-			foreach (MonoBehaviour mb in behaviours.ToArray())
+			bool starting = true;
+			while (starting)
 			{
-				if (!mb.started && Live(mb) && mb.enabledFlag && mb.owner.activeInHierarchy)
+				starting = false;
+				foreach (MonoBehaviour mb in behaviours.ToArray())
 				{
-					mb.started = true;
-					Call(mb, "Start");
+					if (!mb.started && Live(mb) && mb.enabledFlag && mb.owner.activeInHierarchy)
+					{
+						mb.started = true;
+						starting = true;
+						Call(mb, "Start");
+					}
 				}
 			}
 			Broadcast("Update", true);
