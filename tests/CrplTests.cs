@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -102,5 +103,159 @@ Trace2
 		RunTo(gs, 61);
 		Assert.Equal("timer 870\npour 3 creeper " + tower.GetCrplCore(0).GetVar("level").GetString() + "\n", Trace(tower));
 		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl"));
+	}
+
+	private const string LANGUAGE = @"# The language, traced once: functions, loops, lists, strings, variables.
+once
+	ShowTraceLog
+	""squares"" @Squares(4) Trace2             # called before it is defined; (4), is just 4
+	->i(0)                                   # warp: ->i(0) is 0 ->i
+	while <-i 10 lt repeat                   # break leaves at 3
+		if(eq(<-i, 3)) break endif
+		<-i 1 add ->i
+	endwhile
+	Trace2(""i"" <-i)
+	2 0 do 2 0 do I J concat Trace loop loop  # I the inner index, J the outer
+	2 0 do 5 0 do I 1 eq if break endif loop I Trace loop
+	2 0 do @firstover(5) I CONCAT Trace loop  # a return from inside a loop leaves the caller's I
+	""a b,c"" "" ,"" Split ->parts
+	<-parts GetListCount <-parts 2 GetListElement Concat Trace
+	""x"" -?x Trace2
+	7 ->x -?x --x -?x Concat Trace
+	42 ""name"" ->! ""name"" <-! ""name"" -?! Trace2
+	( -1.5 2 mul ) 0.25 add Trace            # a parenthesis after a space only groups
+	1 if ""yes"" else ""no"" endif 0 if ""yes"" else ""no"" endif Trace2
+endonce
+
+:Squares    # n -- the list of the squares of 0..n-1
+	->n
+	CreateList ->list
+	<-n 0 do
+		<-list I I mul AppendToList
+	loop
+	<-list
+
+:FirstOver  # limit -- the first square over limit
+	->limit
+	10 0 do
+		I I mul <-limit gt if
+			I I mul return
+		endif
+	loop
+	-1
+";
+
+	[Fact]
+	public void ScriptsRunAsTheirBlocksFunctionsAndVariablesSay()
+	{
+		GameSpace gs = OpenProject("Language.crpl", LANGUAGE);
+		CRPLTowerManager tower = PlaceTower(10, 10, "Language.crpl");
+		Launch();
+		Play.Run("frames 3");
+		Assert.Equal("squares [0,1,4,9]\ni 3\n00\n10\n01\n11\n0\n1\n90\n91\n3c\nx 0\n10\n42 1\n-2.75\nyes no\n", Trace(tower));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void InputVariablesHaveTheirDefaultsUnlessATowerSetsThemAndTheMapKeepsBoth()
+	{
+		GameSpace gs = OpenProject("Amount.crpl", "$amount:5\n$label:\"pour size\"\nonce ShowTraceLog <-label <-amount Trace2 endonce\n");
+		CRPLTowerManager first = PlaceTower(10, 10, "Amount.crpl");
+		CRPLTowerManager second = PlaceTower(20, 10, "Amount.crpl");
+		CrplCore core = second.GetCrplCore(0);
+		Assert.Equal(new[] { "amount", "label" }, core.inputVars.Keys);
+		Assert.Equal(5, core.inputVars["amount"].GetInt());
+		Assert.Equal("pour size", core.inputVars["label"].GetString());
+		core.setInputVars["amount"] = new CrplCore.Data(9);
+		core.Compile();
+		Launch();
+		Play.Run("frames 2");
+		Assert.Equal("pour size 5\n", Trace(first));
+		Assert.Equal("pour size 9\n", Trace(second));
+
+		// the map, saved in the project, played as a finalized world: the scripts and the tower's value come from the map
+		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1");
+		string map = FileManager.GetWorldEditorSaveFile(GameSpace.GetWorldEditorDir());
+		Directory.Delete(GameSpace.GetWorldEditorDir() + "/scripts", true);
+		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, map, "auto", null, null, null);
+		Application.LoadLevel("Game");
+		Play.Run("frames 3");
+		gs = GameSpace.instance;
+		Assert.Null(GameSpace.GetWorldEditorDir());
+		Assert.Equal(2, gs.crplTowers.Count);
+		Play.Run("frames 2");
+		Assert.Equal(new[] { 5, 9 }, gs.crplTowers.Select(t => t.GetCrplCore(0).GetVar("amount").GetInt()).OrderBy(a => a));
+		Assert.All(gs.crplTowers, t => Assert.Equal("", Trace(t)));
+		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl"));
+	}
+
+	[Fact]
+	public void AScriptThatDoesNotCompileShowsTheLineInItsTraceAndTheGameGoesOn()
+	{
+		string[][] cases = new string[][]
+		{
+			new[] { "Unclosed.crpl", "once\n\t\"a\" Trace\nendonce\nif\n\t\"b\" Trace\n", "line 4: 'if' is not closed" },
+			new[] { "Unknown.crpl", "1 2 add\n\tfoo Trace\n", "line 2: unknown word 'foo'" },
+			new[] { "Number.crpl", "# a number\n1.2.3 Trace", "line 2: bad number '1.2.3'" },
+			new[] { "Repeat.crpl", "while 1\nendwhile", "line 2: 'endwhile' without 'repeat': 'while' of line 1 is still open" },
+			new[] { "Break.crpl", "\"x\" Trace\nbreak", "line 2: 'break' outside a loop" },
+			new[] { "Call.crpl", "@nowhere", "line 1: function 'nowhere' is not defined" },
+			new[] { "Func.crpl", "1 if\n:f\nendif", "line 1: 'if' is not closed before function 'f'" },
+			new[] { "Twice.crpl", ":f\n:F", "line 2: function 'F' is defined twice" },
+			new[] { "String.crpl", "\"abc\n", "line 1: string is not closed" },
+			new[] { "Input.crpl", "$amount:", "line 1: input variable 'amount' needs a number or a \"string\" as its default" },
+			new[] { "Warp.crpl", "Trace(\"a\"\n", "line 1: '(' is not closed" },
+		};
+		List<string> scripts = new List<string> { "Good.crpl", "<-n 1 add ->n" };
+		foreach (string[] c in cases)
+		{
+			scripts.Add(c[0]);
+			scripts.Add(c[1]);
+		}
+		GameSpace gs = OpenProject(scripts.ToArray());
+		CRPLTowerManager good = PlaceTower(4, 4, "Good.crpl");
+		List<CRPLTowerManager> bad = new List<CRPLTowerManager>();
+		for (int i = 0; i < cases.Length; i++)
+		{
+			bad.Add(PlaceTower(4 + 4 * (i % 5), 10 + 4 * (i / 5), cases[i][0]));
+		}
+		CRPLTowerManager missing = PlaceTower(4, 20, "Missing.crpl");
+		Launch();
+		Play.Run("frames 5");
+		for (int i = 0; i < cases.Length; i++)
+		{
+			Assert.True(bad[i].showTraceWindow);
+			Assert.Equal("ERROR: " + cases[i][0] + " " + cases[i][2] + "\n", Trace(bad[i]));
+		}
+		Assert.Equal("ERROR: Missing.crpl: script not found\n", Trace(missing));
+		Assert.Contains("gui box: ERROR: Unknown.crpl line 2: unknown word 'foo'\\n", Play.Screen());
+		Assert.Equal(5, gs.updateCount);
+		Assert.Equal(5, good.GetCrplCore(0).GetVar("n").GetInt());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AwakeRunsWhenTheTowerIsPlacedAndDestroyedWhenItGoes()
+	{
+		GameSpace gs = OpenProject("Moments.crpl", @"<-frames 1 add ->frames
+<-frames 3 eq if Self 0 Destroy endif
+:awake
+	ShowTraceLog ""awake"" Trace
+:destroyed
+	CurrentCoords 7 SetCreeper
+");
+		CRPLTowerManager tower = PlaceTower(10, 10, "Moments.crpl");
+		Play.Run("frames 1");
+		Assert.Equal("awake\n", Trace(tower));
+		Assert.Equal(0, tower.GetCrplCore(0).GetVar("frames").GetInt());
+		Launch();
+		Play.Run("frames 2");
+		Assert.Equal(0f, Creeper(gs, 10, 10));
+		Play.Run("frames 1");
+		Assert.True(tower.destroyed);
+		Assert.Empty(gs.crplTowers);
+		Assert.Equal(7f, Creeper(gs, 10, 10), 3);
+		Play.Run("frames 2");
+		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -117,6 +117,7 @@ namespace UnityEngine
 			RunInvokes();
 			RunCoroutines();
 			Broadcast("LateUpdate", true);
+			DestroyDue();
 			GUIRecorder.BeginPass();
 			KeyCode k = Input.FirstKeyDown();
 			Event.current = k != KeyCode.None ? new Event(EventType.KeyDown, k) : new Event(EventType.Repaint, KeyCode.None);
@@ -125,7 +126,8 @@ namespace UnityEngine
 			EndOfFrame();
 		}
 
-		private static void EndOfFrame()
+		// As Unity: what Destroy was given goes after the Update loop, before rendering (so before OnGUI), and again at the frame's end.
+		private static void DestroyDue()
 		{
 			List<KeyValuePair<Object, float>> due = destroyQueue.FindAll(p => p.Value <= time);
 			destroyQueue.RemoveAll(p => p.Value <= time);
@@ -135,6 +137,11 @@ namespace UnityEngine
 			}
 			sceneObjects.RemoveAll(go => go.destroyed);
 			behaviours.RemoveAll(mb => mb.destroyed);
+		}
+
+		private static void EndOfFrame()
+		{
+			DestroyDue();
 			if (pendingLevel != null)
 			{
 				string level = pendingLevel;

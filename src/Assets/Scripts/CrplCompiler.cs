@@ -4,7 +4,8 @@ using System.Globalization;
 using System.Text;
 
 // Turns the text of a CRPL script into the command list CrplCore.ProcessCommands runs.
-// Words are separated by white space, '(', ')' and ','; '#' starts a comment to the end of the line.
+// Words are separated by white space, '(', ')' and ','; '#' starts a comment to the end of the line; a word written right
+// before '(' runs after the matching ')' ("warp": Trace("hi") is "hi" Trace).
 // Numbers and "strings" push themselves; ->x <-x -?x --x write, read, test and delete variable x (->! <-! -?! --! by a
 // name taken from the stack); :name starts a function, @name calls it; $name:value declares an input variable with its
 // default; if/else/endif, while/repeat/endwhile, do/loop, once/endonce, break and return get the jump indexes the
@@ -138,17 +139,46 @@ public class CrplCompiler
 		return char.IsWhiteSpace(c) || c == '(' || c == ')' || c == ',';
 	}
 
+	// The words in the order they run. A word written right before '(' (no space) is warped to after the matching ')':
+	// SetCreeper(CurrentCoords 5) runs as CurrentCoords 5 SetCreeper. Other parentheses and commas are white space.
 	private static List<Token> Tokenize(string text)
 	{
 		List<Token> tokens = new List<Token>();
+		Stack<Token> warps = new Stack<Token>();
 		int line = 1;
 		int i = 0;
+		int lastEnd = -1;
 		while (i < text.Length)
 		{
 			char c = text[i];
 			if (c == '\n')
 			{
 				line++;
+				i++;
+			}
+			else if (c == '(')
+			{
+				Token warp = new Token();
+				warp.line = line;
+				if (lastEnd == i && tokens.Count > 0 && tokens[tokens.Count - 1].word != null && tokens[tokens.Count - 1].str == null)
+				{
+					warp = tokens[tokens.Count - 1];
+					tokens.RemoveAt(tokens.Count - 1);
+				}
+				warps.Push(warp);
+				i++;
+			}
+			else if (c == ')')
+			{
+				if (warps.Count == 0)
+				{
+					throw new CompileException(line, "')' without '('");
+				}
+				Token warp = warps.Pop();
+				if (warp.word != null)
+				{
+					tokens.Add(warp);
+				}
 				i++;
 			}
 			else if (IsSeparator(c))
@@ -194,7 +224,12 @@ public class CrplCompiler
 					i = end + 1;
 				}
 				tokens.Add(token);
+				lastEnd = i;
 			}
+		}
+		if (warps.Count > 0)
+		{
+			throw new CompileException(warps.Peek().line, "'(' is not closed");
 		}
 		return tokens;
 	}
