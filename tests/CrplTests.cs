@@ -258,4 +258,41 @@ endonce
 		Play.Run("frames 2");
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ATowerShowsItsImageTextAndMessageDialogAndTheyStayAfterSaveAndLoad()
+	{
+		GameSpace gs = OpenProject("Looks.crpl", @"once
+	SetImage(Self ""main"" ""Custom0"")
+	SetImageColor(Self ""main"" 255 0 0 51)
+	SetText(""Ready?"")
+	ShowMessageDialog(""Start the pour?"" ""Yes"" ""No"")
+endonce
+:ShowMessageDialogCallback
+	->answer
+	SetText(Concat(""answer "" <-answer))
+");
+		CRPLTowerManager tower = PlaceTower(10, 10, "Looks.crpl");
+		Launch();
+		Play.Run("frames 2");
+		CustomImageManager image = tower.GetImageData("main").go.GetComponent<CustomImageManager>();
+		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), image.color);
+		Rect uvs = gs.customImages.uvsDict["CUSTOM0"];
+		Assert.Equal(new Vector2(uvs.x, uvs.y), image.GetComponent<MeshFilter>().mesh.uv[1]);
+		Assert.Equal("Ready?", tower.text);
+		GameObject panel = UberFind.Find("UI Root (2D)", "CRPLInfoPanel");
+		Assert.True(panel.activeSelf);
+		Assert.Equal("Start the pour?", panel.transform.Find("InfoMessage").GetComponent<UILabel>().text);
+		Assert.Equal("Yes", panel.transform.Find("InfoOKButton/Label").GetComponent<UILabel>().text);
+		Play.Run("press CRPLInfoPanel/InfoOKButton", "frames 2");
+		Assert.False(panel.activeSelf);
+		Assert.Equal("answer 0", tower.text);
+
+		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
+		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+		tower = Assert.Single(GameSpace.instance.crplTowers);
+		Assert.Equal("answer 0", tower.text);
+		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), tower.GetImageData("main").go.GetComponent<CustomImageManager>().color);
+		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl") || e.ToString().Contains("CustomImage"));
+	}
 }
