@@ -217,7 +217,6 @@ public class GameSpace : MonoBehaviour
 		set
 		{
 			_displayMode = value;
-			ShowPanel("BuildPanel", value == DISPLAY_MODE.BUILD || value == DISPLAY_MODE.NONE);
 			ShowPanel("UnitPanel", value == DISPLAY_MODE.UNIT);
 			ShowPanel("TerraModPanel", value == DISPLAY_MODE.TERRAMOD);
 			ShowPanel("LaunchButton", value == DISPLAY_MODE.NONE);
@@ -460,6 +459,16 @@ public class GameSpace : MonoBehaviour
 		if (menuPanel != null)
 		{
 			menuPanel.SetActiveRecursively(false);
+		}
+		MessageDialogManager conversation = UberFind.Find("UI Root (2D)", "MessageDialog").GetComponent<MessageDialogManager>();
+		if (conversation.messages.Count > 0)
+		{
+			conversation.currentMessage = 0;
+			conversation.Show();
+		}
+		else
+		{
+			conversation.Hide();
 		}
 		SetZoom(8f);
 		if (map != null)

@@ -42,9 +42,9 @@ public class GameSceneTests
 		Assert.False(cc.IsOverMenu(Screen.width / 2, Screen.height / 2));
 	}
 
-	// Launched, a selected Command Node swaps the build panel for its unit panel; Cancel swaps back.
+	// Launched, a selected Command Node shows its unit panel; Cancel hides it again.
 	[Fact]
-	public void ASelectedUnitShowsItsPanelAndCancelShowsTheBuildPanel()
+	public void ASelectedUnitShowsItsPanelAndCancelHidesIt()
 	{
 		GameSpace gs = Mission0();
 		Play.Run("press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton", "frames 90", "click 512 384", "frames 3");
@@ -52,7 +52,6 @@ public class GameSceneTests
 		string screen = Play.Screen();
 		Assert.Contains("label UnitTitle: Command", screen);
 		Assert.Contains("checkbox CNAmmoPacketCheckbox: [x]", screen);
-		Assert.DoesNotContain("button BuildButtonCollector", screen);
 		Assert.Equal(110f, UberFind.Find("UnitPanelAnchor", "CommandNodePanel").transform.localPosition.x);
 		Play.Run("set CNAmmoPacketCheckbox false", "press CancelButton", "frames 2");
 		Assert.False(gs.commandNodes[0].dispatchAmmoPackets);
