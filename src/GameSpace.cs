@@ -211,6 +211,9 @@ public class GameSpace : MonoBehaviour
 
 	private bool loaded;
 
+	// The frame the map loads in runs no step: its units start in the next frame.
+	private bool stepsWait;
+
 	public DISPLAY_MODE displayMode
 	{
 		get { return _displayMode; }
@@ -429,6 +432,13 @@ public class GameSpace : MonoBehaviour
 		{
 			map.BuildTerrain(terrain);
 		}
+		else if (data != null)
+		{
+			// The terrain is read before it is first drawn (LoadMission reads it again with the rest).
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(new MemoryStream(SevenZip.Compression.LZMA.SevenZipHelper.Decompress(data)));
+			terrain.ReadXML(doc);
+		}
 		terrain.Start();
 		creeperSimulation = new CreeperSimulation();
 		creeperSimulation.Start();
@@ -445,13 +455,13 @@ public class GameSpace : MonoBehaviour
 		else
 		{
 			SaveGameManager.LoadMission(data, true);
-			terrain.RefreshAllTerrain();
 			if (prepGUID != null)
 			{
 				GUID = prepGUID;
 			}
 		}
 		launched = updateCount > 0;
+		stepsWait = true;
 		randSeed = randSeed <= 0 ? 1 : randSeed;
 		masterRandom = new System.Random((int)randSeed);
 		loaded = true;
@@ -497,7 +507,11 @@ public class GameSpace : MonoBehaviour
 		HandleKeys();
 		commandCenter.HandleInteraction();
 		int steps = 0;
-		if (!paused && launched && !completed && !failed)
+		if (stepsWait)
+		{
+			stepsWait = false;
+		}
+		else if (!paused && launched && !completed && !failed)
 		{
 			steps = speedMultiplier;
 		}
