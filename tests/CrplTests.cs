@@ -102,7 +102,7 @@ Trace2
 		Assert.InRange(gs.updateCount, 45, 59);
 		RunTo(gs, 61);
 		Assert.Equal("timer 870\npour 3 creeper " + tower.GetCrplCore(0).GetVar("level").GetString() + "\n", Trace(tower));
-		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl"));
+		Assert.Empty(Engine.exceptions);
 	}
 
 	private const string LANGUAGE = @"# The language, traced once: functions, loops, lists, strings, variables.
@@ -186,7 +186,7 @@ endonce
 		Play.Run("frames 2");
 		Assert.Equal(new[] { 5, 9 }, gs.crplTowers.Select(t => t.GetCrplCore(0).GetVar("amount").GetInt()).OrderBy(a => a));
 		Assert.All(gs.crplTowers, t => Assert.Equal("", Trace(t)));
-		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl"));
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
@@ -293,6 +293,6 @@ endonce
 		tower = Assert.Single(GameSpace.instance.crplTowers);
 		Assert.Equal("answer 0", tower.text);
 		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), tower.GetImageData("main").go.GetComponent<CustomImageManager>().color);
-		Assert.DoesNotContain(Engine.exceptions, e => e.ToString().Contains("Crpl") || e.ToString().Contains("CustomImage"));
+		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -98,18 +98,12 @@ namespace UnityEngine
 				fixedTime += 0.02f;
 				Broadcast("FixedUpdate", true);
 			}
-			bool starting = true;
-			while (starting)
+			foreach (MonoBehaviour mb in behaviours.ToArray())
 			{
-				starting = false;
-				foreach (MonoBehaviour mb in behaviours.ToArray())
+				if (!mb.started && Live(mb) && mb.enabledFlag && mb.owner.activeInHierarchy)
 				{
-					if (!mb.started && Live(mb) && mb.enabledFlag && mb.owner.activeInHierarchy)
-					{
-						mb.started = true;
-						starting = true;
-						Call(mb, "Start");
-					}
+					mb.started = true;
+					Call(mb, "Start");
 				}
 			}
 			Broadcast("Update", true);
