@@ -57,6 +57,13 @@ Trace2
 		Play.Run("press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton");
 	}
 
+	// Menu, "Save 0", yes; "Load 0", yes (the mission loads again after the menu's short wait).
+	private static void SaveAndLoad()
+	{
+		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
+		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+	}
+
 	private static void RunTo(GameSpace gs, int updateCount)
 	{
 		Play.Run("frames " + (updateCount - gs.updateCount));
@@ -94,8 +101,7 @@ Trace2
 		// saved halfway through the delay: the pours so far, "timer 870" on the stack, the timer, the place after the delay
 		RunTo(gs, 45);
 		Assert.Empty(Engine.exceptions);
-		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
-		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+		SaveAndLoad();
 		Assert.NotSame(gs, GameSpace.instance);
 		gs = GameSpace.instance;
 		tower = Assert.Single(gs.crplTowers);
@@ -108,8 +114,8 @@ Trace2
 	private const string LANGUAGE = @"# The language, traced once: functions, loops, lists, strings, variables.
 once
 	ShowTraceLog
-	""squares"" @Squares(4) Trace2             # called before it is defined; (4), is just 4
-	->i(0)                                   # warp: ->i(0) is 0 ->i
+	""squares"" @Squares(4) Trace2             # warp: 4 @Squares, a function defined further down
+	->i(0)                                   # 0 ->i
 	while <-i 10 lt repeat                   # break leaves at 3
 		if(eq(<-i, 3)) break endif
 		<-i 1 add ->i
@@ -148,11 +154,16 @@ endonce
 	[Fact]
 	public void ScriptsRunAsTheirBlocksFunctionsAndVariablesSay()
 	{
-		GameSpace gs = OpenProject("Language.crpl", LANGUAGE);
+		GameSpace gs = OpenProject("Language.crpl", LANGUAGE, "Count.crpl", "once 600 0 do I Trace loop endonce");
 		CRPLTowerManager tower = PlaceTower(10, 10, "Language.crpl");
+		CRPLTowerManager counter = PlaceTower(20, 10, "Count.crpl");
 		Launch();
 		Play.Run("frames 3");
 		Assert.Equal("squares [0,1,4,9]\ni 3\n00\n10\n01\n11\n0\n1\n90\n91\n3c\nx 0\n10\n42 1\n-2.75\nyes no\n", Trace(tower));
+		string[] lines = Trace(counter).TrimEnd('\n').Split('\n');
+		Assert.Equal(512, lines.Length);
+		Assert.Equal("88", lines[0]);
+		Assert.Equal("599", lines[511]);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -235,7 +246,7 @@ endonce
 	}
 
 	[Fact]
-	public void AwakeRunsWhenTheTowerIsPlacedAndDestroyedWhenItGoes()
+	public void AwakeRunsWhenATowerIsPlacedOrCreatedAndDestroyedWhenItGoes()
 	{
 		GameSpace gs = OpenProject("Moments.crpl", @"<-frames 1 add ->frames
 <-frames 3 eq if Self 0 Destroy endif
@@ -243,7 +254,8 @@ endonce
 	ShowTraceLog ""awake"" Trace
 :destroyed
 	CurrentCoords 7 SetCreeper
-");
+	AddScriptToUnit(CreateUnit(""CRPLCORE"" 20 10) ""Child.crpl"")
+", "Child.crpl", ":awake ShowTraceLog \"child awake\" Trace");
 		CRPLTowerManager tower = PlaceTower(10, 10, "Moments.crpl");
 		Play.Run("frames 1");
 		Assert.Equal("awake\n", Trace(tower));
@@ -253,8 +265,10 @@ endonce
 		Assert.Equal(0f, Creeper(gs, 10, 10));
 		Play.Run("frames 1");
 		Assert.True(tower.destroyed);
-		Assert.Empty(gs.crplTowers);
 		Assert.Equal(7f, Creeper(gs, 10, 10), 3);
+		CRPLTowerManager child = Assert.Single(gs.crplTowers);
+		Assert.Equal(20, child.gameSpaceX);
+		Assert.Equal("child awake\n", Trace(child));
 		Play.Run("frames 2");
 		Assert.Empty(Engine.exceptions);
 	}
@@ -288,8 +302,7 @@ endonce
 		Assert.False(panel.activeSelf);
 		Assert.Equal("answer 0", tower.text);
 
-		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
-		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+		SaveAndLoad();
 		tower = Assert.Single(GameSpace.instance.crplTowers);
 		Assert.Equal("answer 0", tower.text);
 		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), tower.GetImageData("main").go.GetComponent<CustomImageManager>().color);
