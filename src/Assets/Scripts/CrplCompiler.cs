@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 
 // Turns the text of a CRPL script into the command list CrplCore.ProcessCommands runs.
 // Words are separated by white space, '(', ')' and ','; '#' starts a comment to the end of the line; a word written right
@@ -83,6 +82,8 @@ public class CrplCompiler
 	// The calls, checked against funcTable at the end (a function may be defined after its first call).
 	private List<Token> calls;
 
+	// False, with result naming the script and the line, when the text does not compile (the lists then come back empty).
+	// verbose: CrplCore passes false; nothing else calls this.
 	public bool Compile(string scriptName, string text, out string result, out List<CrplCore.Command> commands, out Dictionary<string, int> funcTable, out Dictionary<string, CrplCore.Data> inputVars, bool verbose)
 	{
 		this.commands = new List<CrplCore.Command>();
