@@ -355,7 +355,16 @@ public class GameSpace : MonoBehaviour
 
 	private void Start()
 	{
-		LoadRequestedMission();
+		try
+		{
+			LoadRequestedMission();
+		}
+		catch (Exception e)
+		{
+			Debug.Log("The mission could not be loaded: " + e.Message);
+			loaded = false;
+			LeaveWorld(true);
+		}
 	}
 
 	// The map: a save slot or map file (PlayerPrefs data, or a file on disk), a map that ships as a text asset, or,
@@ -573,6 +582,11 @@ public class GameSpace : MonoBehaviour
 			if (um != null && !um.destroyed)
 			{
 				um.GameUpdate();
+				ProducerManager producer = go.GetComponent<ProducerManager>();
+				if (producer != null && !um.destroyed)
+				{
+					producer.GameUpdate();
+				}
 			}
 		}
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("AmmoTag"))

@@ -15,7 +15,7 @@ public class ProducerManager : MonoBehaviour {
 	}
 	
 	// Update is called once per frame
-	void Update () {
+	public void GameUpdate () {
 		if(unitEnabled && updateCount>=startTime && updateCount<=finishTime && (updateCount%productionInterval)==0) {
 			GameSpace.instance.creeperSimulation.SetCreeper(productionBaseAmt,GameSpace.instance.GetGameSpaceX(transform.position.x),GameSpace.instance.GetGameSpaceY(transform.position.y),true);
 		}
