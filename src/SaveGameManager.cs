@@ -506,7 +506,7 @@ public class SaveGameManager
 
 		try{
 
-			return false;
+			return DataExists(SystemManager.instance.GUID + "-system.dat");
 		}catch(System.Exception e)
 		{
 			return false;
@@ -552,7 +552,7 @@ public class SaveGameManager
 	public static bool SectorDataExists()
 	{
 		
-		return false;
+		return DataExists(SectorManager.ID + "-sector.dat");
 	}
 	
 

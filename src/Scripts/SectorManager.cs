@@ -191,6 +191,10 @@ public class SectorManager : MonoBehaviour
 			{
 				CreateRandomSector();
 			}
+			else
+			{
+				CreateSector0();
+			}
 			
 			warpAfterLoad = true;
 		}
