@@ -55,7 +55,14 @@ public static class Program
 			Input.Click(a.Count > 3 ? int.Parse(a[3]) : 0);
 			break;
 		case "press":
-			UICamera.Press(Object(a[1]));
+			if (a.Count > 3)
+			{
+				UICamera.PressAt(Object(a[1]), new Vector3(float.Parse(a[2]), float.Parse(a[3]), 0f));
+			}
+			else
+			{
+				UICamera.Press(Object(a[1]));
+			}
 			break;
 		case "set":
 			UICamera.Set(Object(a[1]), a[2]);

@@ -14,6 +14,9 @@ public class UICamera : MonoBehaviour
 
 	private static Vector3 hoveredAt;
 
+	// The frames in which the left button is down for a press at a point (PressAt), over the widget it pressed.
+	private static int pressClickFrom = -1;
+
 	// What the last press hit (its transform is the pressed widget).
 	public static RaycastHit lastHit;
 
@@ -47,7 +50,8 @@ public class UICamera : MonoBehaviour
 	{
 		get
 		{
-			if (hovered != null && (Input.mousePosition != hoveredAt || Input.GetMouseButton(0) || Input.GetMouseButton(1) || Input.GetMouseButton(2)))
+			bool ownClick = Engine.frameCount >= pressClickFrom && Engine.frameCount <= pressClickFrom + 1;
+			if (hovered != null && (Input.mousePosition != hoveredAt || (Input.GetMouseButton(0) && !ownClick) || Input.GetMouseButton(1) || Input.GetMouseButton(2)))
 			{
 				hovered = null;
 			}
@@ -73,15 +77,33 @@ public class UICamera : MonoBehaviour
 	// An inactive widget, or one whose collider or button is disabled, takes no click, as in NGUI.
 	public static void Press(GameObject go)
 	{
+		Press(go, go.transform.position);
+	}
+
+	// Not NGUI API: the player's `press NAME X Y`, a left click on the widget at screen pixel X,Y, for widgets that
+	// read where they were clicked (the Galaxy map's sector highlight): the mouse goes there, lastHit.point is that
+	// point seen through the UI camera, and with the widget still hovered the left button is down in the next frame.
+	public static void PressAt(GameObject go, Vector3 screenPoint)
+	{
+		Input.mousePosition = screenPoint;
+		if (Press(go, mainCamera.ScreenToWorldPoint(screenPoint)))
+		{
+			Input.Click(0);
+			pressClickFrom = Engine.frameCount + 1;
+		}
+	}
+
+	private static bool Press(GameObject go, Vector3 point)
+	{
 		UIButton button = go.GetComponent<UIButton>();
 		if (!go.activeInHierarchy || (go.collider != null && !go.collider.enabled) || (button != null && !button.isEnabled))
 		{
 			Debug.Log("UICamera: " + go.name + " is inactive or disabled, not pressed");
-			return;
+			return false;
 		}
 		RaycastHit hit = new RaycastHit();
 		hit.hitTransform = go.transform;
-		hit.point = go.transform.position;
+		hit.point = point;
 		lastHit = hit;
 		hovered = go;
 		hoveredAt = Input.mousePosition;
@@ -89,6 +111,7 @@ public class UICamera : MonoBehaviour
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnClick");
+		return true;
 	}
 
 	// Not NGUI API: the player's `set NAME VALUE` on a UISlider (a number), UICheckbox (true/false) or UIInput (text),
