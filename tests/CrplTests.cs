@@ -5,8 +5,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// CRPL towers as a map maker runs them: a world-editor project with its scripts folder, opened in the Game scene as
-// My Sector's "Edit" opens it, a tower placed with its script (the editor's placing panel is not in the files, so the test
+// CRPL towers as a map maker runs them: a world project made in My Sector with its scripts folder, opened in the Game
+// scene by My Sector's "Edit", a tower placed with its script (the editor's placing panel is not in the files, so the test
 // makes the calls it makes: CreateUnit "CRPLTower", AddCrplCore), launched, and saved/loaded through the in-game menu.
 public class CrplTests
 {
@@ -26,21 +26,23 @@ CurrentCoords <-level SetCreeper
 Trace2
 ";
 
-	// A project with these scripts (name, text, ...), opened in the Game scene; returns the running GameSpace.
+	// My Sector (after the main menu, which reads the key bindings the in-game menu shows): a new world project (64x48)
+	// with these scripts (name, text, ...) in its scripts folder, opened with its "Edit" button; returns the Game scene's GameSpace.
 	private static GameSpace OpenProject(params string[] scripts)
 	{
 		Play.Start("MainMenu");
-		string dir = FileManager.CreateWorldEditorDirectory("CrplMap");
-		GameSpace.GAMESPACE_WIDTH = 64;
-		GameSpace.GAMESPACE_HEIGHT = 48;
+		SectorManager.ID = SectorManager.MY_SECTOR;
+		Application.LoadLevel("Gal");
+		Play.Run("frames 3", "type 0 CrplMap", "frames 1", "type 1 64", "frames 1", "type 2 48", "frames 1", "gui CREATE", "frames 2");
+		string dir = FileManager.GetWorldEditorBaseDir() + "CrplMap";
 		Directory.CreateDirectory(dir + "/scripts");
 		for (int i = 0; i < scripts.Length; i += 2)
 		{
 			File.WriteAllText(dir + "/scripts/" + scripts[i], scripts[i + 1]);
 		}
-		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, FileManager.GetWorldEditorSaveFile(dir), null, null, dir, null);
-		Application.LoadLevel("Game");
-		Play.Run("frames 3");
+		Play.Run("gui Edit", "frames 3");
+		SectorManager.ID = 0;
+		Assert.Equal("Game", Engine.loadedLevel);
 		return GameSpace.instance;
 	}
 
@@ -184,13 +186,17 @@ endonce
 		Assert.Equal("pour size 5\n", Trace(first));
 		Assert.Equal("pour size 9\n", Trace(second));
 
-		// the map, saved in the project, played as a finalized world: the scripts and the tower's value come from the map
+		// the map, saved in the project and put among the finalized worlds, played from My Sector: the scripts and the
+		// tower's value come from the map
 		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1");
-		string map = FileManager.GetWorldEditorSaveFile(GameSpace.GetWorldEditorDir());
-		Directory.Delete(GameSpace.GetWorldEditorDir() + "/scripts", true);
-		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, map, "auto", null, null, null);
-		Application.LoadLevel("Game");
-		Play.Run("frames 3");
+		string project = GameSpace.GetWorldEditorDir();
+		Directory.CreateDirectory(FileManager.GetFinalizedDir() + "CrplMap");
+		File.Copy(FileManager.GetWorldEditorSaveFile(project), FileManager.GetFinalizedDir() + "CrplMap/CrplMap.cw3");
+		Directory.Delete(project + "/scripts", true);
+		SectorManager.ID = SectorManager.MY_SECTOR;
+		Application.LoadLevel("Gal");
+		Play.Run("frames 3", "gui Play", "frames 3");
+		SectorManager.ID = 0;
 		gs = GameSpace.instance;
 		Assert.Null(GameSpace.GetWorldEditorDir());
 		Assert.Equal(2, gs.crplTowers.Count);
