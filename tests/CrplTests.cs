@@ -323,4 +323,19 @@ endonce
 		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), tower.GetImageData("main").go.GetComponent<CustomImageManager>().color);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact(Skip = "GameSpace does not call CrplCore.GameLoadedGameUpdate yet (notes/crpl-to-lead.md)")]
+	public void GameLoadedRunsOnceWhenASavedGameIsLoaded()
+	{
+		GameSpace gs = OpenProject("Loaded.crpl", ":gameloaded ShowTraceLog \"gameloaded\" Trace");
+		CRPLTowerManager tower = PlaceTower(10, 10, "Loaded.crpl");
+		Launch();
+		Play.Run("frames 5");
+		Assert.Equal("", Trace(tower));
+		SaveAndLoad();
+		tower = Assert.Single(GameSpace.instance.crplTowers);
+		Play.Run("frames 5");
+		Assert.Equal("gameloaded\n", Trace(tower));
+		Assert.Empty(Engine.exceptions);
+	}
 }
