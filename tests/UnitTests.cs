@@ -1,0 +1,185 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The units of the build panel and the enemies doing their jobs in Mission0 (UnitNetworkTests.Launched). Where a
+// test is about a unit's job rather than the economy, its Command Node's energy is kept full (Charge).
+public class UnitTests
+{
+	private static void Charge(GameSpace gs)
+	{
+		foreach (CommandNodeManager cn in gs.commandNodes)
+		{
+			cn.energyManager.energyStash = cn.energyManager.energyStashMax;
+		}
+	}
+
+	// Steps at 4X in chunks of 25 frames, the Command Nodes charged before each chunk.
+	private static void Run(GameSpace gs, int chunks)
+	{
+		Play.Run("press 4XButton");
+		for (int i = 0; i < chunks; i++)
+		{
+			Charge(gs);
+			Play.Run("frames 25");
+		}
+	}
+
+	private static int Creeper(GameSpace gs, int cx, int cy, int r)
+	{
+		int total = 0;
+		for (int x = cx - r; x <= cx + r; x++)
+		{
+			for (int y = cy - r; y <= cy + r; y++)
+			{
+				total += Math.Max(0, gs.creeperSimulation.GetCreeper(x, y, false));
+			}
+		}
+		return total;
+	}
+
+	private static int AmmoCount(string name)
+	{
+		return GameObject.FindGameObjectsWithTag("AmmoTag").Count(go => go.name == name);
+	}
+
+	// A Command Node dropped by an emitter; a Pulse Cannon and a Mortar built there get ammo packets and fire: the
+	// creeper in the cannon's range falls to a fraction of what it was.
+	[Fact]
+	public void WeaponsGetAmmoPacketsAndFireAtTheCreeper()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		EmitterManager em = gs.emitters[0];
+		int ex = em.gameSpaceX;
+		int ey = em.gameSpaceY;
+		gs.DeployCommandNode(1, gs.GetWorldX(ex - 12), gs.GetWorldY(ey));
+		Play.Run("frames 100");
+		UnitManager cannon = UnitNetworkTests.Make("PulseCannon", ex - 8, ey - 4);
+		UnitManager mortar = UnitNetworkTests.Make("Mortar", ex - 12, ey - 6);
+		cannon.health = cannon.BUILD_COST - 1;
+		mortar.health = mortar.BUILD_COST - 1;
+		int before = Creeper(gs, ex - 8, ey - 4, 9);
+		Run(gs, 1);
+		Assert.False(cannon.isBuilding);
+		Run(gs, 6);
+		int after = 0;
+		for (int i = 0; i < 4; i++)
+		{
+			Run(gs, 1);
+			after += Creeper(gs, ex - 8, ey - 4, 9) / 4;
+		}
+		Assert.True(after < before / 2, before + " -> " + after);
+		Assert.False(mortar.isBuilding);
+		Assert.True(AmmoCount("PulseBullet") > 0);
+		Assert.True(AmmoCount("MortarShell") > 0);
+		Assert.True(cannon.ammo > 0f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	private static UnitManager Built(string unit, int gsx, int gsy)
+	{
+		UnitManager um = UnitNetworkTests.Make(unit, gsx, gsy);
+		um.health = um.BUILD_COST - 1;
+		return um;
+	}
+
+	// A Guppy pad by the Command Node fills with packets; the player sends its Guppy to a far cell (select the pad,
+	// click the cell): it flies there, lands and builds a relay the network does not reach.
+	[Fact]
+	public void TheGuppyCarriesPacketsByAir()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		SupplyDroneLandingPadManager pad = (SupplyDroneLandingPadManager)Built("SupplyDroneLandingPad", 15, 6);
+		Run(gs, 3);
+		Assert.False(pad.isBuilding);
+		Assert.Equal(pad.MAX_AMMO, pad.ammo);
+		UnitManager far = UnitNetworkTests.Make("Relay", 40, 14);
+		Play.Run("frames 2");
+		Assert.Empty(far.paths);
+		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", UnitNetworkTests.Click(gs, 36, 14), "frames 2");
+		SupplyDroneManager drone = pad.supplyDrone.GetComponent<SupplyDroneManager>();
+		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
+		Run(gs, 6);
+		Assert.Equal(SupplyDroneManager.State.Landed, drone.currentState);
+		Assert.Equal(36, drone.gameSpaceX);
+		Assert.Same(drone, far.paths[0].GetOtherEnd(far));
+		Assert.False(far.isBuilding);
+		Assert.True(drone.ammo < drone.MAX_AMMO);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// A Nullifier in range of an emitter is armed by packets and takes the emitter down; a power zone is left.
+	[Fact]
+	public void TheNullifierNullifiesAnEmitterAndAPowerZoneIsLeft()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		EmitterManager em = gs.emitters[0];
+		int ex = em.gameSpaceX;
+		int ey = em.gameSpaceY;
+		em.pm.productionBaseAmt = 0;
+		for (int x = ex - 12; x <= ex + 12; x++)
+		{
+			for (int y = ey - 12; y <= ey + 12; y++)
+			{
+				gs.creeperSimulation.SetCreeper(0, x, y, false);
+			}
+		}
+		int count = gs.emitters.Count;
+		gs.DeployCommandNode(1, gs.GetWorldX(ex - 14), gs.GetWorldY(ey));
+		Play.Run("frames 100");
+		NullifierManager nullifier = (NullifierManager)Built("Nullifier", ex - 8, ey);
+		Run(gs, 4);
+		Assert.True(em.destroyed);
+		Assert.True(nullifier.destroyed);
+		Assert.Equal(count - 1, gs.emitters.Count);
+		Assert.Contains(gs.powerZones, pz => pz.gameSpaceX == ex && pz.gameSpaceY == ey);
+		Assert.True(UnitManager.OverPowerZone(ex, ey));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// The Terp levels the cells marked for terraforming within its range to their marked height.
+	[Fact]
+	public void TheTerpLevelsMarkedTerrain()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		int w = GameSpace.GAMESPACE_WIDTH;
+		int level = gs.terrain.terrain[8 + 18 * w] + 2;
+		for (int x = 6; x <= 8; x++)
+		{
+			gs.terrain.terraformLevels[x + 18 * w] = level;
+		}
+		Built("TerraPod", 15, 6);
+		Run(gs, 8);
+		for (int x = 6; x <= 8; x++)
+		{
+			Assert.Equal(level, gs.terrain.terrain[x + 18 * w]);
+			Assert.Equal(-1, gs.terrain.terraformLevels[x + 18 * w]);
+		}
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// Creeper over a unit wears it down and destroys it; its lines go, and a packet on its way through it is lost.
+	[Fact]
+	public void CreeperDestroysAUnitWithItsLinesAndPackets()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		CommandNodeManager cn = gs.commandNodes[0];
+		UnitManager relay = Built("Relay", 12, 26);
+		UnitManager beyond = UnitNetworkTests.Make("Collector", 12, 32);
+		Run(gs, 1);
+		Assert.False(relay.isBuilding);
+		Assert.NotNull(cn.GetPathTo(relay));
+		Play.Run("press PauseButton", "frames 1");
+		PacketManager p = PacketManager.GetPacket(PacketManager.PACKET_TYPE.CONSTRUCTION, cn, beyond);
+		Assert.False(p.destroyed);
+		relay.health = 0.05f;
+		gs.creeperSimulation.AddCreeper(12, 26, 20000000, true, false);
+		Play.Run("press PauseButton", "press 1XButton", "frames 15");
+		Assert.True(relay.destroyed);
+		Assert.Null(cn.GetPathTo(relay));
+		Assert.Empty(beyond.paths);
+		Assert.True(p.destroyed);
+		Assert.Null(PathFinder.GetTravelPath(cn, beyond));
+	}
+}
