@@ -182,4 +182,63 @@ public class UnitTests
 		Assert.True(p.destroyed);
 		Assert.Null(PathFinder.GetTravelPath(cn, beyond));
 	}
+
+	// A Strafer and a Bomber pad by an emitter fill up; sent at the emitter (select the pad, click the start and the
+	// finish), their drones fly there and fire (strafe bullets, bombs), and come back to their pads when empty.
+	[Fact]
+	public void ArmedDronesFlyToTheirTargetsAndFire()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		EmitterManager em = gs.emitters[0];
+		int ex = em.gameSpaceX;
+		int ey = em.gameSpaceY;
+		gs.DeployCommandNode(1, gs.GetWorldX(ex - 16), gs.GetWorldY(ey));
+		Play.Run("frames 100");
+		LandingPadManager strafer = (LandingPadManager)Built("StrafeDroneLandingPad", ex - 20, ey - 4);
+		LandingPadManager bomber = (LandingPadManager)Built("BomberDroneLandingPad", ex - 20, ey + 4);
+		Run(gs, 4);
+		Assert.False(strafer.isBuilding);
+		Assert.Equal(strafer.MAX_AMMO, strafer.ammo);
+		FlyManager sd = strafer.flyingUnit.GetComponent<FlyManager>();
+		FlyManager bd = bomber.flyingUnit.GetComponent<FlyManager>();
+		Assert.Equal(FlyManager.State.Landed, sd.currentState);
+		gs.MoveMap(new Vector3(gs.GetWorldX(ex - 10), gs.GetWorldY(ey), gs.mainCamera.transform.position.z));
+		Play.Run("press 1XButton", "frames 1", UnitNetworkTests.Click(gs, ex - 20, ey - 4), "frames 2", UnitNetworkTests.Click(gs, ex - 2, ey - 2), "frames 2", UnitNetworkTests.Click(gs, ex + 2, ey + 2), "frames 2");
+		bomber.SetStart(ex, ey);
+		bomber.SetFinish(ex, ey);
+		Assert.Equal(FlyManager.State.TakingOff, sd.currentState);
+		Assert.Equal(FlyManager.State.TakingOff, bd.currentState);
+		Assert.Equal(0f, strafer.ammo);
+		Run(gs, 3);
+		Assert.True(AmmoCount("StrafeBullet") > 0);
+		Assert.True(AmmoCount("Bomb") > 0);
+		Assert.True(sd.ammo < sd.MAX_AMMO);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// A built Thor rises and goes to its place; selected, the Thor Fire button fires its big guns (a heavy shell each
+	// at the deepest creeper in range, 50 ammo a gun).
+	[Fact]
+	public void TheThorFiresItsBigGunsWhenTold()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		EmitterManager em = gs.emitters[0];
+		int ex = em.gameSpaceX;
+		int ey = em.gameSpaceY;
+		gs.DeployCommandNode(1, gs.GetWorldX(ex - 25), gs.GetWorldY(ey));
+		Play.Run("frames 100");
+		ThorManager thor = (ThorManager)gs.commandCenter.CreateUnit("Thor", ex - 30, ey, true).GetComponent<ThorManager>();
+		thor.health = thor.BUILD_COST - 1;
+		Run(gs, 7);
+		Assert.False(thor.isBuilding);
+		Assert.NotEqual(ThorManager.State.Landed, thor.currentState);
+		float ammo = thor.ammo;
+		Assert.True(ammo >= 150f);
+		Assert.Equal(0, AmmoCount("BerthaShell"));
+		thor.selected = true;
+		Play.Run("press 1XButton", "press ThorFireButton", "frames 1");
+		Assert.Equal(3, AmmoCount("BerthaShell"));
+		Assert.True(thor.ammo <= ammo - 150f + 1f, ammo + " -> " + thor.ammo);
+		Assert.Empty(Engine.exceptions);
+	}
 }
