@@ -241,4 +241,65 @@ public class UnitTests
 		Assert.True(thor.ammo <= ammo - 150f + 1f, ammo + " -> " + thor.ammo);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// Digitalis grows from an emitter on a growth spot along the growth cells (connected), a runner nest on it spawns
+	// runners, and when the emitter is gone the digitalis withers away.
+	[Fact]
+	public void DigitalisGrowsFromItsEmitterCarriesRunnersAndWithersWhenCut()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		int dx = 40;
+		int dy = 60;
+		for (int x = dx; x <= dx + 8; x++)
+		{
+			gs.digitalis.AddGrowthSpot(x, dy, false);
+		}
+		EmitterManager em = (EmitterManager)UnitNetworkTests.Make("Emitter", dx, dy);
+		em.pm.productionBaseAmt = 1000;
+		RunnerNestManager nest = (RunnerNestManager)UnitNetworkTests.Make("RunnerNest", dx + 4, dy);
+		nest.health = nest.BUILD_COST - 0.05f;
+		Play.Run("press 4XButton", "frames 60");
+		Assert.True(gs.digitalis.GetDigitalis(dx + 8, dy) > 0);
+		Assert.True(gs.digitalis.IsConnected(dx + 8, dy));
+		Assert.Equal(0, gs.digitalis.GetDigitalis(dx + 9, dy));
+		Assert.Equal(0, gs.digitalis.GetDigitalis(dx + 6, dy + 1));
+		Assert.False(nest.isBuilding);
+		Assert.NotEmpty(gs.runners);
+		Assert.Same(nest, gs.runners[0].nest);
+		em.DestroyUnit(false);
+		Play.Run("frames 40");
+		Assert.False(gs.digitalis.IsConnected(dx + 8, dy));
+		Assert.Equal(0, gs.digitalis.GetDigitalis(dx + 8, dy));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// A spore tower launches spores at player units; a Beam by them burns them out of the air before they land.
+	// AE towers and Inhibitors hold their fields on the AE map.
+	[Fact]
+	public void BeamsShootDownSporesAndEnemyFieldsHold()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		UnitManager collector = Built("Collector", 16, 18);
+		UnitManager beam = Built("ParticleBeam", 12, 18);
+		SporeTowerManager tower = (SporeTowerManager)UnitNetworkTests.Make("SporeTower", 40, 30);
+		tower.initialDelay = 0;
+		tower.waveInterval = 60;
+		UnitManager ae = UnitNetworkTests.Make("AETower", 90, 50);
+		InhibitorManager inhibitor = (InhibitorManager)UnitNetworkTests.Make("Inhibitor", 100, 80);
+		int seen = 0;
+		for (int i = 0; i < 6; i++)
+		{
+			Run(gs, 1);
+			seen = Math.Max(seen, gs.spores.Count);
+		}
+		Assert.True(seen > 0);
+		Assert.Equal(0, Creeper(gs, 14, 18, 4));
+		Assert.False(collector.destroyed);
+		Assert.True(gs.aeMap[(90 + 20) + 50 * GameSpace.GAMESPACE_WIDTH] > 0);
+		Assert.Equal(0, gs.aeMap[(90 + 21) + 50 * GameSpace.GAMESPACE_WIDTH]);
+		Assert.True(gs.aeMap[(100 + inhibitor.RANGE) + 80 * GameSpace.GAMESPACE_WIDTH] > 0);
+		inhibitor.DestroyUnit(false);
+		Assert.Equal(0, gs.aeMap[(100 + inhibitor.RANGE) + 80 * GameSpace.GAMESPACE_WIDTH]);
+		Assert.Empty(Engine.exceptions);
+	}
 }

@@ -15,7 +15,7 @@ public class Digitalis
 	private const int GROWTH_INTERVAL = 10;
 	private const int HEAL_AMT = 100000;
 	private const int WITHER_AMT = 100000;
-	private const int NEW_CELL_HEALTH = 100000;
+	private const int NEW_CELL_HEALTH = 200000;
 
 	public int[] digitalisData;
 
@@ -241,7 +241,8 @@ public class Digitalis
 				continue;
 			}
 			digitalisData[i] = Math.Min(MAX_HEALTH, v + HEAL_AMT);
-			if (v < MAX_HEALTH / 2)
+			// A cell grows on once it is two fifths strong
+			if (v < MAX_HEALTH * 2 / 5)
 			{
 				continue;
 			}
