@@ -302,4 +302,84 @@ public class UnitTests
 		Assert.Equal(0, gs.aeMap[(100 + inhibitor.RANGE) + 80 * GameSpace.GAMESPACE_WIDTH]);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// The unit menu on a Pulse Cannon selected by a click: Deactivate stops its packet requests, Stop Resupply its
+	// ammo, Destroy takes it and its lines away.
+	[Fact]
+	public void TheUnitMenuDeactivatesStopsResupplyAndDestroys()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		CommandNodeManager cn = gs.commandNodes[0];
+		UnitManager cannon = UnitNetworkTests.Make("PulseCannon", 15, 6);
+		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2");
+		Assert.True(cannon.selected);
+		Assert.Contains("label UnitTitle: Pulse Cannon", Play.Screen());
+		Play.Run("press UnitDeactivateButton", "frames 30");
+		Assert.False(cannon.enabled);
+		Assert.False(cannon.NeedsPacket());
+		float health = cannon.health;
+		Play.Run("frames 30");
+		Assert.Equal(health, cannon.health);
+		cannon.enabled = true;
+		cannon.health = cannon.BUILD_COST - 1;
+		Run(gs, 1);
+		Assert.False(cannon.isBuilding);
+		Assert.True(cannon.ammo > 0f);
+		Play.Run(UnitNetworkTests.Click(gs, 15, 6), "frames 2", "press UnitStopResupplyButton", "frames 1");
+		Assert.False(cannon.resupplied);
+		cannon.ammo = 0f;
+		Play.Run("frames 40");
+		Assert.Equal(0f, cannon.ammo);
+		Assert.NotNull(cn.GetPathTo(cannon));
+		Play.Run("press UnitDestroyButton", "frames 2");
+		Assert.True(cannon.destroyed);
+		Assert.Null(cn.GetPathTo(cannon));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// The Artifact of Odin, armed by operate packets, rises to orbit and gives the orbital freeze; fired at a clicked
+	// cell, the freeze comes down there and holds its field.
+	[Fact]
+	public void TheArtifactOfOdinGivesAnOrbitalWeaponFiredAtAClickedCell()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		UnitManager relay = Built("Relay", 15, 6);
+		ProspectorArtifactManager artifact = (ProspectorArtifactManager)UnitNetworkTests.Make("ProspectorArtifact", 18, 6);
+		Run(gs, 6);
+		Assert.True(artifact.destroyed);
+		Assert.Equal(1, gs.prospectorArtifactType0Count);
+		Assert.Single(gs.artifactsToApplyOnVictory);
+		Play.Run("press 1XButton", "frames 2", "press WeaponFreezeFireButton", "frames 1", UnitNetworkTests.Click(gs, 30, 14), "frames 2");
+		OrbitalFreezeManager freeze = null;
+		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
+		{
+			if (go.GetComponent<OrbitalFreezeManager>() != null)
+			{
+				freeze = go.GetComponent<OrbitalFreezeManager>();
+			}
+		}
+		Assert.NotNull(freeze);
+		Assert.Equal(30, GameSpace.instance.GetGameSpaceX(freeze.transform.position.x));
+		Play.Run("press 4XButton", "frames 60");
+		Assert.True(gs.freezeMap[30 + 14 * GameSpace.GAMESPACE_WIDTH] > 0);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	// An Ore Mine on an ore deposit sends ore to a Command Node's refinery; the refinery's anti-creeper goes out in
+	// AC packets to a Sprayer, which sprays it.
+	[Fact]
+	public void OreBecomesAntiCreeperForTheSprayer()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		OreDepositManager ore = gs.oreDeposits[0];
+		gs.DeployCommandNode(1, gs.GetWorldX(ore.gameSpaceX - 10), gs.GetWorldY(ore.gameSpaceY));
+		Play.Run("frames 100");
+		CommandNodeManager cn = gs.commandNodes.Find(c => c.commandNodeNumber == 1);
+		Built("OreMine", ore.gameSpaceX, ore.gameSpaceY);
+		UnitManager sprayer = Built("Sprayer", ore.gameSpaceX - 10, ore.gameSpaceY + 6);
+		Run(gs, 6);
+		Assert.True(cn.refineryManager.containedAC > 0 || sprayer.ammoAC > 0f);
+		Assert.True(sprayer.ammoAC > 0f);
+		Assert.Empty(Engine.exceptions);
+	}
 }

@@ -48,6 +48,7 @@ public class ProspectorArtifactManager : UnitManager
 		{
 			GameSpace.instance.prospectorArtifactType2Count++;
 		}
+		BuildHandlers.UpdateOrbitalGUI();
 		if (GameSpace.GetWorldEditorDir() == null || GameSpace.GetWorldEditorDir() == string.Empty)
 		{
 			GameSpace.instance.AddArtifactToApplyOnVictory(new ArtifactStats.ArtifactData(artifactType, GUID, GetUnitGameName(), DateTime.Now.Ticks, GameSpace.instance.GUID, SectorManager.ID));
