@@ -382,4 +382,31 @@ public class UnitTests
 		Assert.True(sprayer.ammoAC > 0f);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// Totems fed with operate packets send aether to the Forge, which spends it on a tech (Forge panel); a tech pod
+	// selected and upgraded (Upgrade) takes packets up to its price and raises its tech a level.
+	[Fact]
+	public void TheForgeUpgradesATechWithAetherAndTechPodsUpgrade()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		Built("Numen", 12, 20);
+		for (int i = 0; i < 4; i++)
+		{
+			Built("Totem", 6 + i * 4, 6);
+		}
+		TechPodManager pod = (TechPodManager)Built("TechPodEnergyStorage", 18, 12);
+		Run(gs, 7);
+		Assert.True(gs.totemEnergy >= 10, "aether " + gs.totemEnergy);
+		int aether = gs.totemEnergy;
+		Play.Run("press 1XButton", "press ForgeButton", "frames 2", "press TechPacketSpeedButton", "frames 2");
+		Assert.Equal(1, UnitSettings.techPacketSpeedCount);
+		Assert.Equal(aether - 10, gs.totemEnergy);
+		Assert.False(pod.isBuilding);
+		Play.Run("press CancelButton", UnitNetworkTests.Click(gs, 18, 12), "frames 2", "press UpgradeTechPodButton", "frames 1");
+		Assert.True(pod.isUpgrading);
+		Run(gs, 4);
+		Assert.Equal(1, pod.upgradeLevel);
+		Assert.Equal(2, UnitSettings.techEnergyStorageCount);
+		Assert.Empty(Engine.exceptions);
+	}
 }
