@@ -106,6 +106,11 @@ public class UnitTests
 		Assert.Same(drone, far.paths[0].GetOtherEnd(far));
 		Assert.False(far.isBuilding);
 		Assert.True(drone.ammo < drone.MAX_AMMO);
+		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", "press ReturnSupplyDroneImmediatelyButton", "frames 2");
+		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
+		Run(gs, 3);
+		Assert.True(drone.OnPad());
+		Assert.Empty(far.paths);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -184,7 +189,7 @@ public class UnitTests
 	}
 
 	// A Strafer and a Bomber pad by an emitter fill up; sent at the emitter (select the pad, click the start and the
-	// finish), their drones fly there and fire (strafe bullets, bombs), and come back to their pads when empty.
+	// finish), their drones fly there and fire (strafe bullets, bombs); Return brings the Strafer back to its pad.
 	[Fact]
 	public void ArmedDronesFlyToTheirTargetsAndFire()
 	{
@@ -213,6 +218,10 @@ public class UnitTests
 		Assert.True(AmmoCount("StrafeBullet") > 0);
 		Assert.True(AmmoCount("Bomb") > 0);
 		Assert.True(sd.ammo < sd.MAX_AMMO);
+		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, ex - 20, ey - 4), "frames 2", "press ReturnImmediatelyButton", "frames 2");
+		Run(gs, 3);
+		Assert.Equal(FlyManager.State.Landed, sd.currentState);
+		Assert.Equal(strafer.gameSpaceX, sd.gameSpaceX);
 		Assert.Empty(Engine.exceptions);
 	}
 
