@@ -100,7 +100,7 @@ public class UnitTests
 		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", UnitNetworkTests.Click(gs, 36, 14), "frames 2");
 		SupplyDroneManager drone = pad.supplyDrone.GetComponent<SupplyDroneManager>();
 		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
-		Run(gs, 6);
+		Run(gs, 5);
 		Assert.Equal(SupplyDroneManager.State.Landed, drone.currentState);
 		Assert.Equal(36, drone.gameSpaceX);
 		Assert.Same(drone, far.paths[0].GetOtherEnd(far));
@@ -108,7 +108,7 @@ public class UnitTests
 		Assert.True(drone.ammo < drone.MAX_AMMO);
 		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", "press ReturnSupplyDroneImmediatelyButton", "frames 2");
 		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
-		Run(gs, 3);
+		Run(gs, 2);
 		Assert.True(drone.OnPad());
 		Assert.Empty(far.paths);
 		Assert.Empty(Engine.exceptions);
@@ -155,7 +155,7 @@ public class UnitTests
 			gs.terrain.terraformLevels[x + 18 * w] = level;
 		}
 		Built("TerraPod", 15, 6);
-		Run(gs, 8);
+		Run(gs, 4);
 		for (int x = 6; x <= 8; x++)
 		{
 			Assert.Equal(level, gs.terrain.terrain[x + 18 * w]);
