@@ -418,4 +418,43 @@ public class UnitTests
 		Assert.Equal(2, UnitSettings.techEnergyStorageCount);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	// An emitter puts its amount of creeper on its cell every productionInterval game steps: none while the game
+	// is paused, four times as often at 4X.
+	[Fact]
+	public void EmittersProduceCreeperOnTheGameClock()
+	{
+		GameSpace gs = UnitNetworkTests.Launched();
+		EmitterManager em = gs.emitters[0];
+		int x = em.gameSpaceX;
+		int y = em.gameSpaceY;
+		em.pm.productionInterval = 30;
+		em.pm.productionBaseAmt = 5000000;
+		Play.Run("press PauseButton", "frames 1");
+		gs.creeperSimulation.SetCreeper(0, x, y, false);
+		Play.Run("frames 60");
+		Assert.Equal(0, gs.creeperSimulation.GetCreeper(x, y, false));
+		Play.Run("press PauseButton", "press 1XButton", "frames 30");
+		int after30 = gs.creeperSimulation.GetCreeper(x, y, false);
+		Assert.True(after30 > 0);
+		Play.Run("press PauseButton", "frames 1");
+		int total = 0;
+		for (int i = x - 8; i <= x + 8; i++)
+		{
+			for (int j = y - 8; j <= y + 8; j++)
+			{
+				total += Math.Max(0, gs.creeperSimulation.GetCreeper(i, j, false));
+			}
+		}
+		Play.Run("press PauseButton", "press 4XButton", "frames 30", "press PauseButton", "frames 1");
+		int more = -total;
+		for (int i = x - 8; i <= x + 8; i++)
+		{
+			for (int j = y - 8; j <= y + 8; j++)
+			{
+				more += Math.Max(0, gs.creeperSimulation.GetCreeper(i, j, false));
+			}
+		}
+		Assert.True(more > 3 * 5000000 - 1000000, "added " + more);
+	}
 }

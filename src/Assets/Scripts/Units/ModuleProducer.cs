@@ -1,6 +1,7 @@
 using UnityEngine;
+using System.Xml;
 
-public class ProducerManager : MonoBehaviour {
+public class ProducerManager : MonoBehaviour, IManager {
 	public int productionInterval=36;
 	public int productionBaseAmt=1000000;
 	private int updateCount=0;
@@ -11,14 +12,27 @@ public class ProducerManager : MonoBehaviour {
 	public bool unitEnabled=true;
 	// Use this for initialization
 	void Start () {
-	
+		GetComponent<UnitManager>().managers.Add(this);
 	}
 	
-	// Update is called once per frame
-	void Update () {
+	// Called each game step by its unit
+	public void GameUpdate () {
 		if(unitEnabled && updateCount>=startTime && updateCount<=finishTime && (updateCount%productionInterval)==0) {
 			GameSpace.instance.creeperSimulation.SetCreeper(productionBaseAmt,GameSpace.instance.GetGameSpaceX(transform.position.x),GameSpace.instance.GetGameSpaceY(transform.position.y),true);
 		}
 		updateCount++;
+	}
+
+	public void Reset () {
+	}
+
+	public XmlNode WriteXML (XmlNode doc) {
+		XmlElement node = XMLHelper.WriteNode(doc, "ProducerManager");
+		XMLHelper.WriteNode(node, "uc", updateCount);
+		return node;
+	}
+
+	public void ReadXML (XmlNode node) {
+		updateCount = XMLHelper.ReadIntNode(node, "uc");
 	}
 }
