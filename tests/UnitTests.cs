@@ -45,7 +45,7 @@ public class UnitTests
 	}
 
 	// A Command Node dropped by an emitter; a Pulse Cannon and a Mortar built there get ammo packets and fire: the
-	// creeper in the cannon's range falls to a fraction of what it was.
+	// creeper in the cannon's range falls to a fraction of what it was. A Sniper shoots a runner.
 	[Fact]
 	public void WeaponsGetAmmoPacketsAndFireAtTheCreeper()
 	{
@@ -57,12 +57,16 @@ public class UnitTests
 		Play.Run("frames 100");
 		UnitManager cannon = UnitNetworkTests.Make("PulseCannon", ex - 8, ey - 4);
 		UnitManager mortar = UnitNetworkTests.Make("Mortar", ex - 12, ey - 6);
+		UnitManager sniper = UnitNetworkTests.Make("Sniper", ex - 16, ey + 4);
 		cannon.health = cannon.BUILD_COST - 1;
 		mortar.health = mortar.BUILD_COST - 1;
+		sniper.health = sniper.BUILD_COST - 1;
 		int before = Creeper(gs, ex - 8, ey - 4, 9);
 		Run(gs, 1);
 		Assert.False(cannon.isBuilding);
+		UnitManager runner = UnitNetworkTests.Make("Runner", ex - 24, ey + 12);
 		Run(gs, 6);
+		Assert.True(runner.destroyed);
 		int after = 0;
 		for (int i = 0; i < 4; i++)
 		{
