@@ -211,13 +211,15 @@ public class GameSpace : MonoBehaviour
 
 	private bool loaded;
 
+	// The frame the map loads in runs no step: its units start in the next frame.
+	private bool stepsWait;
+
 	public DISPLAY_MODE displayMode
 	{
 		get { return _displayMode; }
 		set
 		{
 			_displayMode = value;
-			ShowPanel("BuildPanel", value == DISPLAY_MODE.BUILD || value == DISPLAY_MODE.NONE);
 			ShowPanel("UnitPanel", value == DISPLAY_MODE.UNIT);
 			ShowPanel("TerraModPanel", value == DISPLAY_MODE.TERRAMOD);
 			ShowPanel("LaunchButton", value == DISPLAY_MODE.NONE);
@@ -353,7 +355,16 @@ public class GameSpace : MonoBehaviour
 
 	private void Start()
 	{
-		LoadRequestedMission();
+		try
+		{
+			LoadRequestedMission();
+		}
+		catch (Exception e)
+		{
+			Debug.Log("The mission could not be loaded: " + e.Message);
+			loaded = false;
+			LeaveWorld(true);
+		}
 	}
 
 	// The map: a save slot or map file (PlayerPrefs data, or a file on disk), a map that ships as a text asset, or,
@@ -430,6 +441,13 @@ public class GameSpace : MonoBehaviour
 		{
 			map.BuildTerrain(terrain);
 		}
+		else if (data != null)
+		{
+			// The terrain is read before it is first drawn (LoadMission reads it again with the rest).
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(new MemoryStream(SevenZip.Compression.LZMA.SevenZipHelper.Decompress(data)));
+			terrain.ReadXML(doc);
+		}
 		terrain.Start();
 		creeperSimulation = new CreeperSimulation();
 		creeperSimulation.Start();
@@ -446,13 +464,13 @@ public class GameSpace : MonoBehaviour
 		else
 		{
 			SaveGameManager.LoadMission(data, true);
-			terrain.RefreshAllTerrain();
 			if (prepGUID != null)
 			{
 				GUID = prepGUID;
 			}
 		}
 		launched = updateCount > 0;
+		stepsWait = true;
 		randSeed = randSeed <= 0 ? 1 : randSeed;
 		masterRandom = new System.Random((int)randSeed);
 		loaded = true;
@@ -460,6 +478,16 @@ public class GameSpace : MonoBehaviour
 		if (menuPanel != null)
 		{
 			menuPanel.SetActiveRecursively(false);
+		}
+		MessageDialogManager conversation = UberFind.Find("UI Root (2D)", "MessageDialog").GetComponent<MessageDialogManager>();
+		if (conversation.messages.Count > 0)
+		{
+			conversation.currentMessage = 0;
+			conversation.Show();
+		}
+		else
+		{
+			conversation.Hide();
 		}
 		SetZoom(8f);
 		if (map != null)
@@ -488,7 +516,11 @@ public class GameSpace : MonoBehaviour
 		HandleKeys();
 		commandCenter.HandleInteraction();
 		int steps = 0;
-		if (!paused && launched && !completed && !failed)
+		if (stepsWait)
+		{
+			stepsWait = false;
+		}
+		else if (!paused && launched && !completed && !failed)
 		{
 			steps = speedMultiplier;
 		}
@@ -550,6 +582,11 @@ public class GameSpace : MonoBehaviour
 			if (um != null && !um.destroyed)
 			{
 				um.GameUpdate();
+				ProducerManager producer = go.GetComponent<ProducerManager>();
+				if (producer != null && !um.destroyed)
+				{
+					producer.GameUpdate();
+				}
 			}
 		}
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("AmmoTag"))
