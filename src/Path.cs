@@ -40,8 +40,7 @@ public class Path : MonoBehaviour
 	[NonSerialized]
 	public MODE mode = MODE.FULL;
 
-	[NonSerialized]
-	public bool destroyed;
+	private bool destroyed;
 
 	private void Awake()
 	{
@@ -105,14 +104,6 @@ public class Path : MonoBehaviour
 			return endUnit;
 		}
 		return startUnit;
-	}
-
-	// Length of the line in world units.
-	public float GetDistance()
-	{
-		float dx = endUnit.coordX - startUnit.coordX;
-		float dy = endUnit.coordY - startUnit.coordY;
-		return Mathf.Sqrt(dx * dx + dy * dy);
 	}
 
 	public void DestroyPath()

@@ -9,7 +9,7 @@ using UnityEngine;
 // on into neighbouring growth cells and heal; cut off, they wither. Weapons Damage it.
 public class Digitalis
 {
-	public const int MAX_HEALTH = 1000000;
+	private const int MAX_HEALTH = 1000000;
 
 	// Steps between growth rounds; health gained, lost (cut off) and started with per round.
 	private const int GROWTH_INTERVAL = 10;

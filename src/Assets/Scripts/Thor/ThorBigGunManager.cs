@@ -21,7 +21,7 @@ public class ThorBigGunManager : MonoBehaviour, IManager
 	private const int DAMAGE_COUNT = 9999;
 	private const int DAMAGE_MAXDIST = 10;
 
-	public static int BASE_RANGE { get { return 50 + UnitSettings.techFireRangeCount * 2; } }
+	private static int BASE_RANGE { get { return 50 + UnitSettings.techFireRangeCount * 2; } }
 
 	private ThorManager um;
 

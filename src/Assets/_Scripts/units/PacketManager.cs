@@ -26,10 +26,8 @@ public class PacketManager : MonoBehaviour
 	public bool destroyed = true;
 	[NonSerialized]
 	public bool rotateWhenMoving;
-	[NonSerialized]
-	public UnitManager sourceUnit;
-	[NonSerialized]
-	public UnitManager targetUnit;
+	private UnitManager sourceUnit;
+	private UnitManager targetUnit;
 
 	private List<UnitManager> travelPath;
 	private int nextIndex;
