@@ -347,6 +347,7 @@ public class GameSpace : MonoBehaviour
 			appStartTime = DateTime.Now.Ticks;
 		}
 		GameSettings.Read();
+		InputManager.Read();
 		showExplosions = GameSettings.showExplosions;
 		showCommandNodeInfoPanels = GameSettings.showCNInfoPanels;
 		UnitSettings.Init();
@@ -464,6 +465,17 @@ public class GameSpace : MonoBehaviour
 		else
 		{
 			SaveGameManager.LoadMission(data, true);
+			foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
+			{
+				UnitManager um = go.GetComponent<UnitManager>();
+				if (um != null && um.crplCores != null)
+				{
+					foreach (CrplCore core in um.crplCores.ToArray())
+					{
+						core.GameLoadedGameUpdate();
+					}
+				}
+			}
 			if (prepGUID != null)
 			{
 				GUID = prepGUID;
@@ -535,6 +547,10 @@ public class GameSpace : MonoBehaviour
 		}
 		speedFrame = false;
 		singleStep = false;
+		if (displayMode == DISPLAY_MODE.UNIT)
+		{
+			UpdateUnitPanel();
+		}
 		userCancelAction = false;
 		if (paused)
 		{
@@ -751,11 +767,34 @@ public class GameSpace : MonoBehaviour
 		}
 	}
 
+	// The unit panel's toggles say what a press does to the selection: DEACTIVATE while any selected unit is on, else
+	// ACTIVATE (DISARM/ARM, STOP RESUPPLY/RESUPPLY the same way).
 	public void UpdateUnitPanel()
 	{
-		if (commandCenter.selectedUnitCount > 0)
+		bool on = false;
+		bool armed = false;
+		bool resupplied = false;
+		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
 		{
-			commandCenter.UnitsSelected();
+			UnitManager um = go.GetComponent<UnitManager>();
+			if (um != null && um.selected)
+			{
+				on |= um.enabled;
+				armed |= um.armed;
+				resupplied |= um.resupplied;
+			}
+		}
+		SetLabel("UnitDeactivateButtonLabel", on ? "DEACTIVATE" : "ACTIVATE");
+		SetLabel("UnitDisarmButtonLabel", armed ? "DISARM" : "ARM");
+		SetLabel("UnitStopResupplyButtonLabel", resupplied ? "STOP RESUPPLY" : "RESUPPLY");
+	}
+
+	private void SetLabel(string name, string text)
+	{
+		GameObject go = UberFind.Find("UI Root (2D)", name);
+		if (go != null)
+		{
+			go.GetComponent<UILabel>().text = text;
 		}
 	}
 
@@ -952,9 +991,33 @@ public class GameSpace : MonoBehaviour
 		}
 	}
 
-	// Orbital weapons (1 freeze, 2 mass, 3 convert) drop on a cell; the player's shot ends the firing mode.
+	// Orbital weapons (1 freeze, 2 mass, 3 convert) drop on a cell; the player's shot uses one of the weapon's Prospector
+	// artifacts and ends the firing mode.
 	public void FireOrbitalWeapon(int type, int gsx, int gsy, bool fromScript)
 	{
+		if (!fromScript)
+		{
+			int shots = type == 1 ? prospectorArtifactType0Count : (type == 2 ? prospectorArtifactType1Count : prospectorArtifactType2Count);
+			if (shots <= 0)
+			{
+				AudioController.Play("errorBeep");
+				commandCenter.orbitalFireMode = 0;
+				return;
+			}
+			if (type == 1)
+			{
+				prospectorArtifactType0Count--;
+			}
+			else if (type == 2)
+			{
+				prospectorArtifactType1Count--;
+			}
+			else
+			{
+				prospectorArtifactType2Count--;
+			}
+			BuildHandlers.UpdateOrbitalGUI();
+		}
 		string unit = type == 1 ? "OrbitalFreeze" : (type == 2 ? "OrbitalMass" : "OrbitalConvert");
 		GameObject go = commandCenter.CreateUnit(unit, gsx, gsy, true);
 		if (go != null)

@@ -56,7 +56,7 @@ Trace2
 	// A Command Node in the middle of the map, then LAUNCH (the game runs from the next frame).
 	private static void Launch()
 	{
-		Play.Run("press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton");
+		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(GameSpace.instance, GameSpace.GAMESPACE_WIDTH / 2, GameSpace.GAMESPACE_HEIGHT / 2), "frames 3", "press LaunchButton");
 	}
 
 	// Menu, "Save 0", yes; "Load 0", yes (the mission loads again after the menu's short wait).
@@ -324,7 +324,7 @@ endonce
 		Assert.Empty(Engine.exceptions);
 	}
 
-	[Fact(Skip = "GameSpace does not call CrplCore.GameLoadedGameUpdate yet (notes/crpl-to-lead.md)")]
+	[Fact]
 	public void GameLoadedRunsOnceWhenASavedGameIsLoaded()
 	{
 		GameSpace gs = OpenProject("Loaded.crpl", ":gameloaded ShowTraceLog \"gameloaded\" Trace");

@@ -47,7 +47,7 @@ public class GameSceneTests
 	public void ASelectedUnitShowsItsPanelAndCancelHidesIt()
 	{
 		GameSpace gs = Mission0();
-		Play.Run("press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton", "frames 90", "click 512 384", "frames 3");
+		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90", UnitNetworkTests.Click(gs, 12, 12), "frames 3");
 		Assert.Equal(GameSpace.DISPLAY_MODE.UNIT, gs.displayMode);
 		string screen = Play.Screen();
 		Assert.Contains("label UnitTitle: Command", screen);

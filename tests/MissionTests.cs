@@ -5,11 +5,12 @@ using Xunit;
 // placement rules, and the in-game controls.
 public class MissionTests
 {
-	// Mission 0 from the main menu, a Command Node on the start area (the screen's centre), launched.
+	// Mission 0 from the main menu, a Command Node on the start area (cell 12,12), launched.
 	private static GameSpace Launched(string mode = "NormalCheckbox")
 	{
 		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "set " + mode + " true", "press Mission0Button", "frames 20", "press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton", "frames 90");
+		Play.Run("press MissionsButton", "frames 2", "set " + mode + " true", "press Mission0Button", "frames 20");
+		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(GameSpace.instance, 12, 12), "frames 3", "press LaunchButton", "frames 90");
 		return GameSpace.instance;
 	}
 
@@ -33,7 +34,7 @@ public class MissionTests
 		Assert.True(gs.launched);
 		CommandNodeManager cn = gs.GetCommandNode(0);
 		Assert.NotNull(cn);
-		Play.Run("press BuildButtonCollector", "frames 1", "click 560 384", "frames 3");
+		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 3");
 		UnitManager collector = UnitNear("Collector", cn.gameSpaceX + 6, cn.gameSpaceY);
 		Assert.NotNull(collector);
 		Assert.True(collector.isBuilding);
@@ -122,7 +123,7 @@ public class MissionTests
 		Assert.False(gs.BoxesOverlap(3, 3, 10, 10, 3, 3, 13, 10));
 		Assert.Equal(gs.GetWorldY(7), gs.GetWorldY(gs.GetGameSpaceY(gs.GetWorldY(7))));
 		Assert.True(gs.GetWorldY(0) > gs.GetWorldY(1));
-		Play.Run("press BuildButtonRelay", "frames 1", "click 520 384", "frames 3");
+		Play.Run("press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 13, 12), "frames 3");
 		Assert.Null(UnitNear("Relay", x + 1, y));
 	}
 

@@ -13,9 +13,11 @@ public class SaveLoadTests
 {
 	private static GameSpace Playing()
 	{
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20", "press CN1Button", "frames 2", "click 512 384", "frames 3", "press LaunchButton", "frames 90");
-		Play.Run("press BuildButtonCollector", "frames 1", "click 560 384", "frames 1", "press BuildButtonRelay", "frames 1", "click 600 384", "frames 1", "frames 200");
-		return GameSpace.instance;
+		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
+		GameSpace gs = GameSpace.instance;
+		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90");
+		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 1", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 23, 12), "frames 1", "frames 200");
+		return gs;
 	}
 
 	// Frames until the load the last command asked for has happened and the map is read (no step runs in that frame),

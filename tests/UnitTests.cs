@@ -333,7 +333,9 @@ public class UnitTests
 		float health = cannon.health;
 		Play.Run("frames 30");
 		Assert.Equal(health, cannon.health);
-		cannon.enabled = true;
+		Assert.Contains("button UnitDeactivateButton: ACTIVATE", Play.Screen());
+		Play.Run("press UnitDeactivateButton", "frames 1");
+		Assert.True(cannon.enabled);
 		cannon.health = cannon.BUILD_COST - 1;
 		Run(gs, 1);
 		Assert.False(cannon.isBuilding);
@@ -373,6 +375,8 @@ public class UnitTests
 		}
 		Assert.NotNull(freeze);
 		Assert.Equal(30, GameSpace.instance.GetGameSpaceX(freeze.transform.position.x));
+		Assert.Equal(0, gs.prospectorArtifactType0Count);
+		Assert.False(UberFind.Find("UI Root (2D)", "WeaponFreezeFireButton").GetComponent<MyUIButton>().isEnabled);
 		Play.Run("press 4XButton", "frames 60");
 		Assert.True(gs.freezeMap[30 + 14 * GameSpace.GAMESPACE_WIDTH] > 0);
 		Assert.Empty(Engine.exceptions);
