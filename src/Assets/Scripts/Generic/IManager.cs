@@ -1,15 +1,13 @@
-using System;
-using System.Collections.Generic;
 using System.Xml;
-using UnityEngine;
 
+// What the fixed-step loop updates and the save writes and reads: every unit (UnitManager) and the parts its managers list holds.
 public interface IManager
 {
 	void GameUpdate();
 
-	void ReadXML(XmlNode a0);
+	void ReadXML(XmlNode node);
 
 	void Reset();
 
-	XmlNode WriteXML(XmlNode a0);
+	XmlNode WriteXML(XmlNode doc);
 }
