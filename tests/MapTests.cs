@@ -15,6 +15,25 @@ public class MapTests
 		return map;
 	}
 
+	// From the main menu, Mission 0 and the tutorial load their GUID's maps, and Mission 0 again the same one.
+	[Fact]
+	public void MissionsFromTheMainMenuLoadTheirGuidsMaps()
+	{
+		Play.Start("MainMenu");
+		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
+		int[] first = (int[])GameSpace.instance.terrain.terrain.Clone();
+		Assert.Equal(Create("WebMission0").terrain, first);
+		Assert.Equal(ProceduralMap.GetSettingsForGUID("WebMission0", false).mapWidth, GameSpace.GAMESPACE_WIDTH);
+		Assert.NotEmpty(GameSpace.instance.emitters);
+		Play.Run("press MenuButton", "frames 1", "press MenuLeaveWorldButton", "frames 1", "press InfoOKButton", "frames 3");
+		Play.Run("press MissionsButton", "frames 2", "press TutorialButton", "frames 20");
+		Assert.Equal("WebMissionTutorial", GameSpace.instance.GUID);
+		Assert.NotEqual(first, GameSpace.instance.terrain.terrain);
+		Play.Run("press MenuButton", "frames 1", "press MenuLeaveWorldButton", "frames 1", "press InfoOKButton", "frames 3");
+		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
+		Assert.Equal(first, GameSpace.instance.terrain.terrain);
+	}
+
 	[Fact]
 	public void OneGuidGivesOneMapAndTwoGuidsTwo()
 	{
