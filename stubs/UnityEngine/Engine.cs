@@ -183,7 +183,8 @@ namespace UnityEngine
 			}
 			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
-				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				// Static methods answer messages too (the file browser's handlers with a static OpenFile).
+				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (mi.Name == name && mi.GetParameters().Length == args && !mi.IsGenericMethod)
 					{
