@@ -222,7 +222,7 @@ public class GameSpace : MonoBehaviour
 			_displayMode = value;
 			ShowPanel("UnitPanel", value == DISPLAY_MODE.UNIT);
 			ShowPanel("TerraModPanel", value == DISPLAY_MODE.TERRAMOD);
-			ShowPanel("LaunchButton", value == DISPLAY_MODE.NONE);
+			ShowPanel("LaunchButton", !launched);
 		}
 	}
 
@@ -487,6 +487,7 @@ public class GameSpace : MonoBehaviour
 		masterRandom = new System.Random((int)randSeed);
 		loaded = true;
 		displayMode = launched ? DISPLAY_MODE.BUILD : DISPLAY_MODE.NONE;
+		ShowPanel("EditControls", GetEditMode());
 		if (menuPanel != null)
 		{
 			menuPanel.SetActiveRecursively(false);
@@ -526,6 +527,8 @@ public class GameSpace : MonoBehaviour
 			return;
 		}
 		HandleKeys();
+		// The terrain's freshly drawn sections are shown whether or not the world runs (painting before the launch, editing).
+		terrain.GameUpdate();
 		commandCenter.HandleInteraction();
 		int steps = 0;
 		if (stepsWait)
@@ -588,7 +591,6 @@ public class GameSpace : MonoBehaviour
 		{
 			cnTimer2--;
 		}
-		terrain.GameUpdate();
 		creeperSimulation.GameUpdate();
 		digitalis.GameUpdate();
 		PacketManager.NetworkUpdate();

@@ -18,7 +18,9 @@ public class CustomCharacters {
 	}
 	
 	public bool LoadCharacterImage (int imageNumber, string fileName) {
-		return false;
+		if (!System.IO.File.Exists(fileName)) return false;
+		SetCharacterImage(imageNumber, System.IO.File.ReadAllBytes(fileName));
+		return customCharacterImages[imageNumber] != null;
 	}
 	
 	public Texture2D GetCharacterImage(int imageNumber) {
