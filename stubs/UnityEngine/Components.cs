@@ -458,9 +458,6 @@ namespace UnityEngine
 
 		private static List<KeyValuePair<int, int>> mouseEvents = new List<KeyValuePair<int, int>>();
 
-		private static float scroll;
-
-		private static float pendingScroll;
 
 		public static Vector3 mousePosition;
 
@@ -485,11 +482,6 @@ namespace UnityEngine
 		{
 			mouseEvents.Add(new KeyValuePair<int, int>(Engine.frameCount + 1, button));
 			mouseEvents.Add(new KeyValuePair<int, int>(-(Engine.frameCount + 2), button));
-		}
-
-		public static void Scroll(float amount)
-		{
-			pendingScroll += amount;
 		}
 
 		internal static void BeginFrame()
@@ -526,8 +518,6 @@ namespace UnityEngine
 				}
 			}
 			mouseEvents.RemoveAll(e => Math.Abs(e.Key) <= f);
-			scroll = pendingScroll;
-			pendingScroll = 0f;
 		}
 
 		internal static KeyCode FirstKeyDown()
@@ -567,7 +557,7 @@ namespace UnityEngine
 
 		public static float GetAxis(string axisName)
 		{
-			return axisName == "Mouse ScrollWheel" ? scroll : 0f;
+			return 0f; // the player has no mouse wheel
 		}
 
 		public static void ResetInputAxes()
@@ -579,7 +569,6 @@ namespace UnityEngine
 			{
 				mouseHeld[i] = mouseDown[i] = mouseUp[i] = false;
 			}
-			scroll = 0f;
 		}
 	}
 

@@ -244,8 +244,6 @@ namespace UnityEngine
 
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 
-		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
 		public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
 
 		public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
@@ -466,6 +464,5 @@ namespace UnityEngine
 
 		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 
-		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 	}
 }

@@ -296,17 +296,6 @@ namespace UnityEngine
 			Engine.SendMessage(this, methodName, value, true);
 		}
 
-		public void BroadcastMessage(string methodName, object value)
-		{
-			foreach (GameObject go in Engine.Subtree(this))
-			{
-				if (go.activeInHierarchy)
-				{
-					Engine.SendMessage(go, methodName, value, true);
-				}
-			}
-		}
-
 		public static GameObject Find(string name)
 		{
 			return Engine.Find(name);
