@@ -1,6 +1,6 @@
 // The start: does Unity's part for the game's scripts. It loads the first scene (Splash, or the one named), runs frames and
 // delivers the input of a command script (a file, or standard input), then quits. It creates nothing of the game itself.
-//   dotnet run --project player -- [SCENE] [SCRIPT]
+//   dotnet run --project player -- [SCENE[:SECTOR]] [SCRIPT]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,7 @@ public static class Program
 	{
 		string scene = args.Length > 0 ? args[0] : "Splash";
 		TextReader script = args.Length > 1 ? File.OpenText(args[1]) : Console.In;
-		Engine.Start(scene);
+		Start(scene);
 		string line;
 		while (!Engine.quitting && (line = script.ReadLine()) != null)
 		{
@@ -24,6 +24,18 @@ public static class Program
 			Engine.Quit();
 		}
 		return 0;
+	}
+
+	// SCENE:SECTOR sets SectorManager.ID first (1 Arc Eternal, 5 credits, 999 My Sector), as the desktop main menu's
+	// buttons did; that menu is not in the files.
+	public static void Start(string scene)
+	{
+		string[] s = scene.Split(':');
+		if (s.Length > 1)
+		{
+			SectorManager.ID = int.Parse(s[1]);
+		}
+		Engine.Start(s[0]);
 	}
 
 	public static void Run(string line)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -450,6 +451,13 @@ public class GameSpace : MonoBehaviour
 			terrain.ReadXML(doc);
 		}
 		terrain.Start();
+		// The terrain's first drawing is finished as the map loads, so the map is ready to paint on when it is first shown.
+		StopAllCoroutines();
+		IEnumerator drawing = terrain.terrainImageMaker.GenerateImage(terrain, -1, -1, 1, false);
+		while (drawing.MoveNext())
+		{
+		}
+		terrain.GameUpdate();
 		creeperSimulation = new CreeperSimulation();
 		creeperSimulation.Start();
 		dmdCode = null;

@@ -643,6 +643,11 @@ namespace UnityEngine
 			return co;
 		}
 
+		internal static void StopCoroutines(MonoBehaviour mb)
+		{
+			coroutines.ForEach(co => co.done |= co.owner == mb);
+		}
+
 		private static void Step(Coroutine co)
 		{
 			co.lastFrame = frameCount;
