@@ -147,15 +147,25 @@ public static class Program
 		sb.AppendLine("== " + Engine.loadedLevel + " (frame " + Engine.frameCount + ")");
 		foreach (GameObject go in Engine.SceneObjects())
 		{
-			if (!go.activeInHierarchy)
+			UILabel l = go.GetComponent<UILabel>();
+			if (!go.activeInHierarchy || (l != null && !l.enabled))
 			{
 				continue;
 			}
 			UIButton b = go.GetComponent<UIButton>();
-			UILabel l = go.GetComponent<UILabel>();
 			UISlider slider = go.GetComponent<UISlider>();
 			UICheckbox checkbox = go.GetComponent<UICheckbox>();
-			if (slider != null)
+			UIInput input = go.GetComponent<UIInput>();
+			TextMesh mesh = go.GetComponent<TextMesh>();
+			if (input != null)
+			{
+				sb.AppendLine("input " + go.name + ": " + input.text);
+			}
+			else if (mesh != null)
+			{
+				sb.AppendLine("text " + go.name + ": " + (mesh.text ?? "").Replace("\n", "\\n"));
+			}
+			else if (slider != null)
 			{
 				sb.AppendLine("slider " + go.name + ": " + slider.sliderValue.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
 			}
