@@ -178,8 +178,11 @@ public class MenuTests
 		Assert.Contains("gui field set4: QRST", screen);
 		Assert.Contains("gui label: Invalid Key.  Double check the key and try again.", screen);
 
+		// A new run: the key screen reads the accepted licence from the settings.
+		GameSettings.licenseAccepted = false;
 		Play.Start("KeyEntry", false);
 		Play.Run("frames 1");
+		Assert.Contains("gui box: Product Key", Play.Screen());
 		Assert.DoesNotContain("Invalid Key.", Play.Screen());
 		Play.Run("gui \"Enter Key\"", "frames 2");
 		Assert.Contains("gui label: Invalid Key.  Double check the key and try again.", Play.Screen());

@@ -24,6 +24,7 @@ public class KeyEntryGUI : MonoBehaviour
 
     private void Start()
     {
+        GameSettings.Read();
         TextAsset bindata = Resources.Load("license") as TextAsset;
         license = Encoding.ASCII.GetString(bindata.bytes);
    }
