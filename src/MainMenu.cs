@@ -141,6 +141,7 @@ public class MainMenu : MonoBehaviour {
 		// Get game settings
 		GameSettings.Read();
 		InputManager.Read();
+		InputManager.SetGUI();
 		
 		// Set screen res
 		if (resolutionSet == false) {

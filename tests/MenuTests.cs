@@ -151,6 +151,7 @@ public class MenuTests
 		Play.Run("frames 130");
 		Assert.Equal(KeyCode.S, InputManager.GetKeyMapping("MoveMapUp").primaryKey);
 		Assert.Equal(KeyCode.None, InputManager.GetKeyMapping("MoveMapDown").primaryKey);
+		Assert.Equal("S", UberFind.Find("UI Root (2D)", "a_KeyEntry").transform.Find("PrimaryButton").Find("Label").GetComponent<UILabel>().text);
 
 		// Actions of one context may share a key: binding the Forge to 1 leaves it to the Collector and Pulse Cannon.
 		Play.Run("press SettingsButton", "press zt_KeyEntry/PrimaryButton", "key Alpha1", "frames 1");
