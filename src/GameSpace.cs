@@ -177,7 +177,6 @@ public class GameSpace : MonoBehaviour
 	[NonSerialized] public bool firstUpdate = true;
 	[NonSerialized] public bool speedFrame;
 	[NonSerialized] public bool singleStep;
-	[NonSerialized] public int speedMultiplier = 1;
 	[NonSerialized] public int pauseCount;
 	[NonSerialized] public bool resizingMap;
 	[NonSerialized] public int DEBUGCOUNT;
@@ -205,6 +204,8 @@ public class GameSpace : MonoBehaviour
 
 	private DISPLAY_MODE _displayMode = DISPLAY_MODE.NONE;
 
+	private int _speedMultiplier = 1;
+
 	private string missionBase;
 
 	private string missionTitle;
@@ -223,6 +224,17 @@ public class GameSpace : MonoBehaviour
 			ShowPanel("UnitPanel", value == DISPLAY_MODE.UNIT);
 			ShowPanel("TerraModPanel", value == DISPLAY_MODE.TERRAMOD);
 			ShowPanel("LaunchButton", !launched);
+		}
+	}
+
+	// Steps a frame; the 1X-4X buttons show it.
+	public int speedMultiplier
+	{
+		get { return _speedMultiplier; }
+		set
+		{
+			_speedMultiplier = value;
+			GeneralHandlers.SetPauseButton();
 		}
 	}
 
@@ -661,12 +673,10 @@ public class GameSpace : MonoBehaviour
 		if (InputManager.GetKeyDown("IncreaseSpeed") && speedMultiplier < 4)
 		{
 			speedMultiplier++;
-			GeneralHandlers.SetPauseButton();
 		}
 		if (InputManager.GetKeyDown("DecreaseSpeed") && speedMultiplier > 1)
 		{
 			speedMultiplier--;
-			GeneralHandlers.SetPauseButton();
 		}
 		if (InputManager.GetKeyDown("Mute"))
 		{

@@ -139,6 +139,7 @@ public class MissionTests
 		Assert.Equal(t + 1, gs.updateCount);
 		Play.Run("press PauseButton", "press 3XButton", "frames 10");
 		Assert.Equal(t + 31, gs.updateCount);
+		Assert.Contains("button 3XButton: [00e000]3X", Play.Screen());
 		float size = gs.mainCamera.orthographicSize;
 		Play.Run("key Q", "frames 2");
 		Assert.True(gs.mainCamera.orthographicSize < size);
