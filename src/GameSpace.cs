@@ -523,6 +523,8 @@ public class GameSpace : MonoBehaviour
 		{
 			MoveMap(new Vector3(GAMESPACE_WIDTH * 4f, GAMESPACE_HEIGHT * 4f, mainCamera.transform.position.z));
 		}
+		VisibilityHandlers.ReadPersistedSettings();
+		GeneralHandlers.SetMuteButton();
 		Debug.Log("Mission " + GUID + " loaded (" + GAMESPACE_WIDTH + "x" + GAMESPACE_HEIGHT + ")");
 	}
 

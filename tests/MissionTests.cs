@@ -148,11 +148,15 @@ public class MissionTests
 		Vector3 at = gs.mainCamera.transform.position;
 		Play.Run("hold D", "frames 5", "release D", "frames 1");
 		Assert.True(gs.mainCamera.transform.position.x > at.x);
-		Play.Run("press MenuButton", "frames 1");
+		Play.Run("press MuteButton", "set MistCheckbox false", "press MenuButton", "frames 1");
 		Assert.True(gs.menuPanel.activeSelf);
 		Assert.True(gs.paused);
 		Play.Run("press MenuLeaveWorldButton", "frames 1", "press InfoOKButton", "frames 3");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
 		Assert.True(SaveGameManager.DataExists("WebMission0-auto.cw3"));
+		// The next mission starts with the sound muted and the mist hidden, as they were left.
+		Play.Run("press MissionsButton", "frames 2", "press Mission1Button", "frames 20", "press VisibilityTitleBar");
+		Assert.Contains("button MuteButton: [ff0000]Sound Off", Play.Screen());
+		Assert.Contains("checkbox MistCheckbox: [ ]", Play.Screen());
 	}
 }
