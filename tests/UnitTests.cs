@@ -379,6 +379,15 @@ public class UnitTests
 		Assert.False(UberFind.Find("UI Root (2D)", "WeaponFreezeFireButton").GetComponent<MyUIButton>().isEnabled);
 		Play.Run("press 4XButton", "frames 60");
 		Assert.True(gs.freezeMap[30 + 14 * GameSpace.GAMESPACE_WIDTH] > 0);
+		// An artifact of the Mass the same way: it comes down by the emitter and clears the creeper there.
+		((ProspectorArtifactManager)UnitNetworkTests.Make("ProspectorArtifact", 18, 6)).artifactType = ArtifactStats.ARTIFACT_TYPE.PROSPECTOR_TYPE1;
+		Run(gs, 6);
+		int tx = gs.emitters[0].gameSpaceX - 4;
+		int ty = gs.emitters[0].gameSpaceY;
+		Assert.True(Creeper(gs, tx, ty, 3) > 0);
+		Play.Run("press 1XButton", "set ZoomSlider 0", "frames 2", "press WeaponMassFireButton", "frames 1");
+		Play.Run(UnitNetworkTests.Click(gs, tx, ty), "frames 30");
+		Assert.Equal(0, Creeper(gs, tx, ty, 3));
 		Assert.Empty(Engine.exceptions);
 	}
 
