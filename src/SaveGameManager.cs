@@ -1067,7 +1067,7 @@ public class SaveGameManager
 		if (!DataExists(dataName)) return null;
 
 		try{
-			return "TODO";
+			return System.DateTime.Parse(PlayerPrefs.GetString(dataName + "-time"), null, System.Globalization.DateTimeStyles.RoundtripKind).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
 		}catch(System.Exception e)
 		{
 			return null;

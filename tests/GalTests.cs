@@ -167,16 +167,16 @@ public class GalTests : IDisposable
 		Assert.Equal(planet.GUID, Prep("prepGUID"));
 		Assert.Equal(FileManager.GetDataDir() + planet.GUID + ".cw3", Prep("prepFile"));
 
-		// The Game scene left an auto save: the planet shows the mission in progress, and Start offers its slots.
-		PlayerPrefs.SetString(FileManager.GetDataDir() + planet.GUID + "-auto.cw3", "saved");
-		Reload("Gal");
-		Play.Run("frames 2");
+		// Launched and left, the mission keeps an auto save: the planet shows it in progress, and Start offers its slots
+		// with the time each was saved.
+		Play.Run("frames 20", "press CN1Button", "frames 2", "click " + Screen.width / 2 + " " + Screen.height / 2, "frames 3", "press LaunchButton", "frames 30");
+		Play.Run("press MenuButton", "frames 1", "press MenuLeaveWorldButton", "frames 1", "press InfoOKButton", "frames 20");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
 		Assert.True(planet.inProgress);
 		Assert.Same(planet, SystemManager.instance.currentGalObject);
 		Play.Run("press StartMissionButton");
 		Assert.True(UberFind.Find("UI Root (2D)", "LoadHUD").activeSelf);
-		Assert.True(UberFind.Find("UI Root (2D)", "LoadSlotAutoButton").GetComponent<UIButton>().isEnabled);
+		Assert.Matches(@"button LoadSlotAutoButton: \d{4}-\d\d-\d\d \d\d:\d\d:\d\d\n", Play.Screen());
 		Assert.False(UberFind.Find("UI Root (2D)", "LoadSlot0Button").GetComponent<UIButton>().isEnabled);
 		Play.Run("press LoadSlotAutoButton");
 		Assert.Equal("auto", Prep("prepSlot"));
