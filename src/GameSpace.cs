@@ -1072,6 +1072,10 @@ public class GameSpace : MonoBehaviour
 			{
 				ArtifactStats.SetData(artifact);
 			}
+			if (systemGUIDToUninhibit != null)
+			{
+				InhibitedManager.SetInhibited(systemGUIDToUninhibit, false);
+			}
 		}
 		if (SaveGameManager.DataExists(SlotName("auto")))
 		{

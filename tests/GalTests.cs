@@ -181,8 +181,16 @@ public class GalTests : IDisposable
 		Play.Run("press LoadSlotAutoButton");
 		Assert.Equal("auto", Prep("prepSlot"));
 
-		// The mission is won; back in Gal the planet shows secured and its star counts it.
-		MissionStats.SetData(planet.GUID, MissionStats.MissionStatus.COMPLETED, 5000);
+		// The mission is won; back in Gal the planet shows secured, its star counts it, and the system is no longer
+		// inhibited: the next star can be warped to.
+		Play.Run("frames 20");
+		foreach (EmitterManager e in GameSpace.instance.emitters.ToArray())
+		{
+			e.DestroyUnit(true, 1f, false);
+		}
+		GameSpace.instance.inhibitors[0].DestroyUnit(true, 1f, false);
+		Play.Run("frames 2");
+		Assert.Equal("Results", Engine.loadedLevel);
 		Reload("Gal");
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
@@ -190,6 +198,9 @@ public class GalTests : IDisposable
 		Assert.False(planet.inProgress);
 		Assert.NotNull(planet.transform.Find("PlanetSecuredIndicator(Clone)"));
 		Assert.Equal(1, SystemStats.GetData("100_0").completedCount);
+		Play.Run("press SectorButton", "frames 35");
+		StarManager home = SectorManager.instance.currentStar;
+		Assert.True(home.paths.Find(p => p.GetOtherEnd(home) != home).GetOtherEnd(home).IsStarReachable());
 		Assert.Empty(Engine.exceptions);
 	}
 
