@@ -11,12 +11,12 @@ using Xunit;
 // the program, the main menu's Load window, and a damaged save.
 public class SaveLoadTests
 {
-	private static GameSpace Playing()
+	private static GameSpace Playing(int frames = 200)
 	{
 		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
 		GameSpace gs = GameSpace.instance;
 		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 1", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 23, 12), "frames 1", "frames 200");
+		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 1", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 23, 12), "frames 1", "frames " + frames);
 		return gs;
 	}
 
@@ -55,7 +55,8 @@ public class SaveLoadTests
 	public void ASlotKeepsTheMissionAcrossALoadAndANewRun()
 	{
 		Play.Start("MainMenu");
-		GameSpace gs = Playing();
+		// Saved while the Relay being built asks for a packet and one is on its way to it.
+		GameSpace gs = Playing(192);
 		Play.Run("press MenuButton", "frames 1", "press SaveSlot1Button", "frames 1", "press InfoOKButton", "frames 1", "press InfoCloseButton", "frames 1");
 		int saved = gs.updateCount;
 		Assert.Equal(gs.SlotWriteTime("1"), UberFind.Find("UI Root (2D)", "Slot1Label").GetComponent<UILabel>().text);
@@ -67,6 +68,7 @@ public class SaveLoadTests
 		Assert.Equal(saved, loaded.updateCount);
 		Assert.True(loaded.launched);
 		loaded.SaveMission("2");
+		Assert.Contains("<pRS>1</pRS>", Saved("WebMission0-1.cw3"));
 		Assert.Equal(Saved("WebMission0-1.cw3"), Saved("WebMission0-2.cw3"));
 
 		Engine.Quit();

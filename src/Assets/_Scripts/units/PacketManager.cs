@@ -337,7 +337,7 @@ public class PacketManager : MonoBehaviour
 			Finish();
 			return;
 		}
-		Assign();
+		// On load the packet takes no request: its unit's saved request count stands.
 		UpdateTransform(0f, 0f);
 	}
 
