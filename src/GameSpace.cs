@@ -178,7 +178,6 @@ public class GameSpace : MonoBehaviour
 	[NonSerialized] public bool firstUpdate = true;
 	[NonSerialized] public bool speedFrame;
 	[NonSerialized] public bool singleStep;
-	[NonSerialized] public int speedMultiplier = 1;
 	[NonSerialized] public int pauseCount;
 	[NonSerialized] public bool resizingMap;
 	[NonSerialized] public int DEBUGCOUNT;
@@ -206,6 +205,8 @@ public class GameSpace : MonoBehaviour
 
 	private DISPLAY_MODE _displayMode = DISPLAY_MODE.NONE;
 
+	private int _speedMultiplier = 1;
+
 	private string missionBase;
 
 	private string missionTitle;
@@ -224,6 +225,17 @@ public class GameSpace : MonoBehaviour
 			ShowPanel("UnitPanel", value == DISPLAY_MODE.UNIT);
 			ShowPanel("TerraModPanel", value == DISPLAY_MODE.TERRAMOD);
 			ShowPanel("LaunchButton", !launched);
+		}
+	}
+
+	// Steps a frame; the 1X-4X buttons show it.
+	public int speedMultiplier
+	{
+		get { return _speedMultiplier; }
+		set
+		{
+			_speedMultiplier = value;
+			GeneralHandlers.SetPauseButton();
 		}
 	}
 
@@ -519,6 +531,8 @@ public class GameSpace : MonoBehaviour
 		{
 			MoveMap(new Vector3(GAMESPACE_WIDTH * 4f, GAMESPACE_HEIGHT * 4f, mainCamera.transform.position.z));
 		}
+		VisibilityHandlers.ReadPersistedSettings();
+		GeneralHandlers.SetMuteButton();
 		Debug.Log("Mission " + GUID + " loaded (" + GAMESPACE_WIDTH + "x" + GAMESPACE_HEIGHT + ")");
 	}
 
@@ -669,12 +683,10 @@ public class GameSpace : MonoBehaviour
 		if (InputManager.GetKeyDown("IncreaseSpeed") && speedMultiplier < 4)
 		{
 			speedMultiplier++;
-			GeneralHandlers.SetPauseButton();
 		}
 		if (InputManager.GetKeyDown("DecreaseSpeed") && speedMultiplier > 1)
 		{
 			speedMultiplier--;
-			GeneralHandlers.SetPauseButton();
 		}
 		if (InputManager.GetKeyDown("Mute"))
 		{
@@ -1067,6 +1079,10 @@ public class GameSpace : MonoBehaviour
 			foreach (ArtifactStats.ArtifactData artifact in artifactsToApplyOnVictory)
 			{
 				ArtifactStats.SetData(artifact);
+			}
+			if (systemGUIDToUninhibit != null)
+			{
+				InhibitedManager.SetInhibited(systemGUIDToUninhibit, false);
 			}
 		}
 		if (SaveGameManager.DataExists(SlotName("auto")))

@@ -167,22 +167,30 @@ public class GalTests : IDisposable
 		Assert.Equal(planet.GUID, Prep("prepGUID"));
 		Assert.Equal(FileManager.GetDataDir() + planet.GUID + ".cw3", Prep("prepFile"));
 
-		// The Game scene left an auto save: the planet shows the mission in progress, and Start offers its slots.
-		PlayerPrefs.SetString(FileManager.GetDataDir() + planet.GUID + "-auto.cw3", "saved");
-		Reload("Gal");
-		Play.Run("frames 2");
+		// Launched and left, the mission keeps an auto save: the planet shows it in progress, and Start offers its slots
+		// with the time each was saved.
+		Play.Run("frames 20", "press CN1Button", "frames 2", "click " + Screen.width / 2 + " " + Screen.height / 2, "frames 3", "press LaunchButton", "frames 30");
+		Play.Run("press MenuButton", "frames 1", "press MenuLeaveWorldButton", "frames 1", "press InfoOKButton", "frames 20");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
 		Assert.True(planet.inProgress);
 		Assert.Same(planet, SystemManager.instance.currentGalObject);
 		Play.Run("press StartMissionButton");
 		Assert.True(UberFind.Find("UI Root (2D)", "LoadHUD").activeSelf);
-		Assert.True(UberFind.Find("UI Root (2D)", "LoadSlotAutoButton").GetComponent<UIButton>().isEnabled);
+		Assert.Matches(@"button LoadSlotAutoButton: \d{4}-\d\d-\d\d \d\d:\d\d:\d\d\n", Play.Screen());
 		Assert.False(UberFind.Find("UI Root (2D)", "LoadSlot0Button").GetComponent<UIButton>().isEnabled);
 		Play.Run("press LoadSlotAutoButton");
 		Assert.Equal("auto", Prep("prepSlot"));
 
-		// The mission is won; back in Gal the planet shows secured and its star counts it.
-		MissionStats.SetData(planet.GUID, MissionStats.MissionStatus.COMPLETED, 5000);
+		// The mission is won; back in Gal the planet shows secured, its star counts it, and the system is no longer
+		// inhibited: the next star can be warped to.
+		Play.Run("frames 20");
+		foreach (EmitterManager e in GameSpace.instance.emitters.ToArray())
+		{
+			e.DestroyUnit(true, 1f, false);
+		}
+		GameSpace.instance.inhibitors[0].DestroyUnit(true, 1f, false);
+		Play.Run("frames 2");
+		Assert.Equal("Results", Engine.loadedLevel);
 		Reload("Gal");
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
@@ -190,6 +198,9 @@ public class GalTests : IDisposable
 		Assert.False(planet.inProgress);
 		Assert.NotNull(planet.transform.Find("PlanetSecuredIndicator(Clone)"));
 		Assert.Equal(1, SystemStats.GetData("100_0").completedCount);
+		Play.Run("press SectorButton", "frames 35");
+		StarManager home = SectorManager.instance.currentStar;
+		Assert.True(home.paths.Find(p => p.GetOtherEnd(home) != home).GetOtherEnd(home).IsStarReachable());
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -151,6 +151,7 @@ public class MenuTests
 		Play.Run("frames 130");
 		Assert.Equal(KeyCode.S, InputManager.GetKeyMapping("MoveMapUp").primaryKey);
 		Assert.Equal(KeyCode.None, InputManager.GetKeyMapping("MoveMapDown").primaryKey);
+		Assert.Equal("S", UberFind.Find("UI Root (2D)", "a_KeyEntry").transform.Find("PrimaryButton").Find("Label").GetComponent<UILabel>().text);
 
 		// Actions of one context may share a key: binding the Forge to 1 leaves it to the Collector and Pulse Cannon.
 		Play.Run("press SettingsButton", "press zt_KeyEntry/PrimaryButton", "key Alpha1", "frames 1");
@@ -178,8 +179,11 @@ public class MenuTests
 		Assert.Contains("gui field set4: QRST", screen);
 		Assert.Contains("gui label: Invalid Key.  Double check the key and try again.", screen);
 
+		// A new run: the key screen reads the accepted licence from the settings.
+		GameSettings.licenseAccepted = false;
 		Play.Start("KeyEntry", false);
 		Play.Run("frames 1");
+		Assert.Contains("gui box: Product Key", Play.Screen());
 		Assert.DoesNotContain("Invalid Key.", Play.Screen());
 		Play.Run("gui \"Enter Key\"", "frames 2");
 		Assert.Contains("gui label: Invalid Key.  Double check the key and try again.", Play.Screen());
