@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-// The artifacts the player has collected, by artifact GUID: its kind (a Prospector artifact of one of three types, or
-// a shield key), name, when it was taken, the mission it was taken in and that mission's sector. Read from
-// "artifactstats.dat" on first use and written back on each change, through SaveGameManager (encrypted), as SystemStats.
 public class ArtifactStats
 {
 	public enum ARTIFACT_TYPE

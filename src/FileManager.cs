@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// Where the game keeps its data: the settings and base data under the data folder (Application.persistentDataPath),
-// the game data there or in the custom data folder of the settings, world-editor projects and finalized worlds below it,
-// and the product key's file.
 public class FileManager
 {
 	public static string GetAppDataDir()

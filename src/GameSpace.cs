@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-// The running mission: what the callers of the menus and the galaxy asked to load (Prep/ProceduralPrep), the map, the cell
-// maps and unit lists every unit reads, the fixed-step loop (speedMultiplier steps a frame), camera and zoom, and the
-// mission flow: command nodes, launch, orbital weapons, win, fail, save slots, leaving.
 public class GameSpace : MonoBehaviour
 {
 	public enum DISPLAY_MODE

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-// The player's record of each mission won, by mission GUID: its status, the best score and best time, the score and
-// time of the last win, when it was last won, how many times, and whether the best has been submitted to the score
-// server since it last improved. Times are game frames (30 a second). Read from "missionstats.dat" on first use and
-// written back on each change, through SaveGameManager (encrypted), as SystemStats.
 public class MissionStats
 {
 	public enum MissionStatus

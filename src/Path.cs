@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-// A power line between two units (or, for the lines shown while placing a unit, between a point and a unit or two
-// points). The third sibling of StarPathManager and GalaxyPathManager: the units keep their lines in UnitManager.paths.
 public class Path : MonoBehaviour
 {
 	public enum MODE

@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
-// The save format's helpers: one element a value (numbers invariant, bools True/False, int arrays as CSV,
-// string arrays as <s> children, colours and vectors as comma lists), read back by name.
 public class XMLHelper
 {
 	private static CultureInfo inv = CultureInfo.InvariantCulture;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// One image of a CRPL tower (the "CustomImage" prefab, a child of the tower per image slot): a quad showing one
-// rectangle of the custom image atlas (GameSpace.customImageAtlas, or customImagePPAtlas for the "pp" images), tinted by `color`.
 public class CustomImageManager : MonoBehaviour
 {
 	// The quad's side in world units at scale 1 (a tower of 3x3 cells).

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// A short-lived visual effect (explosion, trail, smoke ring, stun, ...): its sprite animation runs from start to end
-// at SPEED a step, then the effect goes back to the pool of its prefab for the next GetEffect of that name.
-// EffectsUpdate steps the effects in play; a subclass (IndicatorRingEffectManager) can run its own GameUpdate.
 public class EffectManager : MonoBehaviour
 {
 	private static Dictionary<string, Stack<EffectManager>> free = new Dictionary<string, Stack<EffectManager>>();

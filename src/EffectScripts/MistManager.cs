@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// Puffs of coloured mist (creeper evaporating, ore and AC being made, spores bursting): each call one "Mist"
-// effect at a random spot around the place, fading over its life.
 public class MistManager
 {
 	private const float DEFAULT_SPREAD = 6f;

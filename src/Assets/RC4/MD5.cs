@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-// The game's hashes: MD5 as lowercase hex (mission GUIDs of map files, score checks) and as an int (seeds from a GUID).
 public class MD5
 {
 	public static string Hash(byte[] data)

@@ -2,15 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-// Turns the text of a CRPL script into the command list CrplCore.ProcessCommands runs.
-// Words are separated by white space, '(', ')' and ','; '#' starts a comment to the end of the line; a word written right
-// before '(' runs after the matching ')' ("warp": Trace("hi") is "hi" Trace).
-// Numbers and "strings" push themselves; ->x <-x -?x --x write, read, test and delete variable x (->! <-! -?! --! by a
-// name taken from the stack); :name starts a function, @name calls it; $name:value declares an input variable with its
-// default; if/else/endif, while/repeat/endwhile, do/loop, once/endonce, break and return get the jump indexes the
-// interpreter reads; every other word is the statement of that name, in any case.
-// Execution starts at command 0; the main body ends at the first function (FUNC ends the frame when nothing called it);
-// a script always ends with EOS, which returns from the last function.
 public class CrplCompiler
 {
 	private struct Token

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
-// The CRPL opcodes (one a statement the interpreter ProcessCommands handles), the type tag of a stack value,
-// the unit attributes of GetUnitAttribute/SetUnitAttribute (values as the CONST_ statements push them) and a queued move.
 public partial class CrplCore
 {
 	public enum STATEMENT

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// The Digitalis of the map (GameSpace.digitalis): a network that grows along the growth cells from emitters that
-// stand on growth spots, speeds creeper along it (CreeperSimulation) and hurts units over it. Each cell holds its
-// health (MAX_HEALTH full, 0 none). Cells reached through digitalis from a live emitter are connected: they grow
-// on into neighbouring growth cells and heal; cut off, they wither. Weapons Damage it.
 public class Digitalis
 {
 	private const int MAX_HEALTH = 1000000;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-// A queue that keeps only the newest `limit` items (a CRPL core's trace log): enqueuing past the limit drops the oldest.
-// Enumerates oldest first.
 public class FixedSizedQueue<T>
 {
 	private Queue<T> queue = new Queue<T>();

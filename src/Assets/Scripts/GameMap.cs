@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// A map's data as a map file's <Game> document holds it (SaveGameManager.SaveMission): size, terrain, creeper and units,
-// and its preview picture. ProceduralMap makes the same data from its settings.
 public class GameMap
 {
 	// A unit of the map: its prefab name, its cell, and what its manager is given (see ProceduralMap.BuildUnits).

@@ -2,11 +2,6 @@ using System;
 using System.Xml;
 using UnityEngine;
 
-// The pad of an armed drone (Strafer, Bomber: the subclasses name the drone in GetUnitName). The pad is built and
-// stocked by packets; its drone (flyingUnit) takes the stock when it takes off for the target the player set
-// (one cell, or a start and a finish cell it flies between) and lands back on the pad when out of ammo. With
-// autoLaunch it goes again as soon as it is stocked. SupplyDroneLandingPadManager is the pattern; the targets
-// are set as ThorManager's are.
 public class LandingPadManager : UnitManager
 {
 	[NonSerialized]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Values kept on an object by name (a ghost's "owner", an info panel's unit).
 public class MetaData : MonoBehaviour
 {
 	private Dictionary<string, object> data = new Dictionary<string, object>();

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// The scene's pool of ready-made objects by prefab name (ObjectPool.instance). Effects come out of EffectManager's
-// pools already in play; anything else is a new copy of its prefab.
 public class ObjectPool : MonoBehaviour
 {
 	public static ObjectPool instance;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The beam of a Particle Beam or of a Thor's beam guns: a quad from the gun to its target, shown while enabled.
 public class ParticleBeamLineManager : MonoBehaviour
 {
 	private Mesh lmesh;

@@ -2,8 +2,6 @@ using System;
 using System.Xml;
 using UnityEngine;
 
-// The Particle Beam: burns the nearest spore (or other beam target) in range with its beam while it has ammo,
-// FIRE_COST a step; over a power zone its range doubles. ThorBeamManager's beams work the same way.
 public class ParticleBeamManager : MoveManager
 {
 	public static int BASE_RANGE { get { return 20 + UnitSettings.techFireRangeCount * 2; } }

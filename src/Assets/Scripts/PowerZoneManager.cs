@@ -1,8 +1,6 @@
 using System.Xml;
 using UnityEngine;
 
-// A power zone: the pad left where an emitter or AE tower was. A unit standing on its cell is over a power zone
-// (UnitManager.OverPowerZone) and works harder.
 public class PowerZoneManager : UnitManager
 {
 	public override void Awake()

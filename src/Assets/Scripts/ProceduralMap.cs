@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// The map of a mission that has no map file (the main menu's missions, planets of generated sectors, DMD worlds), made
-// from its Settings: terrain levels in a theme, a flat start area for the Command Nodes, emitters far from it, ore
-// deposits and resource packs, the Inhibitor of an inhibited planet and the artifacts of a Prospector Zone planet.
 public class ProceduralMap : GameMap
 {
 	public const int START_SIZE = 17; // the flat start area, in cells a side

@@ -2,9 +2,6 @@ using System;
 using System.Xml;
 using UnityEngine;
 
-// The Artifact of Odin: once the network has armed it with operate packets (ammo up to MAX_AMMO) it rises to
-// orbit and gives the player its orbital weapon (freeze, mass or convert: artifactType) for this mission; the
-// artifact is kept for good when the mission is won.
 public class ProspectorArtifactManager : UnitManager
 {
 	[NonSerialized]

@@ -4,9 +4,6 @@ using System.IO;
 using System.Xml;
 using UnityEngine;
 
-// The CRPL scripts of the mission (GameSpace.scriptManager), by name: the texts saved in the map or save
-// (<Game>/Scripts), and, while a world-editor project is edited, the files of its scripts folder
-// (<project dir>/scripts/<name>), which the map maker edits and which go into the map when it is saved.
 public class ScriptManager
 {
 	private Dictionary<string, string> scripts = new Dictionary<string, string>();

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// Keeps a UI element over a world object (the HUD over the hovered planet): the target's screen place, seen
-// through the UI camera.
 public class NGUIFollower : MonoBehaviour
 {
 	public Transform target;

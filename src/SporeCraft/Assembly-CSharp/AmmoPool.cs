@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The shells, bullets, spores and drops of a mission (GameSpace.ammoPool), kept by prefab name for reuse.
 public class AmmoPool
 {
 	private Dictionary<string, Stack<AmmoManager>> free = new Dictionary<string, Stack<AmmoManager>>();

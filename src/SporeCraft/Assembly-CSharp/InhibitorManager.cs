@@ -1,9 +1,6 @@
 using System.Xml;
 using UnityEngine;
 
-// The Inhibitor: a great enemy structure that makes creeper (its ProducerManager) and holds a field of RANGE cells
-// round it that air units and landing pads may not enter (the AE map, as an AE tower's: AETowerManager is the
-// pattern). It holds the field while it stands; taken down, it leaves a power zone.
 public class InhibitorManager : UnitManager
 {
 	public int RANGE = 20;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The map editor's overlay: the image the file browser picked becomes the map's first custom image (CRPL's "custom0").
 public class EditingOverlay
 {
 	public void LoadUnitImage(string fileName)

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// A small bar graph of recent values (the Command Node info panel): newest first, scaled to the largest; each
-// child of the graph object is one bar, its height the share of the largest value.
 public class MiniGraph : MonoBehaviour
 {
 	private float[] heights = new float[0];

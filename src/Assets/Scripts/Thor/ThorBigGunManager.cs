@@ -2,9 +2,6 @@ using System;
 using System.Xml;
 using UnityEngine;
 
-// One of a Thor's three big guns (cannon 0 left, 1 centre, 2 right: ThorManager's left/center/rightCannonEnabled).
-// It fires when the player presses Thor Fire (fire): a heavy shell at the deepest creeper within RANGE, if the
-// Thor is built, active, armed, that cannon is on and the Thor has FIRE_COST ammo.
 public class ThorBigGunManager : MonoBehaviour, IManager
 {
 	public int cannon;

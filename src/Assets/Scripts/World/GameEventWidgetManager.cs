@@ -1,8 +1,5 @@
 using UnityEngine;
 
-// A game event tag in the event panel ("Collector Lost!", "Emitter Destroyed!"): coloured background, icon, two
-// lines of text and a line on screen to the place it happened. It goes after LIFE_TIME seconds or when dismissed;
-// GameEventManager places the tags and shows queued ones as others go.
 public class GameEventWidgetManager : MonoBehaviour
 {
 	public static Color BLACK = new Color(0.1f, 0.1f, 0.1f);

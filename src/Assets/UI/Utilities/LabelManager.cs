@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-// A text label that stays beside a unit (numbers on Command Nodes, emitter and spore tower timers, notes on the map):
-// GetLabel makes it as a child of the unit's transform; it keeps its place (labelPos from the unit) upright
-// however the unit turns, and with a fadeTime it fades out over that many frames and goes.
 public class LabelManager : MonoBehaviour
 {
 	[NonSerialized]

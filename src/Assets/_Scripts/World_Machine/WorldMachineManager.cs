@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// The World Machine of the DMD screen: it makes procedural worlds from settings, kept as a settings code
-// (ProceduralMap.Settings.GetCode) in GameSettings.worldMachineSettings.
 public class WorldMachineManager : MonoBehaviour
 {
 	// Takes the settings of a world picked by its code (a row of DMDNameViewer's table); a code that holds no settings

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// A packet travelling the unit network from its dispatcher (a Command Node, a landed Guppy, an ore mine, a siphon,
-// a sprayer) along the power lines to the unit that gets it, where the unit's ApplyPacket takes it. Packets come
-// from the pools of GameSpace (GetPacket) and go back to them when delivered or lost.
 public class PacketManager : MonoBehaviour
 {
 	public enum PACKET_TYPE

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The packets of one kind (GameSpace.packetPool, packetOrePool, packetACPool): those travelling and those put by.
 public class PacketPool
 {
 	private List<PacketManager> active = new List<PacketManager>();

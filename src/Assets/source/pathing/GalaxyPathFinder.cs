@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A* over the worlds of the Galaxy map and their paths (the StarPathFinder of the sector map, over WorldManager).
 public class GalaxyPathFinder
 {
 	private static HashSet<WorldManager> openHashSet = new HashSet<WorldManager>();

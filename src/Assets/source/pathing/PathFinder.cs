@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A* over the unit network: units are the nodes, their power lines (UnitManager.paths) the edges. Packets and
-// ore travel this way. A unit still being built can be the end of a trip but passes nothing on (as the energy
-// network counts it: EnergyManager.UpdateConnectedUnits).
 public class PathFinder
 {
 	private static HashSet<UnitManager> openHashSet = new HashSet<UnitManager>();

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// Geometry on the game space: line of sight over terrain heights and walls, angle differences.
 public class Util
 {
 	// Signed shortest turn in degrees from angle "from" to angle "to", in (-180, 180].
