@@ -1,5 +1,5 @@
 // Stand-in for the ClockStone Audio Toolkit (global namespace, as its older versions): AudioController and AudioObject.
-// Nothing is heard: each play and stop is one line of the log, and category volumes are kept.
+// Nothing is heard: each play and stop is one line of the log.
 // A played sound is an AudioObject (with an AudioSource) on a new object. The clips are blank placeholders with no
 // length, so a sound ends after AudioObject.clipLength seconds of game time unless it is music; music plays until stopped.
 using System.Collections.Generic;
@@ -7,10 +7,6 @@ using UnityEngine;
 
 public class AudioController : MonoBehaviour
 {
-	private static Dictionary<string, float> categoryVolumes = new Dictionary<string, float>();
-
-	private static HashSet<string> pausedCategories = new HashSet<string>();
-
 	private static List<AudioObject> playing = new List<AudioObject>();
 
 	private static AudioObject music;
@@ -38,7 +34,6 @@ public class AudioController : MonoBehaviour
 		go.AddComponent<AudioSource>();
 		AudioObject ao = go.AddComponent<AudioObject>();
 		ao.audioID = audioID;
-		go.audio.isPlaying = true;
 		if (length > 0f)
 		{
 			Object.Destroy(go, length);
@@ -73,18 +68,16 @@ public class AudioController : MonoBehaviour
 	public static void PauseCategory(string categoryName)
 	{
 		Debug.Log("Audio: pause " + categoryName);
-		pausedCategories.Add(categoryName);
 	}
 
 	public static void UnpauseCategory(string categoryName)
 	{
 		Debug.Log("Audio: unpause " + categoryName);
-		pausedCategories.Remove(categoryName);
 	}
 
+	// There is no volume here.
 	public static void SetCategoryVolume(string name, float volume)
 	{
-		categoryVolumes[name] = volume;
 	}
 
 	internal static void Stopped(AudioObject ao)
@@ -120,10 +113,6 @@ public class AudioObject : MonoBehaviour
 		}
 		stopped = true;
 		Debug.Log("Audio: stop " + audioID);
-		if (audio != null)
-		{
-			audio.isPlaying = false;
-		}
 		AudioController.Stopped(this);
 		Destroy(gameObject, fadeOutLength);
 	}

@@ -108,8 +108,8 @@ public class UICamera : MonoBehaviour
 		hovered = go;
 		hoveredAt = Input.mousePosition;
 		currentTouchID = -1;
-		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnPress", true);
+		go.SendMessage("OnPress", false);
 		go.SendMessage("OnClick");
 		return true;
 	}

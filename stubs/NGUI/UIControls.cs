@@ -26,7 +26,7 @@ public class UISlider : MonoBehaviour
 			rawValue = v;
 			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
 			{
-				eventReceiver.SendMessage(functionName, v, SendMessageOptions.DontRequireReceiver);
+				eventReceiver.SendMessage(functionName, v);
 			}
 		}
 	}
@@ -66,7 +66,7 @@ public class UICheckbox : MonoBehaviour
 			mChecked = value;
 			if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
 			{
-				eventReceiver.SendMessage(functionName, value, SendMessageOptions.DontRequireReceiver);
+				eventReceiver.SendMessage(functionName, value);
 			}
 		}
 	}
@@ -94,19 +94,15 @@ public class UIInput : MonoBehaviour
 		mText = value;
 		if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
 		{
-			eventReceiver.SendMessage(functionName, value, SendMessageOptions.DontRequireReceiver);
+			eventReceiver.SendMessage(functionName, value);
 		}
 	}
 }
 
-// Lays out its active children in rows of maxPerLine (0: one row), cellWidth apart, rows cellHeight down.
+// Lays out its active children one a line (the game's one grid, NGUI's maxPerLine 1), cellHeight down.
 public class UIGrid : MonoBehaviour
 {
-	public float cellWidth = 200f;
-
 	public float cellHeight = 200f;
-
-	public int maxPerLine;
 
 	public void Reposition()
 	{
@@ -117,9 +113,7 @@ public class UIGrid : MonoBehaviour
 			{
 				continue;
 			}
-			int col = maxPerLine > 0 ? i % maxPerLine : i;
-			int row = maxPerLine > 0 ? i / maxPerLine : 0;
-			child.localPosition = new Vector3(cellWidth * col, -cellHeight * row, child.localPosition.z);
+			child.localPosition = new Vector3(0f, -cellHeight * i, child.localPosition.z);
 			i++;
 		}
 	}

@@ -27,7 +27,7 @@ public class UITweener : MonoBehaviour
 			enabled = false;
 			if (!string.IsNullOrEmpty(callWhenFinished))
 			{
-				gameObject.SendMessage(callWhenFinished, this, SendMessageOptions.DontRequireReceiver);
+				gameObject.SendMessage(callWhenFinished, this);
 			}
 		}
 	}

@@ -45,38 +45,23 @@ namespace UnityEngine
 	{
 	}
 
+	// Nothing reads a line's points, colours or widths back: nothing to keep.
 	public class LineRenderer : Renderer
 	{
-		public Vector3[] positions = new Vector3[0];
-
-		public Color startColor = Color.white;
-
-		public Color endColor = Color.white;
-
-		public float startWidth = 1f;
-
-		public float endWidth = 1f;
-
 		public void SetColors(Color start, Color end)
 		{
-			startColor = start;
-			endColor = end;
 		}
 
 		public void SetWidth(float start, float end)
 		{
-			startWidth = start;
-			endWidth = end;
 		}
 
 		public void SetVertexCount(int count)
 		{
-			Array.Resize(ref positions, count);
 		}
 
 		public void SetPosition(int index, Vector3 position)
 		{
-			positions[index] = position;
 		}
 	}
 
@@ -159,7 +144,7 @@ namespace UnityEngine
 			}
 			hitInfo.collider = this;
 			hitInfo.distance = near;
-			hitInfo.point = ray.GetPoint(near);
+			hitInfo.point = ray.origin + ray.direction * near;
 			return true;
 		}
 	}
@@ -211,8 +196,6 @@ namespace UnityEngine
 
 		public float farClipPlane = 1000f;
 
-		public float nearClipPlane = 0.3f;
-
 		public Camera()
 		{
 			all.Add(this);
@@ -228,7 +211,7 @@ namespace UnityEngine
 				{
 					if (c.enabled && !c.gameObject.isAsset && c.gameObject.activeInHierarchy)
 					{
-						if (c.tag == "MainCamera")
+						if (c.gameObject.tag == "MainCamera")
 						{
 							return c;
 						}
@@ -273,7 +256,7 @@ namespace UnityEngine
 
 		public Ray ScreenPointToRay(Vector3 s)
 		{
-			return new Ray(ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane)), Vector3.forward);
+			return new Ray(ScreenToWorldPoint(new Vector3(s.x, s.y, 0.3f)), Vector3.forward);
 		}
 	}
 
@@ -281,11 +264,8 @@ namespace UnityEngine
 	{
 		public float pitch = 1f;
 
-		public bool isPlaying;
-
 		public void Play()
 		{
-			isPlaying = true;
 		}
 	}
 

@@ -148,11 +148,6 @@ namespace UnityEngine
 			return AngleAxis(e.y, Vector3.up) * AngleAxis(e.x, new Vector3(1f, 0f, 0f)) * AngleAxis(e.z, Vector3.forward);
 		}
 
-		public static Quaternion Euler(float x, float y, float z)
-		{
-			return Euler(new Vector3(x, y, z));
-		}
-
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
 			axis.Normalize();
@@ -318,10 +313,6 @@ namespace UnityEngine
 
 		public int bottom;
 
-		public RectOffset()
-		{
-		}
-
 		public RectOffset(int left, int right, int top, int bottom)
 		{
 			this.left = left;
@@ -364,8 +355,6 @@ namespace UnityEngine
 			this.origin = origin;
 			this.direction = direction.normalized;
 		}
-
-		public Vector3 GetPoint(float d) { return origin + direction * d; }
 	}
 
 	public struct RaycastHit

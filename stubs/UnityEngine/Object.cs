@@ -291,11 +291,6 @@ namespace UnityEngine
 			Engine.SendMessage(this, methodName, value, true);
 		}
 
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			Engine.SendMessage(this, methodName, value, true);
-		}
-
 		public static GameObject Find(string name)
 		{
 			return Engine.Find(name);
@@ -305,12 +300,6 @@ namespace UnityEngine
 		{
 			return Engine.FindWithTag(tag);
 		}
-	}
-
-	public enum SendMessageOptions
-	{
-		RequireReceiver,
-		DontRequireReceiver
 	}
 
 	public class Component : Object
@@ -325,12 +314,6 @@ namespace UnityEngine
 		{
 			get { return owner.name; }
 			set { owner.name = value; }
-		}
-
-		public string tag
-		{
-			get { return owner.tag; }
-			set { owner.tag = value; }
 		}
 
 		// Unity 4 (obsolete there): a component's active is its object's.
@@ -357,10 +340,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() where T : Component { return owner.GetComponentsInChildren<T>(); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return owner.GetComponentsInChildren<T>(includeInactive); }
-
-		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -599,11 +578,7 @@ namespace UnityEngine
 	{
 	}
 
-	public class YieldInstruction
-	{
-	}
-
-	public class Coroutine : YieldInstruction
+	public class Coroutine
 	{
 		internal IEnumerator routine;
 
@@ -618,7 +593,7 @@ namespace UnityEngine
 		internal int lastFrame;
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal float seconds;
 

@@ -662,44 +662,9 @@ namespace UnityEngine
 		{
 		}
 
-		// Each vertex gets the normalised sum of the (area-weighted) normals of its triangles; Unity's clockwise
-		// front faces give cross(b - a, c - a).
+		// Nothing reads Mesh.normals, so there is nothing to compute.
 		public void RecalculateNormals()
 		{
-			int n = meshVertices.Length;
-			float[] sum = new float[n * 3];
-			for (int t = 0; t + 2 < meshTriangles.Length; t += 3)
-			{
-				int ia = meshTriangles[t];
-				int ib = meshTriangles[t + 1];
-				int ic = meshTriangles[t + 2];
-				if (ia < 0 || ib < 0 || ic < 0 || ia >= n || ib >= n || ic >= n)
-				{
-					continue;
-				}
-				Vector3 a = meshVertices[ia];
-				Vector3 b = meshVertices[ib];
-				Vector3 c = meshVertices[ic];
-				float ux = b.x - a.x, uy = b.y - a.y, uz = b.z - a.z;
-				float vx = c.x - a.x, vy = c.y - a.y, vz = c.z - a.z;
-				float nx = uy * vz - uz * vy;
-				float ny = uz * vx - ux * vz;
-				float nz = ux * vy - uy * vx;
-				for (int k = 0; k < 3; k++)
-				{
-					int i = meshTriangles[t + k] * 3;
-					sum[i] += nx;
-					sum[i + 1] += ny;
-					sum[i + 2] += nz;
-				}
-			}
-			meshNormals = new Vector3[n];
-			for (int i = 0; i < n; i++)
-			{
-				float x = sum[i * 3], y = sum[i * 3 + 1], z = sum[i * 3 + 2];
-				float len = (float)Math.Sqrt(x * x + y * y + z * z);
-				meshNormals[i] = len > 0f ? new Vector3(x / len, y / len, z / len) : new Vector3(0f, 0f, 0f);
-			}
 		}
 
 		private static T[] Copy<T>(T[] array)

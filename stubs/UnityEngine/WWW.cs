@@ -35,11 +35,6 @@ namespace UnityEngine
 
 		private string failure;
 
-		public WWW(string url)
-			: this(url, null)
-		{
-		}
-
 		public WWW(string url, WWWForm form)
 		{
 			string server = Environment.GetEnvironmentVariable("CW3_SERVER");
@@ -95,14 +90,9 @@ namespace UnityEngine
 			}
 		}
 
-		public byte[] bytes
-		{
-			get { return isDone && error == null ? task.Result : new byte[0]; }
-		}
-
 		public string text
 		{
-			get { return Encoding.UTF8.GetString(bytes); }
+			get { return isDone && error == null ? Encoding.UTF8.GetString(task.Result) : ""; }
 		}
 	}
 }

@@ -110,7 +110,7 @@ public class iTween : MonoBehaviour
 		}
 		else if (!string.IsNullOrEmpty(onupdate))
 		{
-			gameObject.SendMessage(onupdate, t >= 1f ? to : from + (to - from) * t, SendMessageOptions.DontRequireReceiver);
+			gameObject.SendMessage(onupdate, t >= 1f ? to : from + (to - from) * t);
 		}
 		if (t >= 1f)
 		{
