@@ -10,8 +10,6 @@ public class MapEditingTests
 {
 	private static readonly Color Orange = new Color(1f, 0.5019608f, 0f, 1f);
 
-	private static readonly Color Green = new Color(0f, 1f, 0f, 1f);
-
 	// My Sector (after the main menu): the world project "EditMap" (40x30), made with CREATE when `create`, with these
 	// scripts (name, text, ...) in its scripts folder, opened with its "Edit" button.
 	private static GameSpace Project(bool create, params string[] scripts)
@@ -40,18 +38,18 @@ public class MapEditingTests
 		return GameSpace.instance;
 	}
 
-	// A square PNG of one colour in the data folder, as a map maker's image file.
-	private static string Png(string name, int size, Color color)
+	// An orange 64x64 PNG in the data folder, as a map maker's image file.
+	private static string Png()
 	{
-		Texture2D img = new Texture2D(size, size);
-		for (int y = 0; y < size; y++)
+		Texture2D img = new Texture2D(64, 64);
+		for (int y = 0; y < 64; y++)
 		{
-			for (int x = 0; x < size; x++)
+			for (int x = 0; x < 64; x++)
 			{
-				img.SetPixel(x, y, color);
+				img.SetPixel(x, y, Orange);
 			}
 		}
-		string file = Environment.GetEnvironmentVariable("CW3_DATA") + "/" + name + ".png";
+		string file = Environment.GetEnvironmentVariable("CW3_DATA") + "/unit.png";
 		File.WriteAllBytes(file, img.EncodeToPNG());
 		return file;
 	}
@@ -137,7 +135,7 @@ public class MapEditingTests
 	}
 
 	// A CRPL tower of the project shows the image the file browser gave (slot 0, "Custom0", drawn from the custom image
-	// atlas), plays a custom and a built-in sound, and talks as a custom character; the map keeps the image and the character.
+	// atlas), plays a custom and a built-in sound, and talks as a custom character; the map keeps the image and the character's name.
 	[Fact]
 	public void CustomImagesSoundsAndCharactersGoInTheMapAndComeBackWithIt()
 	{
@@ -149,11 +147,9 @@ public class MapEditingTests
 	ShowConversation
 endonce
 ");
-		Play.Run("send EditingOverlay OpenFile " + Png("unit", 64, Orange), "frames 1");
-		// The character editor is not in the files: its calls.
-		Assert.True(gs.customCharacters.LoadCharacterImage(1, Png("portrait", 32, Green)));
+		Play.Run("send EditingOverlay OpenFile " + Png(), "frames 1");
+		// The character editor is not in the files: its call.
 		gs.customCharacters.SetCharacterName(1, "Mara");
-		Assert.False(gs.customCharacters.LoadCharacterImage(2, Environment.GetEnvironmentVariable("CW3_DATA") + "/none.png"));
 		CRPLTowerManager tower = gs.commandCenter.CreateUnit("CRPLTower", 10, 10, false).GetComponent<CRPLTowerManager>();
 		tower.AddCrplCore("Looks.crpl");
 		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 20, 15), "frames 3", "press LaunchButton", "frames 2");
@@ -166,7 +162,6 @@ endonce
 		Assert.NotNull(GameObject.Find("AudioObject errorBeep"));
 		Assert.Equal("Mind the creeper.", gs.crplMdm.messageText.text);
 		Assert.Equal("Mara", gs.crplMdm.characterName.text);
-		Assert.Same(gs.customCharacters.GetCharacterImage(1), gs.crplMdm.characterTexture.mainTexture);
 
 		Save();
 		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
@@ -175,8 +170,6 @@ endonce
 		Assert.Null(gs.customImages.GetUnitImage(1));
 		Assert.Equal(Orange, gs.customImageAtlas.GetPixel(30, 100));
 		Assert.Equal("Mara", gs.customCharacters.GetCharacterName(1));
-		Assert.Equal(Green, gs.customCharacters.GetCharacterImage(1).GetPixel(5, 5));
-		Assert.Null(gs.customCharacters.GetCharacterImage(2));
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -65,7 +65,7 @@ public class MapTests
 		foreach (string guid in new string[] { "WebMission0", "WebMissionTutorial", "100_7_2", "200_3_0" })
 		{
 			ProceduralMap map = Create(guid, true);
-			int half = ProceduralMap.START_SIZE / 2;
+			int half = 8; // the start area: 17 cells a side
 			int level = map.terrain[map.startX + map.startY * map.GAMESPACE_WIDTH];
 			for (int y = map.startY - half; y <= map.startY + half; y++)
 			{

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class ProceduralMap : GameMap
 {
-	public const int START_SIZE = 17; // the flat start area, in cells a side
+	private const int START_SIZE = 17; // the flat start area, in cells a side
 	private const int PAD = 5; // flat ground under a unit of the map
 	private const int INHIBITOR_PAD = 9;
 	private const int SPACING = 4; // free cells between the pads

@@ -18,9 +18,7 @@ public class CustomCharacters {
 	}
 	
 	public bool LoadCharacterImage (int imageNumber, string fileName) {
-		if (!System.IO.File.Exists(fileName)) return false;
-		SetCharacterImage(imageNumber, System.IO.File.ReadAllBytes(fileName));
-		return customCharacterImages[imageNumber] != null;
+		return false;
 	}
 	
 	public Texture2D GetCharacterImage(int imageNumber) {

@@ -15,7 +15,7 @@ public class PacketManager : MonoBehaviour
 	}
 
 	// World units a packet travels in one game step, before the packet speed tech.
-	public const float BASE_SPEED = 2.5f;
+	private const float BASE_SPEED = 2.5f;
 
 	[NonSerialized]
 	public PACKET_TYPE type;
