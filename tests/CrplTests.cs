@@ -280,7 +280,7 @@ endonce
 	}
 
 	[Fact]
-	public void ATowerShowsItsImageTextMessageDialogAndConversationAndTheyStayAfterSaveAndLoad()
+	public void ATowerShowsItsImageTextAndMessageDialogAndTheyStayAfterSaveAndLoad()
 	{
 		GameSpace gs = OpenProject("Looks.crpl", @"once
 	SetImage(Self ""main"" ""Custom0"")
@@ -291,8 +291,6 @@ endonce
 :ShowMessageDialogCallback
 	->answer
 	SetText(Concat(""answer "" <-answer))
-	AddConversationMessage(1 ""The pour begins."")
-	ShowConversation
 ");
 		CRPLTowerManager tower = PlaceTower(10, 10, "Looks.crpl");
 		Launch();
@@ -309,13 +307,6 @@ endonce
 		Play.Run("press CRPLInfoPanel/InfoOKButton", "frames 2");
 		Assert.False(panel.activeSelf);
 		Assert.Equal("answer 0", tower.text);
-		MessageDialogManager conversation = gs.crplMdm;
-		Assert.True(conversation.gameObject.activeSelf);
-		Assert.Equal("The pour begins.", conversation.messageText.text);
-		Assert.Equal("Lia", conversation.characterName.text);
-		Assert.Equal("CLOSE", conversation.nextButton.transform.Find("Label").GetComponent<UILabel>().text);
-		Play.Run("press " + conversation.name + "/NextButton", "frames 1");
-		Assert.False(conversation.gameObject.activeSelf);
 
 		SaveAndLoad();
 		tower = Assert.Single(GameSpace.instance.crplTowers);

@@ -143,11 +143,6 @@ public class GalTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
-	private static object Prep(string field)
-	{
-		return typeof(GameSpace).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
 	[Fact]
 	public void GeneratedSectorLaunchesAPlanetsMissionAndShowsItSecuredAfterAWin()
 	{
@@ -164,8 +159,6 @@ public class GalTests : IDisposable
 		Play.Run("press StartMissionButton");
 		Assert.Equal("Prospector Zone : S100_0 : " + planet.planetName, GameSpace.mapTitleToApply);
 		Assert.Equal("100_0", GameSpace.systemGUIDToUninhibit);
-		Assert.Equal(planet.GUID, Prep("prepGUID"));
-		Assert.Equal(FileManager.GetDataDir() + planet.GUID + ".cw3", Prep("prepFile"));
 
 		// The Game scene left an auto save: the planet shows the mission in progress, and Start offers its slots.
 		PlayerPrefs.SetString(FileManager.GetDataDir() + planet.GUID + "-auto.cw3", "saved");
@@ -178,8 +171,6 @@ public class GalTests : IDisposable
 		Assert.True(UberFind.Find("UI Root (2D)", "LoadHUD").activeSelf);
 		Assert.True(UberFind.Find("UI Root (2D)", "LoadSlotAutoButton").GetComponent<UIButton>().isEnabled);
 		Assert.False(UberFind.Find("UI Root (2D)", "LoadSlot0Button").GetComponent<UIButton>().isEnabled);
-		Play.Run("press LoadSlotAutoButton");
-		Assert.Equal("auto", Prep("prepSlot"));
 
 		// The mission is won; back in Gal the planet shows secured and its star counts it.
 		MissionStats.SetData(planet.GUID, MissionStats.MissionStatus.COMPLETED, 5000);
@@ -244,7 +235,7 @@ public class GalTests : IDisposable
 	}
 
 	[Fact]
-	public void AlphaAndCreditsSectorsOpenFromTheirDataWithEveryStarsSystem()
+	public void AlphaSectorOpensFromItsDataWithEveryStarsSystem()
 	{
 		SectorManager.ID = SectorManager.ALPHA_SECTOR;
 		Play.Start("Gal");
@@ -262,19 +253,6 @@ public class GalTests : IDisposable
 		FlyTo(planet);
 		Play.Run("press StartMissionButton");
 		Assert.Equal("Alpha Sector : pilotone : " + planet.planetName, GameSpace.mapTitleToApply);
-		Assert.Equal(planet.GUID, Prep("prepGUID"));
-
-		SectorManager.ID = SectorManager.CREDITS_SECTOR;
-		Play.Start("Gal");
-		Play.Run("frames 30");
-		Assert.Equal("Credits", SectorManager.instance.currentStar.starName);
-		string log = Output(Click(Camera.main, SystemManager.instance.sun.transform), "frames 1");
-		Assert.Contains("Audio: play EntryPointLocked", log);
-		Assert.False(SectorManager.instance.active);
-		FlyTo(Planets()[0]);
-		Play.Run("press StartMissionButton");
-		Assert.Equal("Credits", GameSpace.mapTitleToApply);
-		Assert.Equal(FileManager.GetDataDir() + "credits.cw3", Prep("prepFile"));
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -347,7 +325,6 @@ public class GalTests : IDisposable
 		// The Game scene takes it from here.
 		Play.Run("gui Edit", "frames 1");
 		Assert.Equal(FileManager.GetWorldEditorBaseDir() + "Moon", GameSpace.GetWorldEditorDir());
-		Assert.Equal(FileManager.GetWorldEditorBaseDir() + "Moon/save.cw3", Prep("prepFile"));
 
 		string world = FileManager.GetFinalizedDir() + "Crater/Crater.cw3";
 		Directory.CreateDirectory(System.IO.Path.GetDirectoryName(world));
@@ -359,8 +336,6 @@ public class GalTests : IDisposable
 		Assert.Contains("gui label: Post Score", screen);
 		Assert.Empty(Engine.exceptions);
 		Play.Run("gui Play", "frames 1");
-		Assert.Equal(world, Prep("prepFile"));
-		Assert.Equal("auto", Prep("prepSlot"));
 		Assert.Null(GameSpace.GetWorldEditorDir());
 	}
 

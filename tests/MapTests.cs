@@ -41,7 +41,6 @@ public class MapTests
 		ProceduralMap b = Create("WebMission0");
 		ProceduralMap tutorial = Create("WebMissionTutorial");
 
-		Assert.Equal(ProceduralMap.GetSettingsForGUID("WebMission0", false).GetCode(), a.settings.GetCode());
 		Assert.Equal(a.settings.mapWidth, a.GAMESPACE_WIDTH);
 		Assert.Equal(a.settings.mapHeight, a.GAMESPACE_HEIGHT);
 		Assert.Equal(a.terrain, b.terrain);

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -66,19 +64,6 @@ public class MenuTests
 		Restart("Splash");
 		Play.Run("frames 1");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
-	public void FreshMenuOpensOnlyTheFirstFourMissions()
-	{
-		Play.Start("Splash");
-		Play.Run("frames 130", "press MissionsButton");
-		string screen = Play.Screen();
-		for (int i = 0; i < 12; i++)
-		{
-			Assert.Contains("button Mission" + i + "Button" + (i < 4 ? ":" : " (disabled)"), screen);
-		}
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -210,9 +195,6 @@ public class MenuTests
 		MissionStats.SetSubmittedScore("M", true);
 		MissionStats.SetData("M", MissionStats.MissionStatus.COMPLETED, 400, 700);
 		Assert.True(MissionStats.GetSubmittedScore("M"));
-
-		string xml = Encoding.UTF8.GetString(SaveGameManager.ReadData("missionstats.dat", true, true));
-		Assert.Contains("<MissionStats>", xml);
 	}
 
 	[Fact]

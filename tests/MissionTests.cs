@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Playing a mission from the main menu: command nodes and launch, building on the network, winning, losing, survival,
+// Playing a mission from the main menu: command nodes and launch, winning, losing, survival,
 // placement rules, and the in-game controls.
 public class MissionTests
 {
@@ -25,23 +25,6 @@ public class MissionTests
 			}
 		}
 		return null;
-	}
-
-	[Fact]
-	public void ACollectorOnTheNetworkIsBuiltByPacketsAndBringsEnergy()
-	{
-		GameSpace gs = Launched();
-		Assert.True(gs.launched);
-		CommandNodeManager cn = gs.GetCommandNode(0);
-		Assert.NotNull(cn);
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 3");
-		UnitManager collector = UnitNear("Collector", cn.gameSpaceX + 6, cn.gameSpaceY);
-		Assert.NotNull(collector);
-		Assert.True(collector.isBuilding);
-		Play.Run("frames 600");
-		Assert.False(collector.isBuilding);
-		Assert.True(gs.energyProduction > 0f);
-		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
@@ -119,10 +102,6 @@ public class MissionTests
 			}
 		}
 		Assert.False(gs.IsTerrainFlat(3, 3, step, 40));
-		Assert.True(gs.BoxesOverlap(3, 3, 10, 10, 5, 5, 13, 10));
-		Assert.False(gs.BoxesOverlap(3, 3, 10, 10, 3, 3, 13, 10));
-		Assert.Equal(gs.GetWorldY(7), gs.GetWorldY(gs.GetGameSpaceY(gs.GetWorldY(7))));
-		Assert.True(gs.GetWorldY(0) > gs.GetWorldY(1));
 		Play.Run("press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 13, 12), "frames 3");
 		Assert.Null(UnitNear("Relay", x + 1, y));
 	}

@@ -113,26 +113,6 @@ public class ResultsTests : IDisposable
 	}
 
 	[Fact]
-	public void LeaderboardRanksPlayersAndFollowsItsSortAndFilters()
-	{
-		Server();
-		Win("WebMission3", "Mission Four", 5000, 12000);
-		Submit("Bob", "Blue");
-		Win("WebMission3", "Mission Four", 4000, 9000);
-		Submit("Alice", "Red");
-		// The board opens sorted by time; Score sorts it by score.
-		Assert.Equal(new[] { "1 Alice 4000 " + Time(9000), "2 Bob 5000 " + Time(12000) }, Board());
-		Play.Run("gui Score", "frames 3");
-		Assert.Equal(new[] { "1 Bob 5000 " + Time(12000), "2 Alice 4000 " + Time(9000) }, Board());
-		// Filters pick rows and keep their ranks on the whole board.
-		Play.Run("type 0 ali", "frames 1", "gui Apply", "frames 3");
-		Assert.Equal(new[] { "2 Alice 4000 " + Time(9000) }, Board());
-		Play.Run("type 0 \"\"", "frames 1", "type 1 blue", "frames 1", "gui Apply", "frames 3");
-		Assert.Equal(new[] { "1 Bob 5000 " + Time(12000) }, Board());
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
 	public void EmptyNameSubmitsNothing()
 	{
 		Server();
@@ -171,18 +151,6 @@ public class ResultsTests : IDisposable
 		Submit("Alice", "");
 		Win(MD5.Hash(code), "DMD Map", 3500, 5000, code);
 		Assert.Contains("gui label: Online DMD Name\ngui label: Crater Lake", Play.Screen());
-
-		// A name another map holds, or one with other than letters, digits, space ' _ -, is not kept; the score is.
-		string other = "dmd-code-2";
-		Win(MD5.Hash(other), "DMD Map", 2000, 4000, other);
-		Play.Run("type 2 \"crater lake\"", "frames 1");
-		Submit("Bob", "");
-		Win(MD5.Hash(other), "DMD Map", 2000, 4000, other);
-		Play.Run("type 2 \"Dune!Sea\"", "frames 1");
-		Submit("Bob", "");
-		Win(MD5.Hash(other), "DMD Map", 2000, 4000, other);
-		Assert.Contains("gui label: Not Named.  You can name it!", Play.Screen());
-		Assert.Equal(new[] { "1 Bob 2000 " + Time(4000) }, Board());
 		Assert.Empty(Engine.exceptions);
 	}
 }

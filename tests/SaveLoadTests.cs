@@ -11,12 +11,13 @@ using Xunit;
 // the program, the main menu's Load window, and a damaged save.
 public class SaveLoadTests
 {
+	// Mission 0 launched, a Collector and a Relay placed on flat ground by the Command Node and built for a while.
 	private static GameSpace Playing()
 	{
 		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
 		GameSpace gs = GameSpace.instance;
 		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 1", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 23, 12), "frames 1", "frames 200");
+		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 2", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 15, 6), "frames 2", "frames 200");
 		return gs;
 	}
 
