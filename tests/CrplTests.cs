@@ -26,44 +26,10 @@ CurrentCoords <-level SetCreeper
 Trace2
 ";
 
-	// My Sector (after the main menu, which reads the key bindings the in-game menu shows): a new world project (64x48)
-	// with these scripts (name, text, ...) in its scripts folder, opened with its "Edit" button; returns the Game scene's GameSpace.
-	private static GameSpace OpenProject(params string[] scripts)
-	{
-		Play.Start("MainMenu");
-		SectorManager.ID = SectorManager.MY_SECTOR;
-		Application.LoadLevel("Gal");
-		Play.Run("frames 3", "type 0 CrplMap", "frames 1", "type 1 64", "frames 1", "type 2 48", "frames 1", "gui CREATE", "frames 2");
-		string dir = FileManager.GetWorldEditorBaseDir() + "CrplMap";
-		Directory.CreateDirectory(dir + "/scripts");
-		for (int i = 0; i < scripts.Length; i += 2)
-		{
-			File.WriteAllText(dir + "/scripts/" + scripts[i], scripts[i + 1]);
-		}
-		Play.Run("gui Edit", "frames 3");
-		SectorManager.ID = 0;
-		Assert.Equal("Game", Engine.loadedLevel);
-		return GameSpace.instance;
-	}
-
-	private static CRPLTowerManager PlaceTower(int x, int y, string script)
-	{
-		CRPLTowerManager tower = GameSpace.instance.commandCenter.CreateUnit("CRPLTower", x, y, false).GetComponent<CRPLTowerManager>();
-		tower.AddCrplCore(script);
-		return tower;
-	}
-
 	// A Command Node in the middle of the map, then LAUNCH (the game runs from the next frame).
 	private static void Launch()
 	{
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(GameSpace.instance, GameSpace.GAMESPACE_WIDTH / 2, GameSpace.GAMESPACE_HEIGHT / 2), "frames 3", "press LaunchButton");
-	}
-
-	// Menu, "Save 0", yes; "Load 0", yes (the mission loads again after the menu's short wait).
-	private static void SaveAndLoad()
-	{
-		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
-		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+		Play.Run("press CN1Button", "frames 2", Play.Click(GameSpace.instance, GameSpace.GAMESPACE_WIDTH / 2, GameSpace.GAMESPACE_HEIGHT / 2), "frames 3", "press LaunchButton");
 	}
 
 	private static void RunTo(GameSpace gs, int updateCount)
@@ -85,8 +51,8 @@ Trace2
 	[Fact]
 	public void ATowerPoursCreeperEvery30FramesTracesItAndGoesOnAfterSaveAndLoad()
 	{
-		GameSpace gs = OpenProject("Pour.crpl", POUR);
-		CRPLTowerManager tower = PlaceTower(10, 10, "Pour.crpl");
+		GameSpace gs = Play.Project(true, "Pour.crpl", POUR);
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Pour.crpl");
 		Launch();
 		Play.Run("frames 1");
 		Assert.Equal(1, gs.updateCount);
@@ -103,7 +69,7 @@ Trace2
 		// saved halfway through the delay: the pours so far, "timer 870" on the stack, the timer, the place after the delay
 		RunTo(gs, 45);
 		Assert.Empty(Engine.exceptions);
-		SaveAndLoad();
+		Play.SaveAndLoad();
 		Assert.NotSame(gs, GameSpace.instance);
 		gs = GameSpace.instance;
 		tower = Assert.Single(gs.crplTowers);
@@ -156,9 +122,9 @@ endonce
 	[Fact]
 	public void ScriptsRunAsTheirBlocksFunctionsAndVariablesSay()
 	{
-		GameSpace gs = OpenProject("Language.crpl", LANGUAGE, "Count.crpl", "once 600 0 do I Trace loop endonce");
-		CRPLTowerManager tower = PlaceTower(10, 10, "Language.crpl");
-		CRPLTowerManager counter = PlaceTower(20, 10, "Count.crpl");
+		GameSpace gs = Play.Project(true, "Language.crpl", LANGUAGE, "Count.crpl", "once 600 0 do I Trace loop endonce");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Language.crpl");
+		CRPLTowerManager counter = Play.PlaceTower(20, 10, "Count.crpl");
 		Launch();
 		Play.Run("frames 3");
 		Assert.Equal("squares [0,1,4,9]\ni 3\n00\n10\n01\n11\n0\n1\n90\n91\n3c\nx 0\n10\n42 1\n-2.75\nyes no\n", Trace(tower));
@@ -172,9 +138,9 @@ endonce
 	[Fact]
 	public void InputVariablesHaveTheirDefaultsUnlessATowerSetsThemAndTheMapKeepsBoth()
 	{
-		GameSpace gs = OpenProject("Amount.crpl", "$amount:5\n$label:\"pour size\"\nonce ShowTraceLog <-label <-amount Trace2 endonce\n");
-		CRPLTowerManager first = PlaceTower(10, 10, "Amount.crpl");
-		CRPLTowerManager second = PlaceTower(20, 10, "Amount.crpl");
+		GameSpace gs = Play.Project(true, "Amount.crpl", "$amount:5\n$label:\"pour size\"\nonce ShowTraceLog <-label <-amount Trace2 endonce\n");
+		CRPLTowerManager first = Play.PlaceTower(10, 10, "Amount.crpl");
+		CRPLTowerManager second = Play.PlaceTower(20, 10, "Amount.crpl");
 		CrplCore core = second.GetCrplCore(0);
 		Assert.Equal(new[] { "amount", "label" }, core.inputVars.Keys);
 		Assert.Equal(5, core.inputVars["amount"].GetInt());
@@ -188,7 +154,7 @@ endonce
 
 		// the map, saved in the project and put among the finalized worlds, played from My Sector: the scripts and the
 		// tower's value come from the map
-		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1");
+		Play.Save();
 		string project = GameSpace.GetWorldEditorDir();
 		Directory.CreateDirectory(FileManager.GetFinalizedDir() + "CrplMap");
 		File.Copy(FileManager.GetWorldEditorSaveFile(project), FileManager.GetFinalizedDir() + "CrplMap/CrplMap.cw3");
@@ -229,14 +195,14 @@ endonce
 			scripts.Add(c[0]);
 			scripts.Add(c[1]);
 		}
-		GameSpace gs = OpenProject(scripts.ToArray());
-		CRPLTowerManager good = PlaceTower(4, 4, "Good.crpl");
+		GameSpace gs = Play.Project(true, scripts.ToArray());
+		CRPLTowerManager good = Play.PlaceTower(4, 4, "Good.crpl");
 		List<CRPLTowerManager> bad = new List<CRPLTowerManager>();
 		for (int i = 0; i < cases.Length; i++)
 		{
-			bad.Add(PlaceTower(4 + 4 * (i % 5), 10 + 4 * (i / 5), cases[i][0]));
+			bad.Add(Play.PlaceTower(4 + 4 * (i % 5), 10 + 4 * (i / 5), cases[i][0]));
 		}
-		CRPLTowerManager missing = PlaceTower(4, 20, "Missing.crpl");
+		CRPLTowerManager missing = Play.PlaceTower(4, 20, "Missing.crpl");
 		Launch();
 		Play.Run("frames 5");
 		for (int i = 0; i < cases.Length; i++)
@@ -254,7 +220,7 @@ endonce
 	[Fact]
 	public void AwakeRunsWhenATowerIsPlacedOrCreatedAndDestroyedWhenItGoes()
 	{
-		GameSpace gs = OpenProject("Moments.crpl", @"<-frames 1 add ->frames
+		GameSpace gs = Play.Project(true, "Moments.crpl", @"<-frames 1 add ->frames
 <-frames 3 eq if Self 0 Destroy endif
 :awake
 	ShowTraceLog ""awake"" Trace
@@ -262,7 +228,7 @@ endonce
 	CurrentCoords 7 SetCreeper
 	AddScriptToUnit(CreateUnit(""CRPLCORE"" 20 10) ""Child.crpl"")
 ", "Child.crpl", ":awake ShowTraceLog \"child awake\" Trace");
-		CRPLTowerManager tower = PlaceTower(10, 10, "Moments.crpl");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Moments.crpl");
 		Play.Run("frames 1");
 		Assert.Equal("awake\n", Trace(tower));
 		Assert.Equal(0, tower.GetCrplCore(0).GetVar("frames").GetInt());
@@ -282,7 +248,7 @@ endonce
 	[Fact]
 	public void ATowerShowsItsImageTextAndMessageDialogAndTheyStayAfterSaveAndLoad()
 	{
-		GameSpace gs = OpenProject("Looks.crpl", @"once
+		GameSpace gs = Play.Project(true, "Looks.crpl", @"once
 	SetImage(Self ""main"" ""Custom0"")
 	SetImageColor(Self ""main"" 255 0 0 51)
 	SetText(""Ready?"")
@@ -292,7 +258,7 @@ endonce
 	->answer
 	SetText(Concat(""answer "" <-answer))
 ");
-		CRPLTowerManager tower = PlaceTower(10, 10, "Looks.crpl");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Looks.crpl");
 		Launch();
 		Play.Run("frames 2");
 		CustomImageManager image = tower.GetImageData("main").go.GetComponent<CustomImageManager>();
@@ -308,7 +274,7 @@ endonce
 		Assert.False(panel.activeSelf);
 		Assert.Equal("answer 0", tower.text);
 
-		SaveAndLoad();
+		Play.SaveAndLoad();
 		tower = Assert.Single(GameSpace.instance.crplTowers);
 		Assert.Equal("answer 0", tower.text);
 		Assert.Equal(new Color(1f, 0f, 0f, 0.2f), tower.GetImageData("main").go.GetComponent<CustomImageManager>().color);
@@ -318,12 +284,12 @@ endonce
 	[Fact]
 	public void GameLoadedRunsOnceWhenASavedGameIsLoaded()
 	{
-		GameSpace gs = OpenProject("Loaded.crpl", ":gameloaded ShowTraceLog \"gameloaded\" Trace");
-		CRPLTowerManager tower = PlaceTower(10, 10, "Loaded.crpl");
+		GameSpace gs = Play.Project(true, "Loaded.crpl", ":gameloaded ShowTraceLog \"gameloaded\" Trace");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Loaded.crpl");
 		Launch();
 		Play.Run("frames 5");
 		Assert.Equal("", Trace(tower));
-		SaveAndLoad();
+		Play.SaveAndLoad();
 		tower = Assert.Single(GameSpace.instance.crplTowers);
 		Play.Run("frames 5");
 		Assert.Equal("gameloaded\n", Trace(tower));

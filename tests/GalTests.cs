@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,51 +19,12 @@ public class GalTests : IDisposable
 		ClearStores();
 	}
 
-	private static readonly Type[] Stores = { typeof(MissionStats), typeof(ArtifactStats), typeof(SystemStats), typeof(InhibitedManager) };
-
 	private static void ClearStores()
 	{
-		foreach (Type t in Stores)
-		{
-			FieldInfo data = t.GetField("data", BindingFlags.NonPublic | BindingFlags.Static);
-			data.SetValue(null, Activator.CreateInstance(data.FieldType));
-		}
-		ForgetStats();
+		Play.ForgetStores();
 		SectorManager.ID = 0;
 		GalaxySpace.sectorUID = 0;
 		GalaxySpace.wormHoleEntry = false;
-	}
-
-	// A new run of the program reads the stores again (they are read once and kept, as in the game).
-	private static void ForgetStats()
-	{
-		foreach (Type t in Stores)
-		{
-			t.GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		}
-	}
-
-	// The scene again on what the game stored (as after the Game scene, or a new run of the program).
-	private static void Reload(string scene)
-	{
-		ForgetStats();
-		Play.Start(scene, false);
-	}
-
-	private static string Output(params string[] commands)
-	{
-		TextWriter was = Console.Out;
-		StringWriter sw = new StringWriter();
-		Console.SetOut(sw);
-		try
-		{
-			Play.Run(commands);
-		}
-		finally
-		{
-			Console.SetOut(was);
-		}
-		return sw.ToString();
 	}
 
 	private static bool OnScreen(Transform t, Camera cam = null)
@@ -127,7 +87,7 @@ public class GalTests : IDisposable
 		Assert.True(SectorManager.instance.active);
 		Assert.Same(Star("Origin"), SectorManager.instance.currentStar);
 
-		string log = Output(Click(SectorCamera, Star("Colonial Space").transform), "frames 2");
+		string log = Play.Output(Click(SectorCamera, Star("Colonial Space").transform), "frames 2");
 		Assert.Same(Star("Colonial Space"), SectorManager.instance.GetStarUnderMouse());
 		Assert.Contains("Audio: play errorBeep", log);
 		Assert.Null(GameObject.Find("InfoPanel"));
@@ -162,7 +122,7 @@ public class GalTests : IDisposable
 
 		// The Game scene left an auto save: the planet shows the mission in progress, and Start offers its slots.
 		PlayerPrefs.SetString(FileManager.GetDataDir() + planet.GUID + "-auto.cw3", "saved");
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
 		Assert.True(planet.inProgress);
@@ -174,7 +134,7 @@ public class GalTests : IDisposable
 
 		// The mission is won; back in Gal the planet shows secured and its star counts it.
 		MissionStats.SetData(planet.GUID, MissionStats.MissionStatus.COMPLETED, 5000);
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
 		Assert.True(planet.secured);
@@ -206,14 +166,14 @@ public class GalTests : IDisposable
 		Assert.Equal("Carcere", SystemManager.instance.inhibitorPlanetGUID);
 		Assert.True(UberFind.Find("UI Root (2D)", "ReplayPreludeButton").activeSelf);
 
-		string log = Output(Click(Camera.main, SystemManager.instance.sun.transform), "frames 1");
+		string log = Play.Output(Click(Camera.main, SystemManager.instance.sun.transform), "frames 1");
 		Assert.Equal("Warping currently locked!", Label("SystemMessageLine"));
 		Assert.Contains("Audio: play EntryPointLocked", log);
 
 		FlyTo(carcere);
 		Assert.Equal("Planet is shielded. Keys needed from planet(s):\n[ff7f7f]Tempus", Label("SystemMessage"));
 		GameSpace.mapTitleToApply = null;
-		log = Output("press StartMissionButton", "frames 15");
+		log = Play.Output("press StartMissionButton", "frames 15");
 		Assert.Contains("Audio: play EntryPointLocked", log);
 		Assert.Null(GameSpace.mapTitleToApply);
 		Assert.Equal("Gal", Engine.loadedLevel);
@@ -225,7 +185,7 @@ public class GalTests : IDisposable
 
 		// Tempus won, its shield key found: Carcere's shield is down.
 		ArtifactStats.SetData(new ArtifactStats.ArtifactData(ArtifactStats.ARTIFACT_TYPE.SHIELD_KEY, SystemManager.Tempus_ShieldKey, "Tempus", 0, "Tempus", 1));
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Play.Run("frames 2");
 		Assert.False(Planets()[0].shielded);
 
@@ -265,7 +225,7 @@ public class GalTests : IDisposable
 		Assert.Equal("0", UberFind.Find("UI Root (2D)", "InhibitorTotal").GetComponent<UILabel>().text);
 		// The system's inhibitor is beaten (CRPL SETSYSTEMINHIBITED): its star is secured, its neighbours reachable.
 		InhibitedManager.SetInhibited("200_0", false);
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Assert.Equal("1", UberFind.Find("UI Root (2D)", "InhibitorTotal").GetComponent<UILabel>().text);
 		// The sector map opens and scrolls to the current star in a second.
 		Play.Run("frames 30", "press SectorButton", "frames 35");
@@ -275,13 +235,13 @@ public class GalTests : IDisposable
 		StarManager far = SectorManager.instance.stars.Find(s => s != home && !s.HasPathToStar(home) && !s.IsStarReachable() && OnScreen(s.transform, SectorCamera));
 		Assert.True(next.IsStarReachable());
 
-		string log = Output(Click(SectorCamera, far.transform), "frames 2");
+		string log = Play.Output(Click(SectorCamera, far.transform), "frames 2");
 		Assert.Same(far, SectorManager.instance.GetStarUnderMouse());
 		Assert.Contains("Audio: play errorBeep", log);
 		Assert.True(SectorManager.instance.active);
 		Assert.Null(SystemManager.instance.ship.warpGUID);
 
-		log = Output(Click(SectorCamera, next.transform), "frames 90");
+		log = Play.Output(Click(SectorCamera, next.transform), "frames 90");
 		Assert.Contains("Audio: play GalShipWarp", log);
 		Assert.False(SectorManager.instance.active);
 		Assert.Same(next, SectorManager.instance.currentStar);
@@ -293,7 +253,7 @@ public class GalTests : IDisposable
 
 		Play.Run("press MainMenuButton", "frames 1");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Play.Run("frames 2");
 		Assert.Equal(next.GUID, SectorManager.instance.currentStar.GUID);
 		Assert.Equal(next.GUID, SystemManager.instance.GUID);
@@ -329,7 +289,7 @@ public class GalTests : IDisposable
 		string world = FileManager.GetFinalizedDir() + "Crater/Crater.cw3";
 		Directory.CreateDirectory(System.IO.Path.GetDirectoryName(world));
 		File.WriteAllBytes(world, new byte[] { 1, 2, 3 });
-		Reload("Gal");
+		Play.Start("Gal", false);
 		Play.Run("frames 2");
 		screen = Play.Screen();
 		Assert.Contains("gui label: Crater.cw3", screen);
@@ -381,7 +341,7 @@ public class GalTests : IDisposable
 		Assert.True(UberFind.Find("UI Root (2D)", "UpsellPanel").activeSelf);
 		Assert.Null(GameObject.Find("EpiloguePanel"));
 		Assert.False(UberFind.Find("UI Root (2D)", "SkipButton").activeSelf);
-		Assert.Contains("OpenURL http://game-studio.example", Output("press VisitKCButton"));
+		Assert.Contains("OpenURL http://game-studio.example", Play.Output("press VisitKCButton"));
 		Play.Run("press ReturnToGameButton", "frames 1");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
 		Assert.Empty(Engine.exceptions);
@@ -395,7 +355,7 @@ public class GalTests : IDisposable
 		List<string> texts = Texts();
 		Assert.Contains("The demo is complete...", texts);
 		Assert.Contains("is in your capable hands!", texts);
-		Assert.Contains("OpenURL http://game-studio.example", Output("press BuyButton"));
+		Assert.Contains("OpenURL http://game-studio.example", Play.Output("press BuyButton"));
 		Play.Run("press DemoButton", "frames 1");
 		Assert.Equal("DemoScreen", Engine.loadedLevel);
 		Assert.Empty(Texts());
@@ -421,10 +381,10 @@ public class GalTests : IDisposable
 		WorldManager next = galaxy.worlds.Find(w => w != home && home.HasPathToWorld(w) && OnScreen(w.transform));
 		List<WorldManager> far = galaxy.worlds.FindAll(w => !w.IsWorldReachable());
 		far.Sort((a, b) => (a.transform.position - cam).magnitude.CompareTo((b.transform.position - cam).magnitude));
-		string log = Output(Click(Camera.main, far[0].transform), "frames 2");
+		string log = Play.Output(Click(Camera.main, far[0].transform), "frames 2");
 		Assert.Contains("Audio: play errorBeep", log);
 
-		log = Output(Click(Camera.main, next.transform), "frames 90");
+		log = Play.Output(Click(Camera.main, next.transform), "frames 90");
 		Assert.Contains("Audio: play GalaxyWorldSelected", log);
 		Assert.Same(next, galaxy.ship.currentWorld);
 		Assert.Same(next, galaxy.currentWorld);
@@ -433,7 +393,7 @@ public class GalTests : IDisposable
 		// The navigation map's sector 5 (Juntos), clicked at its point (470,320) of the 640x480 map: the ship warps out
 		// through the wormhole and the map loads that sector.
 		Vector3 map = UICamera.mainCamera.WorldToScreenPoint(UberFind.Find("UI Root (2D)", "SectorHighlight").transform.position);
-		log = Output("press SectorHighlight " + (map.x + 470) + " " + (map.y + 480 - 320), "frames 60");
+		log = Play.Output("press SectorHighlight " + (map.x + 470) + " " + (map.y + 480 - 320), "frames 60");
 		Assert.Contains("Audio: play GalaxyShipExit", log);
 		Assert.Equal(5, GalaxySpace.sectorUID);
 		Assert.NotSame(galaxy, GalaxySpace.instance);

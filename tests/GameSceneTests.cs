@@ -6,17 +6,10 @@ public class GameSceneTests
 {
 	// The scene refers to the unit prefabs (SelectionIndicator, TargetIndicator, GameEventWidget...) of branch "units".
 
-	private static GameSpace Mission0()
-	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
-		return GameSpace.instance;
-	}
-
 	[Fact]
 	public void Mission0LoadsItsMapAndShowsTheBuildPanel()
 	{
-		GameSpace gs = Mission0();
+		GameSpace gs = Play.Mission0();
 		Assert.Equal("Game", Engine.loadedLevel);
 		Assert.Equal("WebMission0", gs.GUID);
 		Assert.NotEmpty(gs.emitters);
@@ -33,7 +26,7 @@ public class GameSceneTests
 	[Fact]
 	public void ClicksOnTheBottomPanelsAreNotOnTheMap()
 	{
-		CommandCenter cc = Mission0().commandCenter;
+		CommandCenter cc = Play.Mission0().commandCenter;
 		Assert.True(cc.IsOverMenu(0, 0));
 		Assert.True(cc.IsOverMenu(150, 50));
 		Assert.True(cc.IsOverMenu(700, 100));
@@ -46,8 +39,8 @@ public class GameSceneTests
 	[Fact]
 	public void ASelectedUnitShowsItsPanelAndCancelHidesIt()
 	{
-		GameSpace gs = Mission0();
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90", UnitNetworkTests.Click(gs, 12, 12), "frames 3");
+		GameSpace gs = Play.Launched();
+		Play.Run(Play.Click(gs, 12, 12), "frames 3");
 		Assert.Equal(GameSpace.DISPLAY_MODE.UNIT, gs.displayMode);
 		string screen = Play.Screen();
 		Assert.Contains("label UnitTitle: Command", screen);

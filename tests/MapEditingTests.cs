@@ -10,34 +10,6 @@ public class MapEditingTests
 {
 	private static readonly Color Orange = new Color(1f, 0.5019608f, 0f, 1f);
 
-	// My Sector (after the main menu): the world project "EditMap" (40x30), made with CREATE when `create`, with these
-	// scripts (name, text, ...) in its scripts folder, opened with its "Edit" button.
-	private static GameSpace Project(bool create, params string[] scripts)
-	{
-		if (create)
-		{
-			Play.Start("MainMenu");
-		}
-		SectorManager.ID = SectorManager.MY_SECTOR;
-		Application.LoadLevel("Gal");
-		Play.Run("frames 3");
-		if (create)
-		{
-			Play.Run("type 0 EditMap", "frames 1", "type 1 40", "frames 1", "type 2 30", "frames 1", "gui CREATE", "frames 2");
-		}
-		string dir = FileManager.GetWorldEditorBaseDir() + "EditMap";
-		Directory.CreateDirectory(dir + "/scripts");
-		for (int i = 0; i < scripts.Length; i += 2)
-		{
-			File.WriteAllText(dir + "/scripts/" + scripts[i], scripts[i + 1]);
-		}
-		Play.Run("gui Edit", "frames 3");
-		SectorManager.ID = 0;
-		Assert.Equal("Game", Engine.loadedLevel);
-		Assert.Equal(dir, GameSpace.GetWorldEditorDir());
-		return GameSpace.instance;
-	}
-
 	// An orange 64x64 PNG in the data folder, as a map maker's image file.
 	private static string Png()
 	{
@@ -54,11 +26,6 @@ public class MapEditingTests
 		return file;
 	}
 
-	private static void Save()
-	{
-		Play.Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
-	}
-
 	// From the open in-game menu.
 	private static void LeaveWorld()
 	{
@@ -68,7 +35,7 @@ public class MapEditingTests
 	// The mouse over a cell of the map.
 	private static string Mouse(GameSpace gs, int x, int y)
 	{
-		return UnitNetworkTests.Click(gs, x, y).Replace("click", "mouse");
+		return Play.Click(gs, x, y).Replace("click", "mouse");
 	}
 
 	private static int Mark(GameSpace gs, int x, int y)
@@ -88,17 +55,15 @@ public class MapEditingTests
 	[Fact]
 	public void MarkedCellsAreRaisedByATerpAndErasedMarksAreNot()
 	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
-		GameSpace gs = GameSpace.instance;
+		GameSpace gs = Play.Mission0();
 		int[] before = (int[])gs.terrain.terrain.Clone();
 		Assert.False(UberFind.Find("UI Root (2D)", "EditControls").activeSelf);
 		// The map's first drawing is on screen before the player paints on it.
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 30");
+		Play.Run("press CN1Button", "frames 2", Play.Click(gs, 12, 12), "frames 30");
 		Play.Run("press TerraModButton", "frames 1", "set BrushSizeSlider 0.25", "set TMTerrainHeightSlider 0.5556");
 		Assert.Equal(GameSpace.DISPLAY_MODE.TERRAMOD, gs.displayMode);
 		Assert.True(UberFind.Find("UI Root (2D)", "TerraModPanel").activeSelf);
-		Play.Run(UnitNetworkTests.Click(gs, 6, 17), "frames 2", UnitNetworkTests.Click(gs, 6, 23), "frames 2");
+		Play.Run(Play.Click(gs, 6, 17), "frames 2", Play.Click(gs, 6, 23), "frames 2");
 		for (int y = 15; y <= 25; y++)
 		{
 			for (int x = 4; x <= 8; x++)
@@ -106,7 +71,7 @@ public class MapEditingTests
 				Assert.Equal(x >= 5 && x <= 7 && (y >= 16 && y <= 18 || y >= 22 && y <= 24) ? 5 : -1, Mark(gs, x, y));
 			}
 		}
-		Play.Run(Mouse(gs, 6, 23), "frames 1", UnitNetworkTests.Click(gs, 6, 23) + " 1", "frames 2");
+		Play.Run(Mouse(gs, 6, 23), "frames 1", Play.Click(gs, 6, 23) + " 1", "frames 2");
 		Assert.Equal(-1, Mark(gs, 5, 22));
 		Assert.Equal(-1, Mark(gs, 7, 24));
 		Assert.Equal(5, Mark(gs, 7, 18));
@@ -115,7 +80,7 @@ public class MapEditingTests
 		Play.Run("press CancelButton", "frames 1", "press LaunchButton", "frames 100");
 		Assert.True(gs.launched);
 
-		Play.Run("press BuildButtonTerp", "frames 1", UnitNetworkTests.Click(gs, 12, 18), "frames 3", "press CancelButton");
+		Play.Run("press BuildButtonTerp", "frames 1", Play.Click(gs, 12, 18), "frames 3", "press CancelButton");
 		Assert.Equal(GameSpace.DISPLAY_MODE.BUILD, gs.displayMode);
 		TerraPodManager terp = Assert.Single(gs.terps);
 		// Built (its build by packets is the network's): its ammo comes by packets.
@@ -139,7 +104,7 @@ public class MapEditingTests
 	[Fact]
 	public void CustomImagesSoundsAndCharactersGoInTheMapAndComeBackWithIt()
 	{
-		GameSpace gs = Project(true, "Looks.crpl", @"once
+		GameSpace gs = Play.Project(true, "Looks.crpl", @"once
 	SetImage(Self ""main"" ""Custom0"")
 	PlaySound(""Misc3"")
 	PlaySound(""ErrorBeep"")
@@ -150,9 +115,8 @@ endonce
 		Play.Run("send EditingOverlay OpenFile " + Png(), "frames 1");
 		// The character editor is not in the files: its call.
 		gs.customCharacters.SetCharacterName(1, "Mara");
-		CRPLTowerManager tower = gs.commandCenter.CreateUnit("CRPLTower", 10, 10, false).GetComponent<CRPLTowerManager>();
-		tower.AddCrplCore("Looks.crpl");
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 20, 15), "frames 3", "press LaunchButton", "frames 2");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Looks.crpl");
+		Play.Run("press CN1Button", "frames 2", Play.Click(gs, 20, 15), "frames 3", "press LaunchButton", "frames 2");
 
 		Assert.Equal(Orange, gs.customImageAtlas.GetPixel(3, 70));
 		Assert.Equal(Orange, gs.customImageAtlas.GetPixel(66, 133));
@@ -163,8 +127,7 @@ endonce
 		Assert.Equal("Mind the creeper.", gs.crplMdm.messageText.text);
 		Assert.Equal("Mara", gs.crplMdm.characterName.text);
 
-		Save();
-		Play.Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+		Play.SaveAndLoad();
 		gs = GameSpace.instance;
 		Assert.Equal(Orange, gs.customImages.GetUnitImage(0).GetPixel(10, 10));
 		Assert.Null(gs.customImages.GetUnitImage(1));
@@ -178,9 +141,8 @@ endonce
 	[Fact]
 	public void EditModeSetsALevelsTextureAndTheProjectKeepsIt()
 	{
-		GameSpace gs = Project(true, "Idle.crpl", "0 ->idle");
-		CRPLTowerManager tower = gs.commandCenter.CreateUnit("CRPLTower", 10, 10, false).GetComponent<CRPLTowerManager>();
-		tower.AddCrplCore("Idle.crpl");
+		GameSpace gs = Play.Project(true, "Idle.crpl", "0 ->idle");
+		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Idle.crpl");
 		Assert.True(UberFind.Find("UI Root (2D)", "EditControls").activeSelf);
 		Play.Run("press EditMapButton", "frames 1");
 		Assert.Equal(GameSpace.DISPLAY_MODE.EDITMAP, gs.displayMode);
@@ -201,7 +163,7 @@ endonce
 		gs.terrain.GetPixelData(100, 100, out pixel);
 		Assert.Equal(77, pixel.cellTexture);
 
-		UnitManager emitter = UnitNetworkTests.Make("Emitter", 30, 20);
+		UnitManager emitter = Play.Make("Emitter", 30, 20);
 		int kills = UnitSettings.GetEnemyKilledCount(UnitSettings.UNIT_EMITTER);
 		emitter.DestroyUnit(true, 1f, false);
 		Assert.Equal(kills, UnitSettings.GetEnemyKilledCount(UnitSettings.UNIT_EMITTER));
@@ -209,10 +171,10 @@ endonce
 		Play.Run("press TerraModButton", "frames 1");
 		Assert.Equal(GameSpace.DISPLAY_MODE.TERRAMOD, gs.displayMode);
 		Assert.Null(tower.transform.Find("EditHandle(Clone)"));
-		Save();
+		Play.Save();
 		LeaveWorld();
 		Assert.Equal("Gal", Engine.loadedLevel);
-		gs = Project(false);
+		gs = Play.Project(false);
 		Assert.Equal(77, gs.terrain.terrainTextures[0]);
 		Assert.Single(gs.crplTowers);
 		Assert.Empty(Engine.exceptions);
@@ -223,10 +185,10 @@ endonce
 	[Fact]
 	public void AFileSavedInAGameOpensFromTheMainMenuAndAFolderMustExist()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		string data = Environment.GetEnvironmentVariable("CW3_DATA");
 		string file = data + "/maps/relay.cw3";
-		UnitNetworkTests.Make("Relay", 20, 12);
+		Play.Make("Relay", 20, 12);
 		Play.Run("press MenuButton", "frames 1", "send MenuCloseButton SaveFile " + file, "frames 1");
 		Assert.Equal("Game Saved.", UberFind.Find("UI Root (2D)", "InfoPanel").transform.Find("InfoMessage").GetComponent<UILabel>().text);
 		Assert.True(SaveGameManager.DataExists(file));

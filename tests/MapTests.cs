@@ -19,8 +19,7 @@ public class MapTests
 	[Fact]
 	public void MissionsFromTheMainMenuLoadTheirGuidsMaps()
 	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
+		Play.Mission0();
 		int[] first = (int[])GameSpace.instance.terrain.terrain.Clone();
 		Assert.Equal(Create("WebMission0").terrain, first);
 		Assert.Equal(ProceduralMap.GetSettingsForGUID("WebMission0", false).mapWidth, GameSpace.GAMESPACE_WIDTH);

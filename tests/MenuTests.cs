@@ -19,22 +19,6 @@ public class MenuTests
 		Play.Start(scene, false);
 	}
 
-	private static string Output(params string[] commands)
-	{
-		TextWriter was = Console.Out;
-		StringWriter sw = new StringWriter();
-		Console.SetOut(sw);
-		try
-		{
-			Play.Run(commands);
-		}
-		finally
-		{
-			Console.SetOut(was);
-		}
-		return sw.ToString();
-	}
-
 	private static void MissionsWon(string ext, int score)
 	{
 		for (int i = 0; i < 4; i++)
@@ -47,7 +31,7 @@ public class MenuTests
 	public void SplashGoesToTheMainMenuAfter120FramesOnEscapeOrWhenSkipped()
 	{
 		Play.Start("Splash");
-		string log = Output("frames 119", "send KongObject OnKongregateAPILoaded 7|bob|tok");
+		string log = Play.Output("frames 119", "send KongObject OnKongregateAPILoaded 7|bob|tok");
 		Assert.Equal("Splash", Engine.loadedLevel);
 		Assert.Contains("ExternalCall kongregate.stats.submit(Initialized, 1)", log);
 		Assert.Equal("bob", GameObject.Find("KongObject").GetComponent<KongHandler>().username);

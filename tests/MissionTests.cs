@@ -5,15 +5,6 @@ using Xunit;
 // placement rules, and the in-game controls.
 public class MissionTests
 {
-	// Mission 0 from the main menu, a Command Node on the start area (cell 12,12), launched.
-	private static GameSpace Launched(string mode = "NormalCheckbox")
-	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "set " + mode + " true", "press Mission0Button", "frames 20");
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(GameSpace.instance, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		return GameSpace.instance;
-	}
-
 	private static UnitManager UnitNear(string name, int gsx, int gsy)
 	{
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
@@ -30,7 +21,7 @@ public class MissionTests
 	[Fact]
 	public void WithEveryEmitterGoneTheMissionIsWonAndRecorded()
 	{
-		GameSpace gs = Launched("DoubleDownCheckbox");
+		GameSpace gs = Play.Launched("DoubleDownCheckbox");
 		foreach (EmitterManager e in gs.emitters.ToArray())
 		{
 			e.DestroyUnit(true, 1f, false);
@@ -48,7 +39,7 @@ public class MissionTests
 	[Fact]
 	public void LosingTheLastCommandNodeFailsAndRestartBeginsAgain()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		gs.GetCommandNode(0).DestroyUnit(true, 1f, false);
 		Play.Run("frames 3");
 		Assert.True(gs.failed);
@@ -66,7 +57,7 @@ public class MissionTests
 	[Fact]
 	public void SurvivalStopsBuildingAtTheSpawnTime()
 	{
-		GameSpace gs = Launched("SurvivalCheckbox");
+		GameSpace gs = Play.Launched("SurvivalCheckbox");
 		Assert.Equal(2, GameSpace.missionMode);
 		Play.Run("press BuildButtonCollector", "frames 1");
 		Assert.True(gs.unitToBuildManager.visible);
@@ -84,7 +75,7 @@ public class MissionTests
 	[Fact]
 	public void PlacementNeedsFlatFreeGroundOnTheMap()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.GetCommandNode(0);
 		int x = cn.gameSpaceX;
 		int y = cn.gameSpaceY;
@@ -102,14 +93,14 @@ public class MissionTests
 			}
 		}
 		Assert.False(gs.IsTerrainFlat(3, 3, step, 40));
-		Play.Run("press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 13, 12), "frames 3");
+		Play.Run("press BuildButtonRelay", "frames 1", Play.Click(gs, 13, 12), "frames 3");
 		Assert.Null(UnitNear("Relay", x + 1, y));
 	}
 
 	[Fact]
 	public void PauseSpeedZoomMenuAndLeavingWork()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		int t = gs.updateCount;
 		Play.Run("press PauseButton", "frames 5");
 		Assert.True(gs.paused);

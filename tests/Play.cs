@@ -54,4 +54,105 @@ public static class Play
 	{
 		return Program.Screen();
 	}
+
+	// What the commands print.
+	public static string Output(params string[] commands)
+	{
+		TextWriter was = Console.Out;
+		StringWriter sw = new StringWriter();
+		Console.SetOut(sw);
+		try
+		{
+			Run(commands);
+		}
+		finally
+		{
+			Console.SetOut(was);
+		}
+		return sw.ToString();
+	}
+
+	// Mission 0 from the main menu, in this mode (a checkbox's name) if one is given.
+	public static GameSpace Mission0(string mode = null, bool freshData = true)
+	{
+		Start("MainMenu", freshData);
+		Run("press MissionsButton", "frames 2");
+		if (mode != null)
+		{
+			Run("set " + mode + " true");
+		}
+		Run("press Mission0Button", "frames 20");
+		return GameSpace.instance;
+	}
+
+	// Mission 0 with Command Node 1 on its start area (cell 12,12), launched.
+	public static GameSpace Launched(string mode = null, bool freshData = true)
+	{
+		GameSpace gs = Mission0(mode, freshData);
+		Run("press CN1Button", "frames 2", Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 120");
+		return gs;
+	}
+
+	// The player's click on a cell of the map.
+	public static string Click(GameSpace gs, int gsx, int gsy)
+	{
+		Vector3 p = gs.mainCamera.WorldToScreenPoint(new Vector3(gs.GetWorldX(gsx), gs.GetWorldY(gsy), 0f));
+		return "click " + (int)p.x + " " + (int)p.y;
+	}
+
+	// A unit put down as the build panel's click puts it (CommandCenter.CreateUnit).
+	public static UnitManager Make(string unit, int gsx, int gsy)
+	{
+		return GameSpace.instance.commandCenter.CreateUnit(unit, gsx, gsy).GetComponent<UnitManager>();
+	}
+
+	// My Sector (after the main menu, which reads the key bindings the in-game menu shows): the world project "Map"
+	// (64x48), made with CREATE when `create`, with these scripts (name, text, ...) in its scripts folder, opened with
+	// its "Edit" button.
+	public static GameSpace Project(bool create, params string[] scripts)
+	{
+		if (create)
+		{
+			Start("MainMenu");
+		}
+		SectorManager.ID = SectorManager.MY_SECTOR;
+		Application.LoadLevel("Gal");
+		Run("frames 3");
+		if (create)
+		{
+			Run("type 0 Map", "frames 1", "type 1 64", "frames 1", "type 2 48", "frames 1", "gui CREATE", "frames 2");
+		}
+		string dir = FileManager.GetWorldEditorBaseDir() + "Map";
+		Directory.CreateDirectory(dir + "/scripts");
+		for (int i = 0; i < scripts.Length; i += 2)
+		{
+			File.WriteAllText(dir + "/scripts/" + scripts[i], scripts[i + 1]);
+		}
+		Run("gui Edit", "frames 3");
+		SectorManager.ID = 0;
+		Assert.Equal("Game", Engine.loadedLevel);
+		Assert.Equal(dir, GameSpace.GetWorldEditorDir());
+		return GameSpace.instance;
+	}
+
+	// A CRPL tower with its script, as the editor's placing panel (not in the files) would put it.
+	public static CRPLTowerManager PlaceTower(int x, int y, string script)
+	{
+		CRPLTowerManager tower = GameSpace.instance.commandCenter.CreateUnit("CRPLTower", x, y, false).GetComponent<CRPLTowerManager>();
+		tower.AddCrplCore(script);
+		return tower;
+	}
+
+	// Menu, "Save 0", yes, close.
+	public static void Save()
+	{
+		Run("press MenuButton", "frames 1", "press SaveSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 1", "press InfoPanel/InfoCloseButton", "frames 1");
+	}
+
+	// Saved to slot 0 and loaded again (the mission loads after the menu's short wait).
+	public static void SaveAndLoad()
+	{
+		Save();
+		Run("press LoadSlot0Button", "frames 1", "press InfoPanel/InfoOKButton", "frames 12");
+	}
 }

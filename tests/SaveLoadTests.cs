@@ -12,12 +12,10 @@ using Xunit;
 public class SaveLoadTests
 {
 	// Mission 0 launched, a Collector and a Relay placed on flat ground by the Command Node and built for a while.
-	private static GameSpace Playing()
+	private static GameSpace Playing(bool freshData = true)
 	{
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
-		GameSpace gs = GameSpace.instance;
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 2", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 15, 6), "frames 2", "frames 200");
+		GameSpace gs = Play.Launched(null, freshData);
+		Play.Run("press BuildButtonCollector", "frames 1", Play.Click(gs, 18, 12), "frames 2", "press BuildButtonRelay", "frames 1", Play.Click(gs, 15, 6), "frames 2", "frames 200");
 		return gs;
 	}
 
@@ -55,7 +53,6 @@ public class SaveLoadTests
 	[Fact]
 	public void ASlotKeepsTheMissionAcrossALoadAndANewRun()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		Play.Run("press MenuButton", "frames 1", "press SaveSlot1Button", "frames 1", "press InfoOKButton", "frames 1", "press InfoCloseButton", "frames 1");
 		int saved = gs.updateCount;
@@ -71,8 +68,7 @@ public class SaveLoadTests
 		Assert.Equal(Saved("WebMission0-1.cw3"), Saved("WebMission0-2.cw3"));
 
 		Engine.Quit();
-		Play.Start("MainMenu", false);
-		gs = Playing();
+		gs = Playing(false);
 		Play.Run("press MenuButton", "frames 1", "press LoadSlot1Button", "frames 1", "press InfoOKButton");
 		Assert.Equal(saved, Reloaded(gs).updateCount);
 		Assert.Empty(Engine.exceptions);
@@ -81,7 +77,6 @@ public class SaveLoadTests
 	[Fact]
 	public void QuickSaveAndQuickLoadUseSlotZeroAndRestartBeginsAgain()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		Play.Run("press PauseButton", "hold LeftControl", "key C", "frames 2", "release LeftControl", "frames 1");
 		Assert.NotNull(gs.SlotWriteTime("0"));
@@ -99,7 +94,6 @@ public class SaveLoadTests
 	[Fact]
 	public void TheMainMenusLoadWindowLoadsWhatTheGamesSaveWindowStored()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		Play.Run("press MenuButton", "frames 1", "press SaveButton", "frames 1");
 		Assert.Contains("gui label: Save Mission", Play.Screen());
@@ -118,7 +112,6 @@ public class SaveLoadTests
 	[Fact]
 	public void ADamagedSaveLeavesForTheMenuInsteadOfLoading()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		gs.SaveMission("3");
 		PlayerPrefs.SetString("WebMission0-3.cw3", Convert.ToBase64String(new byte[] { 93, 0, 0, 1, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }));

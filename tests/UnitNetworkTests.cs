@@ -6,38 +6,16 @@ using Xunit;
 // power lines within relay range, packets along them, path finding and line of sight over the map's terrain.
 public class UnitNetworkTests
 {
-	internal static GameSpace Launched()
-	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
-		GameSpace gs = GameSpace.instance;
-		Play.Run("press CN1Button", "frames 2", Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 120");
-		return gs;
-	}
-
-	// The player's click on a cell of the map.
-	internal static string Click(GameSpace gs, int gsx, int gsy)
-	{
-		Vector3 p = gs.mainCamera.WorldToScreenPoint(new Vector3(gs.GetWorldX(gsx), gs.GetWorldY(gsy), 0f));
-		return "click " + (int)p.x + " " + (int)p.y;
-	}
-
-	// A unit put down as the build panel's click puts it (CommandCenter.CreateUnit).
-	internal static UnitManager Make(string unit, int gsx, int gsy)
-	{
-		return GameSpace.instance.commandCenter.CreateUnit(unit, gsx, gsy).GetComponent<UnitManager>();
-	}
-
 	[Fact]
 	public void ACollectorJoinedByRelaysIsBuiltAndAddsEnergyAndOneOutOfRangeGetsNothing()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.commandNodes[0];
 		Assert.False(cn.droppingFromOrbit);
 		float intrinsic = cn.stats_energyProductionVal;
 		float energy = cn.energyManager.energyStash;
-		Play.Run("press BuildButtonRelay", "frames 1", Click(gs, 15, 6), "frames 2", Click(gs, 31, 13), "frames 2",
-			"press BuildButtonCollector", "frames 1", Click(gs, 36, 14), "frames 2", Click(gs, 62, 9), "frames 2", "press CancelButton", "press 4XButton", "frames 300");
+		Play.Run("press BuildButtonRelay", "frames 1", Play.Click(gs, 15, 6), "frames 2", Play.Click(gs, 31, 13), "frames 2",
+			"press BuildButtonCollector", "frames 1", Play.Click(gs, 36, 14), "frames 2", Play.Click(gs, 62, 9), "frames 2", "press CancelButton", "press 4XButton", "frames 300");
 		List<UnitManager> built = new List<UnitManager>();
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
 		{
@@ -68,15 +46,15 @@ public class UnitNetworkTests
 	[Fact]
 	public void UnitsJoinWithinTheirConnectRange()
 	{
-		GameSpace gs = Launched();
-		UnitManager r1 = Make("Relay", 10, 30);
-		UnitManager r2 = Make("Relay", 28, 30);
-		UnitManager r3 = Make("Relay", 47, 30);
-		UnitManager c1 = Make("Collector", 26, 12);
-		UnitManager c2 = Make("Collector", 12, 27);
-		UnitManager c3 = Make("Collector", 12, 36);
-		UnitManager c4 = Make("Collector", 60, 44);
-		UnitManager c5 = Make("Collector", 70, 44);
+		GameSpace gs = Play.Launched();
+		UnitManager r1 = Play.Make("Relay", 10, 30);
+		UnitManager r2 = Play.Make("Relay", 28, 30);
+		UnitManager r3 = Play.Make("Relay", 47, 30);
+		UnitManager c1 = Play.Make("Collector", 26, 12);
+		UnitManager c2 = Play.Make("Collector", 12, 27);
+		UnitManager c3 = Play.Make("Collector", 12, 36);
+		UnitManager c4 = Play.Make("Collector", 60, 44);
+		UnitManager c5 = Play.Make("Collector", 70, 44);
 		Play.Run("frames 2");
 		Assert.NotNull(r1.GetPathTo(r2));
 		Assert.Null(r2.GetPathTo(r3));
@@ -85,7 +63,7 @@ public class UnitNetworkTests
 		Assert.Null(cn.GetPathTo(c2));
 		Assert.NotNull(c2.GetPathTo(c3));
 		Assert.Null(c4.GetPathTo(c5));
-		UnitManager em = Make("Emitter", 75, 40);
+		UnitManager em = Play.Make("Emitter", 75, 40);
 		Play.Run("frames 2");
 		Assert.Null(c5.GetPathTo(em));
 		Assert.Empty(em.paths);
@@ -96,12 +74,12 @@ public class UnitNetworkTests
 	[Fact]
 	public void APacketTravelsTheLinesToItsUnitAndIsLostWithItsLine()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.commandNodes[0];
-		UnitManager r1 = Make("Relay", 12, 26);
-		UnitManager r2 = Make("Relay", 12, 43);
-		UnitManager target = Make("Relay", 12, 49);
-		UnitManager alone = Make("Relay", 40, 60);
+		UnitManager r1 = Play.Make("Relay", 12, 26);
+		UnitManager r2 = Play.Make("Relay", 12, 43);
+		UnitManager target = Play.Make("Relay", 12, 49);
+		UnitManager alone = Play.Make("Relay", 40, 60);
 		foreach (UnitManager r in new UnitManager[] { r1, r2 })
 		{
 			r.health = r.MAX_HEALTH;
@@ -142,12 +120,12 @@ public class UnitNetworkTests
 	[Fact]
 	public void PathFindingTakesTheShortestWayThroughBuiltUnits()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.commandNodes[0];
-		UnitManager near = Make("Relay", 12, 24);
-		UnitManager farA = Make("Relay", 24, 20);
-		UnitManager farB = Make("Relay", 24, 34);
-		UnitManager goal = Make("Relay", 12, 38);
+		UnitManager near = Play.Make("Relay", 12, 24);
+		UnitManager farA = Play.Make("Relay", 24, 20);
+		UnitManager farB = Play.Make("Relay", 24, 34);
+		UnitManager goal = Play.Make("Relay", 12, 38);
 		foreach (UnitManager r in new UnitManager[] { farA, farB })
 		{
 			r.health = r.MAX_HEALTH;
@@ -169,7 +147,7 @@ public class UnitNetworkTests
 	[Fact]
 	public void LineOfSightIsBlockedByHigherGroundAndWalls()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		int w = GameSpace.GAMESPACE_WIDTH;
 		int[] t = gs.terrain.terrain;
 		int y = 40;

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The units of the build panel and the enemies doing their jobs in Mission0 (UnitNetworkTests.Launched). Where a
+// The units of the build panel and the enemies doing their jobs in Mission0 (Play.Launched). Where a
 // test is about a unit's job rather than the economy, its Command Node's energy is kept full (Charge).
 public class UnitTests
 {
@@ -49,22 +49,22 @@ public class UnitTests
 	[Fact]
 	public void WeaponsGetAmmoPacketsAndFireAtTheCreeper()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		EmitterManager em = gs.emitters[0];
 		int ex = em.gameSpaceX;
 		int ey = em.gameSpaceY;
 		gs.DeployCommandNode(1, gs.GetWorldX(ex - 12), gs.GetWorldY(ey));
 		Play.Run("frames 100");
-		UnitManager cannon = UnitNetworkTests.Make("PulseCannon", ex - 8, ey - 4);
-		UnitManager mortar = UnitNetworkTests.Make("Mortar", ex - 12, ey - 6);
-		UnitManager sniper = UnitNetworkTests.Make("Sniper", ex - 16, ey + 4);
+		UnitManager cannon = Play.Make("PulseCannon", ex - 8, ey - 4);
+		UnitManager mortar = Play.Make("Mortar", ex - 12, ey - 6);
+		UnitManager sniper = Play.Make("Sniper", ex - 16, ey + 4);
 		cannon.health = cannon.BUILD_COST - 1;
 		mortar.health = mortar.BUILD_COST - 1;
 		sniper.health = sniper.BUILD_COST - 1;
 		int before = Creeper(gs, ex - 8, ey - 4, 9);
 		Run(gs, 1);
 		Assert.False(cannon.isBuilding);
-		UnitManager runner = UnitNetworkTests.Make("Runner", ex - 24, ey + 12);
+		UnitManager runner = Play.Make("Runner", ex - 24, ey + 12);
 		Run(gs, 6);
 		Assert.True(runner.destroyed);
 		int after = 0;
@@ -83,7 +83,7 @@ public class UnitTests
 
 	private static UnitManager Built(string unit, int gsx, int gsy)
 	{
-		UnitManager um = UnitNetworkTests.Make(unit, gsx, gsy);
+		UnitManager um = Play.Make(unit, gsx, gsy);
 		um.health = um.BUILD_COST - 1;
 		return um;
 	}
@@ -93,15 +93,15 @@ public class UnitTests
 	[Fact]
 	public void TheGuppyCarriesPacketsByAir()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		SupplyDroneLandingPadManager pad = (SupplyDroneLandingPadManager)Built("SupplyDroneLandingPad", 15, 6);
 		Run(gs, 3);
 		Assert.False(pad.isBuilding);
 		Assert.Equal(pad.MAX_AMMO, pad.ammo);
-		UnitManager far = UnitNetworkTests.Make("Relay", 40, 14);
+		UnitManager far = Play.Make("Relay", 40, 14);
 		Play.Run("frames 2");
 		Assert.Empty(far.paths);
-		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", UnitNetworkTests.Click(gs, 36, 14), "frames 2");
+		Play.Run("press 1XButton", Play.Click(gs, 15, 6), "frames 2", Play.Click(gs, 36, 14), "frames 2");
 		SupplyDroneManager drone = pad.supplyDrone.GetComponent<SupplyDroneManager>();
 		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
 		Run(gs, 5);
@@ -110,7 +110,7 @@ public class UnitTests
 		Assert.Same(drone, far.paths[0].GetOtherEnd(far));
 		Assert.False(far.isBuilding);
 		Assert.True(drone.ammo < drone.MAX_AMMO);
-		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2", "press ReturnSupplyDroneImmediatelyButton", "frames 2");
+		Play.Run("press 1XButton", Play.Click(gs, 15, 6), "frames 2", "press ReturnSupplyDroneImmediatelyButton", "frames 2");
 		Assert.NotEqual(SupplyDroneManager.State.Landed, drone.currentState);
 		Run(gs, 2);
 		Assert.True(drone.OnPad());
@@ -122,7 +122,7 @@ public class UnitTests
 	[Fact]
 	public void TheNullifierNullifiesAnEmitterAndAPowerZoneIsLeft()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		EmitterManager em = gs.emitters[0];
 		int ex = em.gameSpaceX;
 		int ey = em.gameSpaceY;
@@ -151,7 +151,7 @@ public class UnitTests
 	[Fact]
 	public void TheTerpLevelsMarkedTerrain()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		int w = GameSpace.GAMESPACE_WIDTH;
 		int level = gs.terrain.terrain[8 + 18 * w] + 2;
 		for (int x = 6; x <= 8; x++)
@@ -172,10 +172,10 @@ public class UnitTests
 	[Fact]
 	public void CreeperDestroysAUnitWithItsLinesAndPackets()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.commandNodes[0];
 		UnitManager relay = Built("Relay", 12, 26);
-		UnitManager beyond = UnitNetworkTests.Make("Collector", 12, 32);
+		UnitManager beyond = Play.Make("Collector", 12, 32);
 		Run(gs, 1);
 		Assert.False(relay.isBuilding);
 		Assert.NotNull(cn.GetPathTo(relay));
@@ -197,7 +197,7 @@ public class UnitTests
 	[Fact]
 	public void ArmedDronesFlyToTheirTargetsAndFire()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		EmitterManager em = gs.emitters[0];
 		int ex = em.gameSpaceX;
 		int ey = em.gameSpaceY;
@@ -212,7 +212,7 @@ public class UnitTests
 		FlyManager bd = bomber.flyingUnit.GetComponent<FlyManager>();
 		Assert.Equal(FlyManager.State.Landed, sd.currentState);
 		gs.MoveMap(new Vector3(gs.GetWorldX(ex - 10), gs.GetWorldY(ey), gs.mainCamera.transform.position.z));
-		Play.Run("press 1XButton", "frames 1", UnitNetworkTests.Click(gs, ex - 20, ey - 4), "frames 2", UnitNetworkTests.Click(gs, ex - 2, ey - 2), "frames 2", UnitNetworkTests.Click(gs, ex + 2, ey + 2), "frames 2");
+		Play.Run("press 1XButton", "frames 1", Play.Click(gs, ex - 20, ey - 4), "frames 2", Play.Click(gs, ex - 2, ey - 2), "frames 2", Play.Click(gs, ex + 2, ey + 2), "frames 2");
 		bomber.SetStart(ex, ey);
 		bomber.SetFinish(ex, ey);
 		Assert.Equal(FlyManager.State.TakingOff, sd.currentState);
@@ -222,7 +222,7 @@ public class UnitTests
 		Assert.True(AmmoCount("StrafeBullet") > 0);
 		Assert.True(AmmoCount("Bomb") > 0);
 		Assert.True(sd.ammo < sd.MAX_AMMO);
-		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, ex - 20, ey - 4), "frames 2", "press ReturnImmediatelyButton", "frames 2");
+		Play.Run("press 1XButton", Play.Click(gs, ex - 20, ey - 4), "frames 2", "press ReturnImmediatelyButton", "frames 2");
 		Run(gs, 3);
 		Assert.Equal(FlyManager.State.Landed, sd.currentState);
 		Assert.Equal(strafer.gameSpaceX, sd.gameSpaceX);
@@ -234,7 +234,7 @@ public class UnitTests
 	[Fact]
 	public void TheThorFiresItsBigGunsWhenTold()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		EmitterManager em = gs.emitters[0];
 		int ex = em.gameSpaceX;
 		int ey = em.gameSpaceY;
@@ -260,16 +260,16 @@ public class UnitTests
 	[Fact]
 	public void DigitalisGrowsFromItsEmitterCarriesRunnersAndWithersWhenCut()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		int dx = 40;
 		int dy = 60;
 		for (int x = dx; x <= dx + 8; x++)
 		{
 			gs.digitalis.AddGrowthSpot(x, dy, false);
 		}
-		EmitterManager em = (EmitterManager)UnitNetworkTests.Make("Emitter", dx, dy);
+		EmitterManager em = (EmitterManager)Play.Make("Emitter", dx, dy);
 		em.pm.productionBaseAmt = 1000;
-		RunnerNestManager nest = (RunnerNestManager)UnitNetworkTests.Make("RunnerNest", dx + 4, dy);
+		RunnerNestManager nest = (RunnerNestManager)Play.Make("RunnerNest", dx + 4, dy);
 		nest.health = nest.BUILD_COST - 0.05f;
 		Play.Run("press 4XButton", "frames 60");
 		Assert.True(gs.digitalis.GetDigitalis(dx + 8, dy) > 0);
@@ -291,14 +291,14 @@ public class UnitTests
 	[Fact]
 	public void BeamsShootDownSporesAndEnemyFieldsHold()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		UnitManager collector = Built("Collector", 16, 18);
 		UnitManager beam = Built("ParticleBeam", 12, 18);
-		SporeTowerManager tower = (SporeTowerManager)UnitNetworkTests.Make("SporeTower", 40, 30);
+		SporeTowerManager tower = (SporeTowerManager)Play.Make("SporeTower", 40, 30);
 		tower.initialDelay = 0;
 		tower.waveInterval = 60;
-		UnitManager ae = UnitNetworkTests.Make("AETower", 90, 50);
-		InhibitorManager inhibitor = (InhibitorManager)UnitNetworkTests.Make("Inhibitor", 100, 80);
+		UnitManager ae = Play.Make("AETower", 90, 50);
+		InhibitorManager inhibitor = (InhibitorManager)Play.Make("Inhibitor", 100, 80);
 		int seen = 0;
 		for (int i = 0; i < 6; i++)
 		{
@@ -321,10 +321,10 @@ public class UnitTests
 	[Fact]
 	public void TheUnitMenuDeactivatesStopsResupplyAndDestroys()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.commandNodes[0];
-		UnitManager cannon = UnitNetworkTests.Make("PulseCannon", 15, 6);
-		Play.Run("press 1XButton", UnitNetworkTests.Click(gs, 15, 6), "frames 2");
+		UnitManager cannon = Play.Make("PulseCannon", 15, 6);
+		Play.Run("press 1XButton", Play.Click(gs, 15, 6), "frames 2");
 		Assert.True(cannon.selected);
 		Assert.Contains("label UnitTitle: Pulse Cannon", Play.Screen());
 		Play.Run("press UnitDeactivateButton", "frames 30");
@@ -340,7 +340,7 @@ public class UnitTests
 		Run(gs, 1);
 		Assert.False(cannon.isBuilding);
 		Assert.True(cannon.ammo > 0f);
-		Play.Run(UnitNetworkTests.Click(gs, 15, 6), "frames 2", "press UnitStopResupplyButton", "frames 1");
+		Play.Run(Play.Click(gs, 15, 6), "frames 2", "press UnitStopResupplyButton", "frames 1");
 		Assert.False(cannon.resupplied);
 		cannon.ammo = 0f;
 		Play.Run("frames 40");
@@ -357,14 +357,14 @@ public class UnitTests
 	[Fact]
 	public void TheArtifactOfOdinGivesAnOrbitalWeaponFiredAtAClickedCell()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		UnitManager relay = Built("Relay", 15, 6);
-		ProspectorArtifactManager artifact = (ProspectorArtifactManager)UnitNetworkTests.Make("ProspectorArtifact", 18, 6);
+		ProspectorArtifactManager artifact = (ProspectorArtifactManager)Play.Make("ProspectorArtifact", 18, 6);
 		Run(gs, 6);
 		Assert.True(artifact.destroyed);
 		Assert.Equal(1, gs.prospectorArtifactType0Count);
 		Assert.Single(gs.artifactsToApplyOnVictory);
-		Play.Run("press 1XButton", "frames 2", "press WeaponFreezeFireButton", "frames 1", UnitNetworkTests.Click(gs, 30, 14), "frames 2");
+		Play.Run("press 1XButton", "frames 2", "press WeaponFreezeFireButton", "frames 1", Play.Click(gs, 30, 14), "frames 2");
 		OrbitalFreezeManager freeze = null;
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
 		{
@@ -387,7 +387,7 @@ public class UnitTests
 	[Fact]
 	public void OreBecomesAntiCreeperForTheSprayer()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		OreDepositManager ore = gs.oreDeposits[0];
 		gs.DeployCommandNode(1, gs.GetWorldX(ore.gameSpaceX - 10), gs.GetWorldY(ore.gameSpaceY));
 		Play.Run("frames 100");
@@ -405,7 +405,7 @@ public class UnitTests
 	[Fact]
 	public void TheForgeUpgradesATechWithAetherAndTechPodsUpgrade()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		Built("Numen", 12, 20);
 		for (int i = 0; i < 4; i++)
 		{
@@ -419,7 +419,7 @@ public class UnitTests
 		Assert.Equal(1, UnitSettings.techPacketSpeedCount);
 		Assert.Equal(aether - 10, gs.totemEnergy);
 		Assert.False(pod.isBuilding);
-		Play.Run("press CancelButton", UnitNetworkTests.Click(gs, 18, 12), "frames 2", "press UpgradeTechPodButton", "frames 1");
+		Play.Run("press CancelButton", Play.Click(gs, 18, 12), "frames 2", "press UpgradeTechPodButton", "frames 1");
 		Assert.True(pod.isUpgrading);
 		Run(gs, 4);
 		Assert.Equal(1, pod.upgradeLevel);
@@ -432,7 +432,7 @@ public class UnitTests
 	[Fact]
 	public void EmittersProduceCreeperOnTheGameClock()
 	{
-		GameSpace gs = UnitNetworkTests.Launched();
+		GameSpace gs = Play.Launched();
 		EmitterManager em = gs.emitters[0];
 		int x = em.gameSpaceX;
 		int y = em.gameSpaceY;
@@ -446,23 +446,9 @@ public class UnitTests
 		int after30 = gs.creeperSimulation.GetCreeper(x, y, false);
 		Assert.True(after30 > 0);
 		Play.Run("press PauseButton", "frames 1");
-		int total = 0;
-		for (int i = x - 8; i <= x + 8; i++)
-		{
-			for (int j = y - 8; j <= y + 8; j++)
-			{
-				total += Math.Max(0, gs.creeperSimulation.GetCreeper(i, j, false));
-			}
-		}
+		int total = Creeper(gs, x, y, 8);
 		Play.Run("press PauseButton", "press 4XButton", "frames 30", "press PauseButton", "frames 1");
-		int more = -total;
-		for (int i = x - 8; i <= x + 8; i++)
-		{
-			for (int j = y - 8; j <= y + 8; j++)
-			{
-				more += Math.Max(0, gs.creeperSimulation.GetCreeper(i, j, false));
-			}
-		}
+		int more = Creeper(gs, x, y, 8) - total;
 		Assert.True(more > 3 * 5000000 - 1000000, "added " + more);
 	}
 }
