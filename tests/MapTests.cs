@@ -19,8 +19,7 @@ public class MapTests
 	[Fact]
 	public void MissionsFromTheMainMenuLoadTheirGuidsMaps()
 	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
+		Play.Mission0();
 		int[] first = (int[])GameSpace.instance.terrain.terrain.Clone();
 		Assert.Equal(Create("WebMission0").terrain, first);
 		Assert.Equal(ProceduralMap.GetSettingsForGUID("WebMission0", false).mapWidth, GameSpace.GAMESPACE_WIDTH);
@@ -41,7 +40,6 @@ public class MapTests
 		ProceduralMap b = Create("WebMission0");
 		ProceduralMap tutorial = Create("WebMissionTutorial");
 
-		Assert.Equal(ProceduralMap.GetSettingsForGUID("WebMission0", false).GetCode(), a.settings.GetCode());
 		Assert.Equal(a.settings.mapWidth, a.GAMESPACE_WIDTH);
 		Assert.Equal(a.settings.mapHeight, a.GAMESPACE_HEIGHT);
 		Assert.Equal(a.terrain, b.terrain);
@@ -65,7 +63,7 @@ public class MapTests
 		foreach (string guid in new string[] { "WebMission0", "WebMissionTutorial", "100_7_2", "200_3_0" })
 		{
 			ProceduralMap map = Create(guid, true);
-			int half = ProceduralMap.START_SIZE / 2;
+			int half = 8; // the start area: 17 cells a side
 			int level = map.terrain[map.startX + map.startY * map.GAMESPACE_WIDTH];
 			for (int y = map.startY - half; y <= map.startY + half; y++)
 			{

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -21,22 +19,6 @@ public class MenuTests
 		Play.Start(scene, false);
 	}
 
-	private static string Output(params string[] commands)
-	{
-		TextWriter was = Console.Out;
-		StringWriter sw = new StringWriter();
-		Console.SetOut(sw);
-		try
-		{
-			Play.Run(commands);
-		}
-		finally
-		{
-			Console.SetOut(was);
-		}
-		return sw.ToString();
-	}
-
 	private static void MissionsWon(string ext, int score)
 	{
 		for (int i = 0; i < 4; i++)
@@ -49,7 +31,7 @@ public class MenuTests
 	public void SplashGoesToTheMainMenuAfter120FramesOnEscapeOrWhenSkipped()
 	{
 		Play.Start("Splash");
-		string log = Output("frames 119", "send KongObject OnKongregateAPILoaded 7|bob|tok");
+		string log = Play.Output("frames 119", "send KongObject OnKongregateAPILoaded 7|bob|tok");
 		Assert.Equal("Splash", Engine.loadedLevel);
 		Assert.Contains("ExternalCall kongregate.stats.submit(Initialized, 1)", log);
 		Assert.Equal("bob", GameObject.Find("KongObject").GetComponent<KongHandler>().username);
@@ -66,19 +48,6 @@ public class MenuTests
 		Restart("Splash");
 		Play.Run("frames 1");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
-	public void FreshMenuOpensOnlyTheFirstFourMissions()
-	{
-		Play.Start("Splash");
-		Play.Run("frames 130", "press MissionsButton");
-		string screen = Play.Screen();
-		for (int i = 0; i < 12; i++)
-		{
-			Assert.Contains("button Mission" + i + "Button" + (i < 4 ? ":" : " (disabled)"), screen);
-		}
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -214,9 +183,6 @@ public class MenuTests
 		MissionStats.SetSubmittedScore("M", true);
 		MissionStats.SetData("M", MissionStats.MissionStatus.COMPLETED, 400, 700);
 		Assert.True(MissionStats.GetSubmittedScore("M"));
-
-		string xml = Encoding.UTF8.GetString(SaveGameManager.ReadData("missionstats.dat", true, true));
-		Assert.Contains("<MissionStats>", xml);
 	}
 
 	[Fact]

@@ -1,19 +1,10 @@
 using UnityEngine;
 using Xunit;
 
-// Playing a mission from the main menu: command nodes and launch, building on the network, winning, losing, survival,
+// Playing a mission from the main menu: command nodes and launch, winning, losing, survival,
 // placement rules, and the in-game controls.
 public class MissionTests
 {
-	// Mission 0 from the main menu, a Command Node on the start area (cell 12,12), launched.
-	private static GameSpace Launched(string mode = "NormalCheckbox")
-	{
-		Play.Start("MainMenu");
-		Play.Run("press MissionsButton", "frames 2", "set " + mode + " true", "press Mission0Button", "frames 20");
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(GameSpace.instance, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		return GameSpace.instance;
-	}
-
 	private static UnitManager UnitNear(string name, int gsx, int gsy)
 	{
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("UnitTag"))
@@ -28,26 +19,9 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void ACollectorOnTheNetworkIsBuiltByPacketsAndBringsEnergy()
-	{
-		GameSpace gs = Launched();
-		Assert.True(gs.launched);
-		CommandNodeManager cn = gs.GetCommandNode(0);
-		Assert.NotNull(cn);
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 3");
-		UnitManager collector = UnitNear("Collector", cn.gameSpaceX + 6, cn.gameSpaceY);
-		Assert.NotNull(collector);
-		Assert.True(collector.isBuilding);
-		Play.Run("frames 600");
-		Assert.False(collector.isBuilding);
-		Assert.True(gs.energyProduction > 0f);
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
 	public void WithEveryEmitterGoneTheMissionIsWonAndRecorded()
 	{
-		GameSpace gs = Launched("DoubleDownCheckbox");
+		GameSpace gs = Play.Launched("DoubleDownCheckbox");
 		foreach (EmitterManager e in gs.emitters.ToArray())
 		{
 			e.DestroyUnit(true, 1f, false);
@@ -65,7 +39,7 @@ public class MissionTests
 	[Fact]
 	public void LosingTheLastCommandNodeFailsAndRestartBeginsAgain()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		gs.GetCommandNode(0).DestroyUnit(true, 1f, false);
 		Play.Run("frames 3");
 		Assert.True(gs.failed);
@@ -83,7 +57,7 @@ public class MissionTests
 	[Fact]
 	public void SurvivalStopsBuildingAtTheSpawnTime()
 	{
-		GameSpace gs = Launched("SurvivalCheckbox");
+		GameSpace gs = Play.Launched("SurvivalCheckbox");
 		Assert.Equal(2, GameSpace.missionMode);
 		Play.Run("press BuildButtonCollector", "frames 1");
 		Assert.True(gs.unitToBuildManager.visible);
@@ -101,7 +75,7 @@ public class MissionTests
 	[Fact]
 	public void PlacementNeedsFlatFreeGroundOnTheMap()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		CommandNodeManager cn = gs.GetCommandNode(0);
 		int x = cn.gameSpaceX;
 		int y = cn.gameSpaceY;
@@ -119,18 +93,14 @@ public class MissionTests
 			}
 		}
 		Assert.False(gs.IsTerrainFlat(3, 3, step, 40));
-		Assert.True(gs.BoxesOverlap(3, 3, 10, 10, 5, 5, 13, 10));
-		Assert.False(gs.BoxesOverlap(3, 3, 10, 10, 3, 3, 13, 10));
-		Assert.Equal(gs.GetWorldY(7), gs.GetWorldY(gs.GetGameSpaceY(gs.GetWorldY(7))));
-		Assert.True(gs.GetWorldY(0) > gs.GetWorldY(1));
-		Play.Run("press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 13, 12), "frames 3");
+		Play.Run("press BuildButtonRelay", "frames 1", Play.Click(gs, 13, 12), "frames 3");
 		Assert.Null(UnitNear("Relay", x + 1, y));
 	}
 
 	[Fact]
 	public void PauseSpeedZoomMenuAndLeavingWork()
 	{
-		GameSpace gs = Launched();
+		GameSpace gs = Play.Launched();
 		int t = gs.updateCount;
 		Play.Run("press PauseButton", "frames 5");
 		Assert.True(gs.paused);

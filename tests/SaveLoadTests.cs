@@ -11,12 +11,11 @@ using Xunit;
 // the program, the main menu's Load window, and a damaged save.
 public class SaveLoadTests
 {
-	private static GameSpace Playing(int frames = 200)
+	// Mission 0 launched, a Collector and a Relay placed on flat ground by the Command Node and built for a while.
+	private static GameSpace Playing(bool freshData = true, int frames = 200)
 	{
-		Play.Run("press MissionsButton", "frames 2", "press Mission0Button", "frames 20");
-		GameSpace gs = GameSpace.instance;
-		Play.Run("press CN1Button", "frames 2", UnitNetworkTests.Click(gs, 12, 12), "frames 3", "press LaunchButton", "frames 90");
-		Play.Run("press BuildButtonCollector", "frames 1", UnitNetworkTests.Click(gs, 18, 12), "frames 1", "press BuildButtonRelay", "frames 1", UnitNetworkTests.Click(gs, 23, 12), "frames 1", "frames " + frames);
+		GameSpace gs = Play.Launched(null, freshData);
+		Play.Run("press BuildButtonCollector", "frames 1", Play.Click(gs, 18, 12), "frames 2", "press BuildButtonRelay", "frames 1", Play.Click(gs, 15, 6), "frames 2", "frames " + frames);
 		return gs;
 	}
 
@@ -54,9 +53,8 @@ public class SaveLoadTests
 	[Fact]
 	public void ASlotKeepsTheMissionAcrossALoadAndANewRun()
 	{
-		Play.Start("MainMenu");
 		// Saved while the Relay being built asks for a packet and one is on its way to it.
-		GameSpace gs = Playing(192);
+		GameSpace gs = Playing(true, 102);
 		Play.Run("press MenuButton", "frames 1", "press SaveSlot1Button", "frames 1", "press InfoOKButton", "frames 1", "press InfoCloseButton", "frames 1");
 		int saved = gs.updateCount;
 		Assert.Equal(gs.SlotWriteTime("1"), UberFind.Find("UI Root (2D)", "Slot1Label").GetComponent<UILabel>().text);
@@ -72,8 +70,7 @@ public class SaveLoadTests
 		Assert.Equal(Saved("WebMission0-1.cw3"), Saved("WebMission0-2.cw3"));
 
 		Engine.Quit();
-		Play.Start("MainMenu", false);
-		gs = Playing();
+		gs = Playing(false);
 		Play.Run("press MenuButton", "frames 1", "press LoadSlot1Button", "frames 1", "press InfoOKButton");
 		Assert.Equal(saved, Reloaded(gs).updateCount);
 		Assert.Empty(Engine.exceptions);
@@ -82,7 +79,6 @@ public class SaveLoadTests
 	[Fact]
 	public void QuickSaveAndQuickLoadUseSlotZeroAndRestartBeginsAgain()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		Play.Run("press PauseButton", "hold LeftControl", "key C", "frames 2", "release LeftControl", "frames 1");
 		Assert.NotNull(gs.SlotWriteTime("0"));
@@ -100,7 +96,6 @@ public class SaveLoadTests
 	[Fact]
 	public void TheMainMenusLoadWindowLoadsWhatTheGamesSaveWindowStored()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		Play.Run("press MenuButton", "frames 1", "press SaveButton", "frames 1");
 		Assert.Contains("gui label: Save Mission", Play.Screen());
@@ -119,7 +114,6 @@ public class SaveLoadTests
 	[Fact]
 	public void ADamagedSaveLeavesForTheMenuInsteadOfLoading()
 	{
-		Play.Start("MainMenu");
 		GameSpace gs = Playing();
 		gs.SaveMission("3");
 		PlayerPrefs.SetString("WebMission0-3.cw3", Convert.ToBase64String(new byte[] { 93, 0, 0, 1, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }));
