@@ -159,10 +159,8 @@ endonce
 		Directory.CreateDirectory(FileManager.GetFinalizedDir() + "CrplMap");
 		File.Copy(FileManager.GetWorldEditorSaveFile(project), FileManager.GetFinalizedDir() + "CrplMap/CrplMap.cw3");
 		Directory.Delete(project + "/scripts", true);
-		SectorManager.ID = SectorManager.MY_SECTOR;
-		Application.LoadLevel("Gal");
+		Play.Start("Gal:999", false);
 		Play.Run("frames 3", "gui Play", "frames 3");
-		SectorManager.ID = 0;
 		gs = GameSpace.instance;
 		Assert.Null(GameSpace.GetWorldEditorDir());
 		Assert.Equal(2, gs.crplTowers.Count);

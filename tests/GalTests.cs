@@ -22,7 +22,6 @@ public class GalTests : IDisposable
 	private static void ClearStores()
 	{
 		Play.ForgetStores();
-		SectorManager.ID = 0;
 		GalaxySpace.sectorUID = 0;
 		GalaxySpace.wormHoleEntry = false;
 	}
@@ -86,6 +85,7 @@ public class GalTests : IDisposable
 		Assert.Equal(new[] { "Origin", "Arc Eternal", "Alpha Sector", "Prospector Zone", "Tormented Space", "Colonial Space", "My Sector" }, names);
 		Assert.True(SectorManager.instance.active);
 		Assert.Same(Star("Origin"), SectorManager.instance.currentStar);
+		Assert.Contains("text StarTitle: Prospector Zone\n", Play.Screen());
 
 		string log = Play.Output(Click(SectorCamera, Star("Colonial Space").transform), "frames 2");
 		Assert.Same(Star("Colonial Space"), SectorManager.instance.GetStarUnderMouse());
@@ -106,10 +106,10 @@ public class GalTests : IDisposable
 	[Fact]
 	public void GeneratedSectorLaunchesAPlanetsMissionAndShowsItSecuredAfterAWin()
 	{
-		SectorManager.ID = SectorManager.PROSPECTOR_SECTOR;
-		Play.Start("Gal");
+		Play.Start("Gal:100");
 		Play.Run("frames 60");
 		Assert.False(SectorManager.instance.active);
+		Assert.DoesNotContain("Sector0InstructionsLabel", Play.Screen());
 		// The system's warp inhibitor: winning there frees the system (its GUID goes with the launch).
 		PlanetManager planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(SystemManager.instance.inhibitorPlanetGUID);
 		Assert.StartsWith("100_0_", planet.GUID);
@@ -143,7 +143,7 @@ public class GalTests : IDisposable
 		GameSpace.instance.inhibitors[0].DestroyUnit(true, 1f, false);
 		Play.Run("frames 2");
 		Assert.Equal("Results", Engine.loadedLevel);
-		Play.Start("Gal", false);
+		Play.Start("Gal:100", false);
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);
 		Assert.True(planet.secured);
@@ -164,8 +164,7 @@ public class GalTests : IDisposable
 	[Fact]
 	public void StorySectorOpensFromItsDataWithShieldedPlanetsLockedUntilTheirKeysAreFound()
 	{
-		SectorManager.ID = SectorManager.STORY_SECTOR;
-		Play.Start("Gal");
+		Play.Start("Gal:1");
 		Play.Run("frames 30");
 		Assert.Equal(9, SectorManager.instance.stars.Count);
 		Assert.Equal("story_0", SectorManager.instance.currentStar.GUID);
@@ -197,7 +196,7 @@ public class GalTests : IDisposable
 
 		// Tempus won, its shield key found: Carcere's shield is down.
 		ArtifactStats.SetData(new ArtifactStats.ArtifactData(ArtifactStats.ARTIFACT_TYPE.SHIELD_KEY, SystemManager.Tempus_ShieldKey, "Tempus", 0, "Tempus", 1));
-		Play.Start("Gal", false);
+		Play.Start("Gal:1", false);
 		Play.Run("frames 2");
 		Assert.False(Planets()[0].shielded);
 
@@ -209,8 +208,7 @@ public class GalTests : IDisposable
 	[Fact]
 	public void AlphaSectorOpensFromItsDataWithEveryStarsSystem()
 	{
-		SectorManager.ID = SectorManager.ALPHA_SECTOR;
-		Play.Start("Gal");
+		Play.Start("Gal:500");
 		Play.Run("frames 30");
 		Assert.Equal(28, SectorManager.instance.stars.Count);
 		foreach (StarManager star in SectorManager.instance.stars)
@@ -231,13 +229,12 @@ public class GalTests : IDisposable
 	[Fact]
 	public void ShipWarpsOnlyToReachableStarsAndTheMainMenuButtonKeepsWhereItIs()
 	{
-		SectorManager.ID = SectorManager.TORMENTED_SECTOR;
-		Play.Start("Gal");
+		Play.Start("Gal:200");
 		Play.Run("frames 2");
 		Assert.Equal("0", UberFind.Find("UI Root (2D)", "InhibitorTotal").GetComponent<UILabel>().text);
 		// The system's inhibitor is beaten (CRPL SETSYSTEMINHIBITED): its star is secured, its neighbours reachable.
 		InhibitedManager.SetInhibited("200_0", false);
-		Play.Start("Gal", false);
+		Play.Start("Gal:200", false);
 		Assert.Equal("1", UberFind.Find("UI Root (2D)", "InhibitorTotal").GetComponent<UILabel>().text);
 		// The sector map opens and scrolls to the current star in a second.
 		Play.Run("frames 30", "press SectorButton", "frames 35");
@@ -265,7 +262,7 @@ public class GalTests : IDisposable
 
 		Play.Run("press MainMenuButton", "frames 1");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
-		Play.Start("Gal", false);
+		Play.Start("Gal:200", false);
 		Play.Run("frames 2");
 		Assert.Equal(next.GUID, SectorManager.instance.currentStar.GUID);
 		Assert.Equal(next.GUID, SystemManager.instance.GUID);
@@ -276,8 +273,7 @@ public class GalTests : IDisposable
 	[Fact]
 	public void MySectorCreatesWorldProjectsToEditAndPlaysFinalizedWorlds()
 	{
-		SectorManager.ID = SectorManager.MY_SECTOR;
-		Play.Start("Gal");
+		Play.Start("Gal:999");
 		Play.Run("frames 2");
 		string screen = Play.Screen();
 		Assert.Contains("gui label: World Projects", screen);
@@ -301,42 +297,42 @@ public class GalTests : IDisposable
 		string world = FileManager.GetFinalizedDir() + "Crater/Crater.cw3";
 		Directory.CreateDirectory(System.IO.Path.GetDirectoryName(world));
 		File.WriteAllBytes(world, new byte[] { 1, 2, 3 });
-		Play.Start("Gal", false);
+		Play.Start("Gal:999", false);
 		Play.Run("frames 2");
 		screen = Play.Screen();
 		Assert.Contains("gui label: Crater.cw3", screen);
 		Assert.Contains("gui label: Post Score", screen);
+		// Won, it may be uploaded: the form shows the upload licence to accept.
+		MissionStats.SetData(SaveGameManager.CalculateMissionGUID(world), MissionStats.MissionStatus.COMPLETED, 5000);
+		Play.Run("frames 1", "gui Upload", "frames 2");
+		screen = Play.Screen();
+		Assert.Contains("UPLOAD LICENCE", screen);
+		Assert.Contains("gui toggle [ ] Accept License Agreement", screen);
+		Play.Run("gui Cancel", "frames 1");
 		Assert.Empty(Engine.exceptions);
 		Play.Run("gui Play", "frames 1");
 		Assert.Null(GameSpace.GetWorldEditorDir());
 	}
 
-	private static List<string> Texts()
+	// The 3D texts (the story lines) on the player's screen.
+	private static string Text(string line)
 	{
-		List<string> list = new List<string>();
-		foreach (GameObject go in Engine.SceneObjects())
-		{
-			TextMesh t = go.GetComponent<TextMesh>();
-			if (t != null && go.activeInHierarchy)
-			{
-				list.Add(t.text);
-			}
-		}
-		return list;
+		return "text PreludeText(Clone): " + line + "\n";
 	}
 
 	[Fact]
 	public void PreludeTellsTheStoryThenAwakensInTheCampaignMap()
 	{
-		Play.Start("Prelude");
+		Play.Start("Prelude:1");
 		Play.Run("frames 45");
-		Assert.Contains("The arc of the moral universe is long,", Texts());
+		Assert.Contains(Text("The arc of the moral universe is long,"), Play.Screen());
 		Play.Run("frames 1950");
 		Assert.False(UberFind.Find("UI Root (2D)", "AwakenButton").activeSelf);
 		Play.Run("frames 60");
-		Assert.Contains("The sleeper awakens.", Texts());
-		Play.Run("press AwakenButton", "frames 1");
+		Assert.Contains(Text("The sleeper awakens."), Play.Screen());
+		Play.Run("press AwakenButton", "frames 2");
 		Assert.Equal("Gal", Engine.loadedLevel);
+		Assert.Equal("story_0", SectorManager.instance.currentStar.GUID);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -345,10 +341,10 @@ public class GalTests : IDisposable
 	{
 		Play.Start("Epilogue");
 		Play.Run("frames 40");
-		Assert.Contains("Simulant Activity Log:  Dump 10/14", Texts());
+		Assert.Contains(Text("Simulant Activity Log:  Dump 10/14"), Play.Screen());
 		Assert.False(UberFind.Find("UI Root (2D)", "ContinueButton").activeSelf);
 		Play.Run("frames 330");
-		Assert.Contains("-- Log Ends --", Texts());
+		Assert.Contains(Text("-- Log Ends --"), Play.Screen());
 		Play.Run("press ContinueButton", "frames 1");
 		Assert.True(UberFind.Find("UI Root (2D)", "UpsellPanel").activeSelf);
 		Assert.Null(GameObject.Find("EpiloguePanel"));
@@ -364,13 +360,13 @@ public class GalTests : IDisposable
 	{
 		Play.Start("DemoScreen");
 		Play.Run("frames 260");
-		List<string> texts = Texts();
-		Assert.Contains("The demo is complete...", texts);
-		Assert.Contains("is in your capable hands!", texts);
+		string screen = Play.Screen();
+		Assert.Contains(Text("The demo is complete..."), screen);
+		Assert.Contains(Text("is in your capable hands!"), screen);
 		Assert.Contains("OpenURL http://game-studio.example", Play.Output("press BuyButton"));
 		Play.Run("press DemoButton", "frames 1");
 		Assert.Equal("DemoScreen", Engine.loadedLevel);
-		Assert.Empty(Texts());
+		Assert.DoesNotContain("text ", Play.Screen());
 		Play.Run("press ContinueButton", "frames 1");
 		Assert.Equal("Gal", Engine.loadedLevel);
 		Assert.Empty(Engine.exceptions);

@@ -136,12 +136,16 @@ endonce
 		Assert.Empty(Engine.exceptions);
 	}
 
-	// EDITMAP shows the CRPL towers' edit handles (gone again in another mode); the texture picker sets the texture of a
-	// height level, which the project's save keeps. Kills are not counted while editing.
+	// Terrain marked as soon as the project is open; EDITMAP shows the CRPL towers' edit handles (gone again in another
+	// mode); the texture picker sets the texture of a height level. The project's save keeps the mark and the texture.
+	// Kills are not counted while editing.
 	[Fact]
 	public void EditModeSetsALevelsTextureAndTheProjectKeepsIt()
 	{
 		GameSpace gs = Play.Project(true, "Idle.crpl", "0 ->idle");
+		Play.Run("press TerraModButton", "frames 1", Play.Click(gs, 32, 24), "frames 2");
+		int mark = Mark(gs, 32, 24);
+		Assert.NotEqual(-1, mark);
 		CRPLTowerManager tower = Play.PlaceTower(10, 10, "Idle.crpl");
 		Assert.True(UberFind.Find("UI Root (2D)", "EditControls").activeSelf);
 		Play.Run("press EditMapButton", "frames 1");
@@ -155,13 +159,15 @@ endonce
 		Play.Run("press ChosenTexture0", "frames 1");
 		CurrentTextureSelectionBoxScript level = GameObject.Find("CurrentTextureSelectionBox").GetComponent<CurrentTextureSelectionBoxScript>();
 		Assert.Equal(0, level.GetLevel());
-		// Choosing in the picker's pages is TexturePickerManager's, empty in the files: its call.
-		level.GetChosenTexture().selectedTexture = 77;
-		Assert.Equal(77, gs.terrain.terrainTextures[0]);
+		// The shown page's textures are 50 px squares, 8 a row from the bottom left: the 14th is in row 1, column 5.
+		Vector3 p = UICamera.mainCamera.WorldToScreenPoint(GameObject.Find("TerrainTextureAtlas1").transform.position + new Vector3(275f, 75f, 0f));
+		Play.Run("press TerrainTextureAtlas1 " + (int)p.x + " " + (int)p.y, "frames 1");
+		Assert.Equal(13, level.GetChosenTexture().selectedTexture);
+		Assert.Equal(13, gs.terrain.terrainTextures[0]);
 		Assert.Equal(0, gs.terrain.terrainTextures[3]);
 		Terrain.PixelData pixel;
 		gs.terrain.GetPixelData(100, 100, out pixel);
-		Assert.Equal(77, pixel.cellTexture);
+		Assert.Equal(13, pixel.cellTexture);
 
 		UnitManager emitter = Play.Make("Emitter", 30, 20);
 		int kills = UnitSettings.GetEnemyKilledCount(UnitSettings.UNIT_EMITTER);
@@ -175,7 +181,8 @@ endonce
 		LeaveWorld();
 		Assert.Equal("Gal", Engine.loadedLevel);
 		gs = Play.Project(false);
-		Assert.Equal(77, gs.terrain.terrainTextures[0]);
+		Assert.Equal(13, gs.terrain.terrainTextures[0]);
+		Assert.Equal(mark, Mark(gs, 32, 24));
 		Assert.Single(gs.crplTowers);
 		Assert.Empty(Engine.exceptions);
 	}
@@ -208,12 +215,10 @@ endonce
 		Play.Run("send LoadButton OpenFile " + data + "/maps/none.cw3", "frames 20");
 		Assert.Equal("MainMenu", Engine.loadedLevel);
 
-		UIInput input = UberFind.Find("UI Root (2D)", "CustomDataPathInput").GetComponent<UIInput>();
-		Play.Run("send LoadButton OpenFolder " + data + "/none");
-		Assert.True(string.IsNullOrEmpty(input.text));
+		Play.Run("press SettingsButton", "frames 1", "send LoadButton OpenFolder " + data + "/none");
+		Assert.Contains("input CustomDataPathInput: \n", Play.Screen());
 		Play.Run("send LoadButton OpenFolder " + data);
-		Assert.Equal(data, input.text);
-		SectorManager.ID = 0;
+		Assert.Contains("input CustomDataPathInput: " + data + "\n", Play.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -25,7 +25,10 @@ public static class Play
 		}
 		ForgetStores();
 		Engine.exceptions.Clear();
-		Engine.Start(scene);
+		SectorManager.ID = 0;
+		MainMenu.resolutionSet = false;
+		UnityEngine.Screen.SetResolution(1280, 720, false);
+		Program.Start(scene);
 	}
 
 	// A new run of the program reads the game's stores again (each reads its data once and keeps it, as in the game).
@@ -106,21 +109,14 @@ public static class Play
 		return GameSpace.instance.commandCenter.CreateUnit(unit, gsx, gsy).GetComponent<UnitManager>();
 	}
 
-	// My Sector (after the main menu, which reads the key bindings the in-game menu shows): the world project "Map"
-	// (64x48), made with CREATE when `create`, with these scripts (name, text, ...) in its scripts folder, opened with
-	// its "Edit" button.
+	// My Sector (started as Gal:999, or where the last project was left): the world project "Map" (64x48), made with
+	// CREATE when `create`, with these scripts (name, text, ...) in its scripts folder, opened with its "Edit" button.
 	public static GameSpace Project(bool create, params string[] scripts)
 	{
 		if (create)
 		{
-			Start("MainMenu");
-		}
-		SectorManager.ID = SectorManager.MY_SECTOR;
-		Application.LoadLevel("Gal");
-		Run("frames 3");
-		if (create)
-		{
-			Run("type 0 Map", "frames 1", "type 1 64", "frames 1", "type 2 48", "frames 1", "gui CREATE", "frames 2");
+			Start("Gal:999");
+			Run("frames 3", "type 0 Map", "frames 1", "type 1 64", "frames 1", "type 2 48", "frames 1", "gui CREATE", "frames 2");
 		}
 		string dir = FileManager.GetWorldEditorBaseDir() + "Map";
 		Directory.CreateDirectory(dir + "/scripts");
@@ -129,7 +125,6 @@ public static class Play
 			File.WriteAllText(dir + "/scripts/" + scripts[i], scripts[i + 1]);
 		}
 		Run("gui Edit", "frames 3");
-		SectorManager.ID = 0;
 		Assert.Equal("Game", Engine.loadedLevel);
 		Assert.Equal(dir, GameSpace.GetWorldEditorDir());
 		return GameSpace.instance;
