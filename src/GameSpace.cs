@@ -1141,11 +1141,6 @@ public class GameSpace : MonoBehaviour
 
 	public string SlotWriteTime(string slot)
 	{
-		string name = SlotName(slot);
-		if (!SaveGameManager.DataExists(name) || !PlayerPrefs.HasKey(name + "-time"))
-		{
-			return null;
-		}
-		return DateTime.Parse(PlayerPrefs.GetString(name + "-time"), null, System.Globalization.DateTimeStyles.RoundtripKind).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+		return SaveGameManager.DataLastWriteTime(SlotName(slot));
 	}
 }
