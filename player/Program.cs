@@ -1,5 +1,6 @@
 // The start: does Unity's part for the game's scripts. It loads the first scene (Splash, or the one named), runs frames and
-// delivers the input of a command script (a file, or standard input), then quits. It creates nothing of the game itself.
+// delivers the input of a command script (a file, or standard input), then quits. It creates nothing of the game itself;
+// a run started past Splash first takes from Splash's description the KongObject that Splash keeps for every later scene.
 //   dotnet run --project player -- [SCENE[:SECTOR]] [SCRIPT]
 using System;
 using System.Collections.Generic;
@@ -34,6 +35,10 @@ public static class Program
 		if (s.Length > 1)
 		{
 			SectorManager.ID = int.Parse(s[1]);
+		}
+		if (s[0] != "Splash" && KongHandler.instance == null)
+		{
+			Engine.LoadObject("Splash", "KongObject");
 		}
 		Engine.Start(s[0]);
 	}

@@ -143,6 +143,8 @@ public class GalTests : IDisposable
 		GameSpace.instance.inhibitors[0].DestroyUnit(true, 1f, false);
 		Play.Run("frames 2");
 		Assert.Equal("Results", Engine.loadedLevel);
+		Play.Run("frames 1");
+		Assert.Empty(Engine.exceptions);
 		Play.Start("Gal:100", false);
 		Play.Run("frames 2");
 		planet = (PlanetManager)SystemManager.instance.GetGalObjectByGUID(planet.GUID);

@@ -79,6 +79,18 @@ namespace UnityEngine
 			LoadScene(scene);
 		}
 
+		// Loads a scene's root object NAME (one line of its description) into the running scene.
+		public static void LoadObject(string scene, string name)
+		{
+			foreach (string line in File.ReadAllLines(System.IO.Path.Combine(BaseDir, "Scenes", scene + ".txt")))
+			{
+				if (line.StartsWith(name + " :"))
+				{
+					Description.Load(line, scene, false);
+				}
+			}
+		}
+
 		public static void Frames(int n)
 		{
 			for (int i = 0; i < n && !quitting; i++)
