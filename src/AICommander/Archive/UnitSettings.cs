@@ -359,9 +359,10 @@ public class UnitSettings
 	public static void PreTemporaryReadXML(XmlNode node)
 	{
 		ReadXML(node);
-		foreach (KeyValuePair<string, UnitData> ud in unitData)
+		foreach (string key in new List<string>(unitData.Keys))
 		{
-			UnitData d = new UnitData(-1, ud.Value.cost, 0);
+			UnitData d = new UnitData(-1, unitData[key].cost, 0);
+			unitData[key] = d;
 		}
 	}
 
