@@ -123,6 +123,10 @@ public class BomberGunManager : MonoBehaviour, IManager
           machineCost = um.ammoAC < (currentFireCost ) ? um.ammoAC : (currentFireCost);
                 um.ammoAC -= machineCost;
             }
+            else
+            {
+                um.ammo -= FIRE_COST;
+            }
             if (um.ammoAC < 0.00001f)
             {
                 um.ammoAC = 0;
