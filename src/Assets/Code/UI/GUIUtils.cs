@@ -77,7 +77,7 @@ public class GUIUtils
 		}
         GUILayout.BeginArea(rect, string.Empty, style);
 		
-		GUI.DrawTexture(rect, image, ScaleMode.StretchToFill);
+		GUI.DrawTexture(new Rect(0, 0, rect.width, rect.height), image, ScaleMode.StretchToFill);
 		
         if (title != null)
         {
