@@ -120,7 +120,14 @@ public class GalGUIHandlers : MonoBehaviour
 		SaveGameManager.SaveSystem();
 		
 		Application.CancelQuit();
+		StartCoroutine(QuitAfterSave());
     }
+	
+	private IEnumerator QuitAfterSave()
+	{
+		yield return null;
+		Application.Quit();
+	}
 	
 	
 	
