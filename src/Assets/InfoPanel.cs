@@ -78,10 +78,8 @@ public class InfoPanel : MonoBehaviour {
 			cancelButton.transform.localPosition = new Vector3 (0, -20, 0);
 		}
 		
-		if (callback != null) {
-			okButton.GetComponent<InfoPanel>().callback = callback;
-			cancelButton.GetComponent<InfoPanel>().callback = callback;
-		}
+		okButton.GetComponent<InfoPanel>().callback = callback;
+		cancelButton.GetComponent<InfoPanel>().callback = callback;
 
 		MetaData dontShowAgainCheckboxInfo = panel.transform.Find ("DontShowAgainCheckbox").GetComponent<MetaData>();
 		
@@ -163,7 +161,7 @@ public class InfoPanel : MonoBehaviour {
 			callback (callbackButton);
 		}
 		
-		if (queuedMessages.Count > 0) {
+		while (queuedMessages.Count > 0 && !UberFind.Find ("UI Root (2D)", "InfoPanel").active) {
 			Message msg = queuedMessages.Dequeue();
 			
 			ShowInfoMessage (msg.message, msg.dontShowAgainCheckboxID, msg.okButtonText, msg.cancelButtonText, msg.callback);
