@@ -94,6 +94,7 @@ public class CarryAllLandingPadManager : UnitManager {
 			Destroy(deployedStartIndicator);
 			deployedStartIndicator = null;
 		}
+		UndeployTargetFootprint();
 		if (carryAll != null) {
 			CarryAllManager carryAllManager = carryAll.GetComponent<CarryAllManager>();
 			carryAllManager.DestroyUnit(manual);
@@ -254,7 +255,9 @@ public class CarryAllLandingPadManager : UnitManager {
         startGameSpaceY = XMLHelper.ReadIntNode(node, "sGSY");
         deployedStartGameSpaceX = XMLHelper.ReadIntNode(node, "dSGSX");
         deployedStartGameSpaceY = XMLHelper.ReadIntNode(node, "dSGSY");
-		DeployTargetFootprint(deployedStartGameSpaceX, deployedStartGameSpaceY);
+		if (deployedStartGameSpaceX != -1) {
+			DeployTargetFootprint(deployedStartGameSpaceX, deployedStartGameSpaceY);
+		}
 		ShowIndicators();
 	}
 
