@@ -99,7 +99,7 @@ public class CarryAllManager : UnitManager {
 						FlyTo(landingPadManager.gameSpaceX,landingPadManager.gameSpaceY);
 					}
                 } else {
-					if (oreDeposit == null) {
+					if (oreDeposit == null || oreDeposit.gameSpaceX != gameSpaceX || oreDeposit.gameSpaceY != gameSpaceY) {
 						foreach (OreDepositManager odm in GameSpace.instance.oreDeposits) {
 							if (odm.gameSpaceX == gameSpaceX && odm.gameSpaceY == gameSpaceY) {
 								oreDeposit = odm;
