@@ -99,6 +99,7 @@ once
 	42 ""name"" ->! ""name"" <-! ""name"" -?! Trace2
 	( -1.5 2 mul ) 0.25 add Trace            # a parenthesis after a space only groups
 	1 if ""yes"" else ""no"" endif 0 if ""yes"" else ""no"" endif Trace2
+	7 0 div 7 0 mod Trace2                   # an integer divided by 0 gives the float result
 endonce
 
 :Squares    # n -- the list of the squares of 0..n-1
@@ -127,7 +128,7 @@ endonce
 		CRPLTowerManager counter = Play.PlaceTower(20, 10, "Count.crpl");
 		Launch();
 		Play.Run("frames 3");
-		Assert.Equal("squares [0,1,4,9]\ni 3\n00\n10\n01\n11\n0\n1\n90\n91\n3c\nx 0\n10\n42 1\n-2.75\nyes no\n", Trace(tower));
+		Assert.Equal("squares [0,1,4,9]\ni 3\n00\n10\n01\n11\n0\n1\n90\n91\n3c\nx 0\n10\n42 1\n-2.75\nyes no\nInfinity NaN\n", Trace(tower));
 		string[] lines = Trace(counter).TrimEnd('\n').Split('\n');
 		Assert.Equal(512, lines.Length);
 		Assert.Equal("88", lines[0]);

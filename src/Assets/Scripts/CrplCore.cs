@@ -384,7 +384,7 @@ public partial class CrplCore {
 			traceQueue.Enqueue("WARNING: Taking item from and empty stack: " + commands[currentCommandIndex].statement.ToString() + " at line " + commands[currentCommandIndex].lineNumber);
 			d1 = new Data(0);
 		}
-		if (d1.GetType() == Data.TYPE.FLOAT || d2.GetType() == Data.TYPE.FLOAT) {
+		if (d1.GetType() == Data.TYPE.FLOAT || d2.GetType() == Data.TYPE.FLOAT || ((s == STATEMENT.DIV || s == STATEMENT.MOD) && d2.GetInt() == 0)) {
 			var result = 0f;
 			if (s == STATEMENT.ADD) {
 				result = d1.GetFloat() + d2.GetFloat();
