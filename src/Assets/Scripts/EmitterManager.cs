@@ -187,6 +187,9 @@ public class EmitterManager : UnitManager {
 				disMod = 100;
 			}
 			FIRE_DISTANCE = 40 + disMod;
+			if (FIRE_DISTANCE < 5) {
+				FIRE_DISTANCE = 5;
+			}
 			Debug.Log(FIRE_DISTANCE);
 
 			if (updateCount % updateInterval == 0) {
