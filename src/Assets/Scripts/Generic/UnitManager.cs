@@ -1936,7 +1936,7 @@ public class UnitManager : MonoBehaviour, IManager
                         }
                         else if (antiCreeperDamages)
                         {
-                            if ((-creep > 0) && ((creep / 1000000f + GameSpace.instance.terrain.mapData[x + y * GameSpace.GAMESPACE_WIDTH].height > GameSpace.instance.terrain.mapData[x + y * GameSpace.GAMESPACE_WIDTH].GetFauxHeight() + 0.0000009f)))
+                            if ((-creep > 0) && ((-creep / 1000000f + GameSpace.instance.terrain.mapData[x + y * GameSpace.GAMESPACE_WIDTH].height > GameSpace.instance.terrain.mapData[x + y * GameSpace.GAMESPACE_WIDTH].GetFauxHeight() + 0.0000009f)))
 				            {
 					            return true;
 				            }
