@@ -23,6 +23,13 @@ public class InhibitedManager {
 	
 	public static void SetInhibited(string key, bool val)
 	{
+		if (!initialized)
+		{
+			SaveGameManager.LoadInhibited();
+			
+			initialized = true;
+		}
+		
 		data[key] = val;
 		
 		SaveGameManager.SaveInhibited();
@@ -30,6 +37,13 @@ public class InhibitedManager {
 	
 	public static int GetInhibitedCount(string prefix)
 	{
+		if (!initialized)
+		{
+			SaveGameManager.LoadInhibited();
+			
+			initialized = true;
+		}
+		
 		int count = 0;
 		foreach (KeyValuePair<string, bool> pair in data)
 		{
