@@ -130,7 +130,7 @@ public class MoverManager : UnitManager, IManager {
                 }
 
                 Vector3 v0 = new Vector3(GameSpace.instance.GetWorldX(gameSpaceX), GameSpace.instance.GetWorldY(gameSpaceY), 0.01f);
-                if (tempTargetIndicator != null) {
+                if (tempTargetIndicator == null) {
                     tempTargetIndicator = GameSpace.instance.commandCenter.CreateGhost(name, this, false);
                     tempTargetIndicator.SetActiveRecursively(false);
                 }
@@ -314,25 +314,27 @@ public class MoverManager : UnitManager, IManager {
             return currentCoords;
         }
         Queue<Vector2> queue = new Queue<Vector2>();
+        HashSet<Vector2> visited = new HashSet<Vector2>();
+        visited.Add(currentCoords);
         queue.Enqueue(currentCoords);
         do {
             Vector2 v = queue.Dequeue();
             if (v.x > 0 && GameSpace.instance.terrain.terrain[(int)(v.x - 1 + v.y * GameSpace.GAMESPACE_WIDTH)] < 9) {
                 return new Vector2(v.x - 1, v.y);
             }
-            queue.Enqueue(new Vector2(v.x - 1, v.y));
+            if (v.x > 0 && visited.Add(new Vector2(v.x - 1, v.y))) queue.Enqueue(new Vector2(v.x - 1, v.y));
             if (v.x < GameSpace.GAMESPACE_WIDTH - 1 && GameSpace.instance.terrain.terrain[(int)(v.x + 1 + v.y * GameSpace.GAMESPACE_WIDTH)] < 9) {
                 return new Vector2(v.x + 1, v.y);
             }
-            queue.Enqueue(new Vector2(v.x + 1, v.y));
+            if (v.x < GameSpace.GAMESPACE_WIDTH - 1 && visited.Add(new Vector2(v.x + 1, v.y))) queue.Enqueue(new Vector2(v.x + 1, v.y));
             if (v.y > 0 && GameSpace.instance.terrain.terrain[(int)(v.x + (v.y - 1) * GameSpace.GAMESPACE_WIDTH)] < 9) {
                 return new Vector2(v.x, v.y - 1);
             }
-            queue.Enqueue(new Vector2(v.x, v.y - 1));
+            if (v.y > 0 && visited.Add(new Vector2(v.x, v.y - 1))) queue.Enqueue(new Vector2(v.x, v.y - 1));
             if (v.y < GameSpace.GAMESPACE_HEIGHT - 1 && GameSpace.instance.terrain.terrain[(int)(v.x + (v.y + 1) * GameSpace.GAMESPACE_WIDTH)] < 9) {
                 return new Vector2(v.x, v.y + 1);
             }
-            queue.Enqueue(new Vector2(v.x, v.y + 1));
+            if (v.y < GameSpace.GAMESPACE_HEIGHT - 1 && visited.Add(new Vector2(v.x, v.y + 1))) queue.Enqueue(new Vector2(v.x, v.y + 1));
         } while (queue.Count > 0);
         return new Vector2(-1, -1);
     }
