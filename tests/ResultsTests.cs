@@ -151,6 +151,12 @@ public class ResultsTests : IDisposable
 		Submit("Alice", "");
 		Win(MD5.Hash(code), "DMD Map", 3500, 5000, code);
 		Assert.Contains("gui label: Online DMD Name\ngui label: Crater Lake", Play.Screen());
+		// Another map's name is refused: the window says so and the score may be submitted again.
+		Win(MD5.Hash("dmd-code-2"), "DMD Map 2", 2000, 6000, "dmd-code-2");
+		Play.Run("type 2 \"Crater Lake\"", "frames 1");
+		Submit("Alice", "");
+		Assert.Contains("gui label: DMD name NOT submitted. Name already taken!\n", Play.Screen());
+		Assert.Contains("gui button: " + SUBMIT, Play.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
 }

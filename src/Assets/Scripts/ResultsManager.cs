@@ -542,7 +542,22 @@ public class ResultsManager : MonoBehaviour {
 		}
 		else {
 			scoreViewerManager.RetrieveScores(missionGUID);
-			scoreSubmittedState = 2;
+			string result = www.text.Trim();
+			submitErrorText = null;
+			if (result.StartsWith("1")) {
+				scoreSubmittedState = 2;
+			}
+			else if (result.StartsWith("2")) { // name taken error
+				scoreSubmittedState = 0;
+				submitErrorText = "DMD name NOT submitted. Name already taken!";
+			}
+			else if (result.StartsWith("3")) { // name format invalid error
+				scoreSubmittedState = 0;
+				submitErrorText = result.Length > 2 ? result.Substring(2) : "Error";
+			}
+			else {
+				scoreSubmittedState = 0;
+			}
 		}
 		
 	}
