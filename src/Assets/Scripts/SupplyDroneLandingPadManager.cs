@@ -541,7 +541,8 @@ public class SupplyDroneLandingPadManager : UnitManager
 
 		energyManager.ReadXML(node.SelectSingleNode("EnergyManager"));
 		
-		DeployTargetFootprint(deployedStartGameSpaceX, deployedStartGameSpaceY);
+		if(deployedStartGameSpaceX != -1)
+		{ DeployTargetFootprint(deployedStartGameSpaceX, deployedStartGameSpaceY); }
 		ShowIndicators();
 	}
 }
