@@ -486,6 +486,7 @@ public class SupplyDroneManager : UnitManager, IPacketACDispatcher, IPacketDispa
 		catch
 		{
 			DestroyUnit(true);
+			return;
 		}
 		
 		if(currentState == State.Landed && !OnPad()){
