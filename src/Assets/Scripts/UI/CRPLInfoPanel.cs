@@ -88,6 +88,11 @@ public class CRPLInfoPanel : MonoBehaviour
             okButton.GetComponent<CRPLInfoPanel>().callback = callback;
             cancelButton.GetComponent<CRPLInfoPanel>().callback = callback;
         }
+        else
+        {
+            okButton.GetComponent<CRPLInfoPanel>().callback = null;
+            cancelButton.GetComponent<CRPLInfoPanel>().callback = null;
+        }
 
         MetaData testData = infoPanel.transform.Find("DontShowAgainCheckbox").GetComponent<MetaData>();
         if (dontShowAgainCheckboxID != -1)
@@ -186,12 +191,14 @@ public class CRPLInfoPanel : MonoBehaviour
             callback(button);
         }
 
-        if (queuedMessages.Count > 0)
+        bool shown = false;
+        while (!shown && queuedMessages.Count > 0)
         {
             Message next = queuedMessages.Dequeue();
             ShowInfoMessage(next.message, next.dontShowAgainCheckboxID, next.okButtonText, next.cancelButtonText, next.callback);
+            shown = UberFind.Find("UI Root (2D)", "CRPLInfoPanel").active;
         }
-        else if (GameSpace.instance.paused)
+        if (!shown && GameSpace.instance.paused)
         {
             GameSpace.instance.paused = false;
         }
