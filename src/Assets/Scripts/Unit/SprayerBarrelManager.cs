@@ -253,7 +253,7 @@ public class SprayerBarrelManager : MonoBehaviour, IManager
         float span = Util.AngleSpan(transform.eulerAngles.z, targetRotation);
         float absSpan = span < 0 ? -span : span;
 
-        if (absSpan < angularVelocity)
+        if (absSpan < Mathf.Abs(angularVelocity))
         {
             transform.eulerAngles = new Vector3(0, 0, targetRotation);
             return true;
