@@ -48,7 +48,7 @@ public class MortarBarrelManager : MonoBehaviour,IManager {
 	public void GameUpdate() {
 		updateCount++;
 		if(AIR_ENABLED) {
-			this.enabled=true;
+			unitEnabled=true;
 		} 
 		else {
 			if(um.coordZ==0) {
