@@ -138,7 +138,7 @@ public class MortarShellManager:AmmoManager {
 		DAMAGE_MAXDIST=XMLHelper.ReadIntNode(node,"D_M");
 		DAMAGE_AMT=XMLHelper.ReadIntNode(node,"D_A");
 		DAMAGE_DIGITALIS_AMT=XMLHelper.ReadIntNode(node,"D_DA");
-		GameSpace.instance.creeperSimulation.ApplyDamageMap(GameSpace.instance.GetGameSpaceX(targetX),GameSpace.instance.GetGameSpaceY(targetY),DAMAGE_MAXDIST,DAMAGE_AMT,false);
+		SetDamageMap(true);
 		base.ReadXML(node);
 	}
 }
