@@ -194,6 +194,14 @@ public class WorldManager : MonoBehaviour
 				GalaxyPathManager prevPath = GetPathTo( _pathIndicatorNextWorld );
 				prevPath.gameObject.SetActiveRecursively( this.secured || _pathIndicatorNextWorld.secured );
 				prevPath.ResetColor();
+				
+				// turn the new one on
+				GalaxyPathManager newPath = GetPathTo( value );
+				newPath.gameObject.SetActiveRecursively( true );
+				if( this.secured || value.secured )
+					newPath.SetColor( new Color( 0.2f,0.25f,1f ) );
+				else
+					newPath.SetColor( new Color( 1f,0f,0f ) );
 			}
 			else
 			{
@@ -343,7 +351,11 @@ public class WorldManager : MonoBehaviour
 	public void SetLocation( Vector3 pos )
 	{
 		DisconnectFromNeighbors();
+		if( addedToDS && GetWorldByUID( worldUID ) == this )
+			GalaxySpace.instance.worldArray[ worldUID ] = null;
 		this.transform.localPosition = pos;
+		if( addedToDS )
+			GalaxySpace.instance.worldArray[ worldUID ] = this;
 		ConnectToNeighbors();
 	}
 	
