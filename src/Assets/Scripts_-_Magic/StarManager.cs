@@ -290,7 +290,7 @@ public class StarManager : MonoBehaviour
 	public void ConnectToNeighbors()
 	{
 		foreach(StarManager star in SectorManager.instance.stars) {
-			if(DistanceToStar(star) <= RANGE) {
+			if(star != this && DistanceToStar(star) <= RANGE) {
 				// Star in range - connect
 				if(!HasPathToStar(star)) {
 					ConnectToStar(star);
