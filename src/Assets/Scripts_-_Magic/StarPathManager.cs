@@ -112,9 +112,9 @@ public class StarPathManager : MonoBehaviour
 		   startStar.transform.localPosition.x != lastStartWorldX ||
 		   startStar.transform.localPosition.y != lastStartWorldY ||
 		   endStar.transform.localPosition.x != lastEndWorldX ||
-		   endStar.transform.localPosition.y != lastEndWorldY) ||
+		   endStar.transform.localPosition.y != lastEndWorldY ||
 		   lastStartColor != startColor ||
-		   lastEndColor != endColor) {
+		   lastEndColor != endColor)) {
 		   lastStartColor = startColor;
 		   lastEndColor = endColor;
 
