@@ -218,6 +218,8 @@ public class EditSystemGUI {
 		if(GUILayout.Button("CANCEL & CLOSE"))
 		{
 			GalManager.instance.ClearSelectedGalObjects();
+			GUILayout.EndHorizontal();
+			GUILayout.EndArea();
 			return;
 		}
 		GUILayout.EndHorizontal();
@@ -282,7 +284,9 @@ public class EditSystemGUI {
 		}
 		if(GUILayout.Button("CANCEL & CLOSE"))
 		{
-			GalManager.instance.ClearSelectedGalObjects();
+			GalManager.instance.ClearSelectedStars();
+			GUILayout.EndHorizontal();
+			GUILayout.EndArea();
 			return;
 		}
 		GUILayout.EndHorizontal();
