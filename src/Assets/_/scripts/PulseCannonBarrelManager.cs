@@ -629,7 +629,7 @@ public class PulseCannonBarrelManager : MonoBehaviour, IManager {
         float angDifAbs = angDif < 0 ? -angDif : angDif;
 
         // Close enough or finished
-        if (angDifAbs < angularVelocity) {
+        if (angDifAbs < Mathf.Abs(angularVelocity)) {
             transform.eulerAngles = transform.eulerAngles = new Vector3(0, 0, useAngle);
             barrelTransform2.eulerAngles = transform.eulerAngles;
             return true;
