@@ -333,9 +333,12 @@ public class TerrainImageMaker
 				}
 			}
 		}
-		else if (deferredDirty == null)
+		else
 		{
-			deferredDirty = new bool[dirty.Length];
+			if (deferredDirty == null)
+			{
+				deferredDirty = new bool[dirty.Length];
+			}
 			for (int i = 0; i < dirty.Length; ++i)
 			{
 				if (dirty[i])
