@@ -52,6 +52,7 @@ public class SoundManager
 		{
 			AudioController.SetCategoryVolume("Effects", effectsVolume);
 			AudioController.SetCategoryVolume("Custom", effectsVolume);
+			NGUITools.soundVolume = effectsVolume;
 		}
 	}
 
