@@ -260,13 +260,17 @@ public class CustomImages
         else
         {
             customUnitImages[imageNumber] = null;
-            if (imageNumber < 60)
+            if (imageNumber % MAXIMAGES < 30 * 3)
             {
                 img = new Texture2D(64, 64, TextureFormat.ARGB32, true);
             }
-            else
+            else if (imageNumber % MAXIMAGES < 30 * 3 + 15 * 3)
             {
                 img = new Texture2D(128, 128, TextureFormat.ARGB32, true);
+            }
+            else
+            {
+                img = new Texture2D(256, 256, TextureFormat.ARGB32, true);
             }
             for (int y = 0; y < img.height; y++)
             {
@@ -298,7 +302,15 @@ public class CustomImages
             int x, y, width, height;
             GetTextureCoords(imageNumber < MAXIMAGES ? imageNumber : imageNumber - MAXIMAGES, out x, out y, out width, out height);
 
-            atlas.SetPixels(x, y, tex.width, tex.height, tex.GetPixels());
+            Color[] pixels = new Color[width * height];
+            for (int py = 0; py < height; py++)
+            {
+                for (int px = 0; px < width; px++)
+                {
+                    pixels[py * width + px] = tex.GetPixelBilinear((px + 0.5f) / width, (py + 0.5f) / height);
+                }
+            }
+            atlas.SetPixels(x, y, width, height, pixels);
             atlas.Apply();
         }
         catch (Exception ex)

@@ -74,6 +74,21 @@ namespace UnityEngine
 			return pixels[Wrap(y, texHeight) * texWidth + Wrap(x, texWidth)];
 		}
 
+		// u and v run 0..1 over the texture; the four nearest pixels are blended.
+		public Color GetPixelBilinear(float u, float v)
+		{
+			float fx = u * texWidth - 0.5f, fy = v * texHeight - 0.5f;
+			int x = (int)Math.Floor(fx), y = (int)Math.Floor(fy);
+			Color bottom = Lerp(GetPixel(x, y), GetPixel(x + 1, y), fx - x);
+			Color top = Lerp(GetPixel(x, y + 1), GetPixel(x + 1, y + 1), fx - x);
+			return Lerp(bottom, top, fy - y);
+		}
+
+		private static Color Lerp(Color a, Color b, float t)
+		{
+			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+		}
+
 		// Out-of-range coordinates are ignored.
 		public void SetPixel(int x, int y, Color color)
 		{
