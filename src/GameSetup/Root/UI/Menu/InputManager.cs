@@ -360,7 +360,7 @@ public class InputManager : MonoBehaviour
 	{
 		if (key != 0 && modifier != 0) 
 		{
-			return Input.GetKeyUp(key) && !GetAmbidextrousModifierKey(modifier);
+			return Input.GetKeyUp(key) && GetAmbidextrousModifierKey(modifier);
 		}
 		else if (key == 0 && modifier != 0) 
 		{
