@@ -39,8 +39,7 @@ public class TerraModCommandCenter
 		
 		if (Input.GetMouseButtonUp (0))
 		{
-			if (! GameSpace.instance.commandCenter.IsOverMenu (Input.mousePosition.x, Input.mousePosition.y))		// IsOverMenu also stops processing if on menu screen
-				OnMyMouseUp ();
+			OnMyMouseUp ();
 		}
 		
 		if (Input.GetMouseButtonDown (1))
@@ -51,8 +50,7 @@ public class TerraModCommandCenter
 		
 		if (Input.GetMouseButtonUp (1))
 		{
-			if (! GameSpace.instance.commandCenter.IsOverMenu (Input.mousePosition.x, Input.mousePosition.y))		// IsOverMenu also stops processing if on menu screen
-				OnMyRightMouseUp ();
+			OnMyRightMouseUp ();
 		}
 		
 		// ---------
