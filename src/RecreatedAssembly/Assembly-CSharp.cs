@@ -2744,7 +2744,6 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGESCALEX:
                         {
-                            float floatFromStack71 = this.GetFloatFromStack();
                             string tagName17 = this.GetStringFromStack();
                             int intFromStack222 = this.GetIntFromStack();
                             UnitManager unitByUID26 = XMLHelper.GetUnitByUID(intFromStack222);
@@ -2768,7 +2767,6 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGESCALEY:
                         {
-                            float floatFromStack72 = this.GetFloatFromStack();
                             string tagName18 = this.GetStringFromStack();
                             int intFromStack223 = this.GetIntFromStack();
                             UnitManager unitByUID27 = XMLHelper.GetUnitByUID(intFromStack223);
@@ -3066,7 +3064,7 @@ public partial class CrplCore
                         {
                             GameObject gameObject = UberFind.Find("UI Root (2D)", "MessageDialogPanel");
                             int num24 = 0;
-                            for (int l = 0; l < gameObject.transform.childCount; l++)
+                            for (int l = 0; l < gameObject.transform.childCount && num24 == 0; l++)
                             {
                                 if (gameObject.transform.GetChild(l).gameObject.activeSelf)
                                 {
