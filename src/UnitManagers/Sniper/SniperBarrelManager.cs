@@ -183,7 +183,7 @@ public class SniperBarrelManager : MonoBehaviour, IManager {
         float angSpan = Util.AngleSpan(this.transform.eulerAngles.z, angle);
         float angSpanAbs = (angSpan < 0) ? -angSpan : angSpan;
 
-        if(angSpanAbs < angularVelocity){
+        if(angSpanAbs < Mathf.Abs(angularVelocity)){
             this.transform.eulerAngles = new Vector3(0f, 0f, angle);
             return true;
         }
@@ -275,6 +275,7 @@ public class SniperBarrelManager : MonoBehaviour, IManager {
                 if(sqrMag > rangeSqd) continue;
 
                 //retrieve set of runners at location of order
+                ignoreLOS = false;
                 s = runnerMap[x + y * width];
                 //search towers if no runners are found
                 if(findCRPLTower && s.Count == 0){ //search crpl if no runners found
