@@ -312,6 +312,10 @@ public class GalTests : IDisposable
 		Assert.Contains("gui toggle [ ] Accept License Agreement", screen);
 		Play.Run("gui Cancel", "frames 1");
 		Assert.Empty(Engine.exceptions);
+		// A project goes once its deletion is confirmed, and the lists show again.
+		Play.Run("gui Delete", "frames 2", "gui Yes", "frames 2");
+		Assert.False(Directory.Exists(FileManager.GetWorldEditorBaseDir() + "Moon"));
+		Assert.Contains("gui label: Crater.cw3", Play.Screen());
 		Play.Run("gui Play", "frames 1");
 		Assert.Null(GameSpace.GetWorldEditorDir());
 	}

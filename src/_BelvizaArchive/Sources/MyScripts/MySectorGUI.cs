@@ -135,6 +135,25 @@ public class MySectorGUI
 		this.scrollPos = GUILayout.BeginScrollView(this.scrollPos, new GUILayoutOption[0]);
 		if (this.mapToDelete != null)
 		{
+			GUILayout.Label("Delete " + System.IO.Path.GetFileName(this.mapToDelete) + "?", GalManager.instance.skin.GetStyle("ConfirmLabel"), new GUILayoutOption[0]);
+			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+			if (GUILayout.Button("Yes", new GUILayoutOption[0]))
+			{
+				try
+				{
+					Directory.Delete(this.mapToDelete, true);
+				}
+				catch (Exception ex)
+				{
+					UnityEngine.Debug.Log(ex.Message);
+				}
+				this.mapToDelete = null;
+			}
+			if (GUILayout.Button("No", new GUILayoutOption[0]))
+			{
+				this.mapToDelete = null;
+			}
+			GUILayout.EndHorizontal();
 		}
 		else
 		{
@@ -190,6 +209,25 @@ public class MySectorGUI
 		}
 		else if (this.finalizedMapToDelete != null)
 		{
+			GUILayout.Label("Delete " + System.IO.Path.GetFileName(this.finalizedMapToDelete) + "?", GalManager.instance.skin.GetStyle("ConfirmLabel"), new GUILayoutOption[0]);
+			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+			if (GUILayout.Button("Yes", new GUILayoutOption[0]))
+			{
+				try
+				{
+					Directory.Delete(this.finalizedMapToDelete, true);
+				}
+				catch (Exception ex)
+				{
+					UnityEngine.Debug.Log(ex.Message);
+				}
+				this.finalizedMapToDelete = null;
+			}
+			if (GUILayout.Button("No", new GUILayoutOption[0]))
+			{
+				this.finalizedMapToDelete = null;
+			}
+			GUILayout.EndHorizontal();
 		}
 		else if (this.finalizedMapToUpload != null)
 		{
