@@ -329,7 +329,7 @@ public class WorldManager : MonoBehaviour
 	{
 		foreach( WorldManager wm in GalaxySpace.instance.worlds )
 		{
-			if( DistanceToWorld( wm ) <= RANGE && !HasPathToWorld( wm ) )
+			if( wm != this && DistanceToWorld( wm ) <= RANGE && !HasPathToWorld( wm ) )
 				ConnectToWorld( wm );
 		}
 	}
