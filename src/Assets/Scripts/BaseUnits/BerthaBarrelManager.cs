@@ -262,7 +262,7 @@ public class BerthaBarrelManager : MonoBehaviour, IManager
 		}
 		float diff = Util.AngleSpan(transform.eulerAngles.z, targetAngle);
 		float ad = diff < 0 ? -diff : diff;
-		if (ad <= angularVelocity)
+		if (ad <= Mathf.Abs(angularVelocity))
 		{
 			transform.eulerAngles = new Vector3(0, 0, targetAngle);
 			this.barrelTransform2.eulerAngles = transform.eulerAngles;
