@@ -25,6 +25,11 @@ public class DMDNameCache {
     }
 
     public static void SetName(string code, string name) {
+        if (!initialized)
+        {
+            SaveGameManager.LoadDMDNameCache();
+            initialized = true;
+        }
         if (data == null) {
             data = new Dictionary<string, string>();
         }
