@@ -333,6 +333,7 @@ public class CarryAllManager : UnitManager {
 			landingPadManager.carryAll = this.gameObject;
 		} catch {
 			DestroyUnit(true);
+			return;
 		}
 
 		if (currentState == State.Landed) {
