@@ -107,17 +107,17 @@ public class AetherBallManager : AmmoManager
 		}
 		else
 		{
-			float num = GameSpace.instance.numen.coordX - coordX;
-			float num2 = GameSpace.instance.numen.coordY - coordY;
-			float num3 = Mathf.Sqrt(num * num + num2 * num2);
-			if (num3 <= 5f)
+			float dx = GameSpace.instance.numen.coordX - coordX;
+			float dy = GameSpace.instance.numen.coordY - coordY;
+			float distance = Mathf.Sqrt(dx * dx + dy * dy);
+			if (distance <= 5f)
 			{
 				coords = new Vector3(GameSpace.instance.numen.coordX, GameSpace.instance.numen.coordY, -30f);
 				mode = MODE.LANDING;
 			}
 			else
 			{
-				coords = new Vector3(coordX + num / num3 * 5f, coordY + num2 / num3 * 5f, -30f);
+				coords = new Vector3(coordX + dx / distance * 5f, coordY + dy / distance * 5f, -30f);
 			}
 		}
 	}

@@ -60,15 +60,15 @@ public class SplashManager : MonoBehaviour
 	private void Update()
 	{
 		CheckForResolutionChange();
-		float num = (float)updateCount / 30f;
-		if (num > 1f)
+		float fade = (float)updateCount / 30f;
+		if (fade > 1f)
 		{
-			num = 1f;
+			fade = 1f;
 		}
 		if (updateCount <= 30)
 		{
-			logoBone0.renderer.material.color = new Color(1f, 1f, 1f, num);
-			logoBone1.renderer.material.color = new Color(1f, 1f, 1f, num);
+			logoBone0.renderer.material.color = new Color(1f, 1f, 1f, fade);
+			logoBone1.renderer.material.color = new Color(1f, 1f, 1f, fade);
 		}
 		updateCount++;
 		if (updateCount == 60)
@@ -82,12 +82,12 @@ public class SplashManager : MonoBehaviour
 		}
 		if (updateCount >= 60)
 		{
-			num = (float)(updateCount - 60) / 30f;
-			if (num > 1f)
+			fade = (float)(updateCount - 60) / 30f;
+			if (fade > 1f)
 			{
-				num = 1f;
+				fade = 1f;
 			}
-			presents.renderer.material.color = new Color(num, num, num, 1f);
+			presents.renderer.material.color = new Color(fade, fade, fade, 1f);
 		}
 		if (updateCount >= 120 || Input.GetKey(KeyCode.Escape) || GameSettings.skipSplash)
 		{
@@ -104,26 +104,26 @@ public class SplashManager : MonoBehaviour
 		splashGO.AddComponent(typeof(MeshRenderer));
 		Mesh mesh = new Mesh();
 		mesh.name = splashGO.name + "Mesh";
-		Vector3[] array = new Vector3[4];
-		Vector2[] array2 = new Vector2[4];
-		int[] array3 = new int[6];
-		array[0] = new Vector3(0f, 0f, 0f);
-		array[1] = new Vector3(320f, 0f, 0f);
-		array[2] = new Vector3(320f, 240f, 0f);
-		array[3] = new Vector3(0f, 240f, 0f);
-		array2[0] = new Vector2(0f, 0f);
-		array2[1] = new Vector2(1f, 0f);
-		array2[2] = new Vector2(1f, 1f);
-		array2[3] = new Vector2(0f, 1f);
-		array3[0] = 0;
-		array3[1] = 3;
-		array3[2] = 1;
-		array3[3] = 1;
-		array3[4] = 3;
-		array3[5] = 2;
-		mesh.vertices = array;
-		mesh.uv = array2;
-		mesh.triangles = array3;
+		Vector3[] vertices = new Vector3[4];
+		Vector2[] uvs = new Vector2[4];
+		int[] triangles = new int[6];
+		vertices[0] = new Vector3(0f, 0f, 0f);
+		vertices[1] = new Vector3(320f, 0f, 0f);
+		vertices[2] = new Vector3(320f, 240f, 0f);
+		vertices[3] = new Vector3(0f, 240f, 0f);
+		uvs[0] = new Vector2(0f, 0f);
+		uvs[1] = new Vector2(1f, 0f);
+		uvs[2] = new Vector2(1f, 1f);
+		uvs[3] = new Vector2(0f, 1f);
+		triangles[0] = 0;
+		triangles[1] = 3;
+		triangles[2] = 1;
+		triangles[3] = 1;
+		triangles[4] = 3;
+		triangles[5] = 2;
+		mesh.vertices = vertices;
+		mesh.uv = uvs;
+		mesh.triangles = triangles;
 		mesh.RecalculateNormals();
 		meshFilter.sharedMesh = mesh;
 		mesh.RecalculateBounds();

@@ -82,41 +82,41 @@ public class SystemStats
 
 	public static void SetSystemData(SystemManager s)
 	{
-		int num = 0;
-		int num2 = 0;
-		foreach (GalObjectManager item in s.galObjects)
+		int missionCount = 0;
+		int completedCount = 0;
+		foreach (GalObjectManager galObject in s.galObjects)
 		{
-			if (item is PlanetManager)
+			if (galObject is PlanetManager)
 			{
-				num++;
-				bool flag = false;
+				missionCount++;
+				bool complete = false;
 				if (SectorManager.ID == 100 || SectorManager.ID == 200)
 				{
-					flag = MissionStats.IsMissionComplete(item.GUID);
+					complete = MissionStats.IsMissionComplete(galObject.GUID);
 				}
 				else if (SectorManager.ID == 500 || SectorManager.ID == 1 || SectorManager.ID == 5)
 				{
-					flag = MissionStats.IsMissionComplete(item.GUID);
+					complete = MissionStats.IsMissionComplete(galObject.GUID);
 				}
 				else
 				{
-					flag = MissionStats.IsMissionComplete(SaveGameManager.CalculateMissionGUID(FileManager.GetDataDir() + SaveGameManager.GetSystemDirectory() + item.GUID + ".cw3"));
+					complete = MissionStats.IsMissionComplete(SaveGameManager.CalculateMissionGUID(FileManager.GetDataDir() + SaveGameManager.GetSystemDirectory() + galObject.GUID + ".cw3"));
 				}
-				if (flag)
+				if (complete)
 				{
-					num2++;
+					completedCount++;
 				}
 			}
 		}
 		SystemData systemData = GetData(s.GUID);
 		if (systemData == null)
 		{
-			systemData = new SystemData(s.GUID, num, num2);
+			systemData = new SystemData(s.GUID, missionCount, completedCount);
 		}
 		else
 		{
-			systemData.missionCount = num;
-			systemData.completedCount = num2;
+			systemData.missionCount = missionCount;
+			systemData.completedCount = completedCount;
 		}
 		SetData(systemData);
 	}
@@ -142,9 +142,9 @@ public class SystemStats
 	{
 		XmlElement xmlElement = doc.CreateElement("SystemStats");
 		doc.AppendChild(xmlElement);
-		foreach (KeyValuePair<string, SystemData> item in data)
+		foreach (KeyValuePair<string, SystemData> entry in data)
 		{
-			item.Value.WriteXML(xmlElement);
+			entry.Value.WriteXML(xmlElement);
 		}
 		return xmlElement;
 	}

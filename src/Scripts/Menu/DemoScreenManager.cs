@@ -73,20 +73,20 @@ public class DemoScreenManager : MonoBehaviour {
 	}
 
 	private GameObject ShowText(string text, float x, float y, float fadeInRate, int fadeDelay,  float fadeRate, float scale, Color color, TextAnchor anchor = TextAnchor.MiddleCenter){
-		GameObject text2 = (GameObject)Instantiate(preludeText);
-		text2.GetComponent<TextMesh>().anchor = anchor;
-		text2.transform.localPosition = new Vector3(x,y,-10);
-		text2.transform.localScale = new Vector3(scale,scale,1);
-		text2.GetComponent<SetColor>().color = color;
+		GameObject textObject = (GameObject)Instantiate(preludeText);
+		textObject.GetComponent<TextMesh>().anchor = anchor;
+		textObject.transform.localPosition = new Vector3(x,y,-10);
+		textObject.transform.localScale = new Vector3(scale,scale,1);
+		textObject.GetComponent<SetColor>().color = color;
 		if(fadeDelay == -1){
-			Color oldColor = text2.GetComponent<SetColor>().color;
-			text2.transform.GetComponent<MeshRenderer>().material.SetColor("_Color", new Color(oldColor.r, oldColor.g, oldColor.b, 1f));
+			Color oldColor = textObject.GetComponent<SetColor>().color;
+			textObject.transform.GetComponent<MeshRenderer>().material.SetColor("_Color", new Color(oldColor.r, oldColor.g, oldColor.b, 1f));
 		}
-		text2.GetComponent<TextMesh>().text = text;
-		text2.GetComponent<SetColor>().fadeInRate = fadeInRate;
-		text2.GetComponent<SetColor>().fadeDelay = fadeDelay;
-		text2.GetComponent<SetColor>().fadeRate = fadeRate;
-		return text2;
+		textObject.GetComponent<TextMesh>().text = text;
+		textObject.GetComponent<SetColor>().fadeInRate = fadeInRate;
+		textObject.GetComponent<SetColor>().fadeDelay = fadeDelay;
+		textObject.GetComponent<SetColor>().fadeRate = fadeRate;
+		return textObject;
 	}
 
 	
