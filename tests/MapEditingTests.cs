@@ -3,9 +3,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Terraform marking in a mission (J5), a map maker's custom images, sounds and characters (J18), editing a My Sector
-// project (J19), and the file browser's answers: a .cw3 file opened from the main menu, the custom data folder, a game
-// saved to a file (J22).
+// Terraform marking in a mission, a map maker's custom images, sounds and characters, editing a My Sector project, and
+// the file browser's answers: a .cw3 file opened from the main menu, the custom data folder, a game saved to a file.
 public class MapEditingTests
 {
 	private static readonly Color Orange = new Color(1f, 0.5019608f, 0f, 1f);

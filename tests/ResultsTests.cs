@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
-// Results, score submission and the leaderboards (J7, J8, the DMD naming of J21) against the game-server stand-in,
+// Results, score submission, the leaderboards and the DMD naming against the game-server stand-in,
 // run here on a free loopback port with CW3_SERVER pointing at it.
 public class ResultsTests : IDisposable
 {
