@@ -79,17 +79,17 @@ public partial class CrplCore
             }
             else
             {
-                float num = GameSpace.instance.GetWorldX(movement.targetGSX) - this.baseUnit.coordX;
-                float num2 = GameSpace.instance.GetWorldY(movement.targetGSY) - this.baseUnit.coordY;
-                float num3 = Mathf.Sqrt(num * num + num2 * num2);
-                if (num3 <= movement.speed)
+                float dx = GameSpace.instance.GetWorldX(movement.targetGSX) - this.baseUnit.coordX;
+                float dy = GameSpace.instance.GetWorldY(movement.targetGSY) - this.baseUnit.coordY;
+                float distance = Mathf.Sqrt(dx * dx + dy * dy);
+                if (distance <= movement.speed)
                 {
                     this.baseUnit.coords = new Vector3(GameSpace.instance.GetWorldX(movement.targetGSX), GameSpace.instance.GetWorldY(movement.targetGSY), this.baseUnit.coordZ);
                     this.movementQueue.RemoveFirst();
                 }
                 else
                 {
-                    this.baseUnit.coords = new Vector3(this.baseUnit.coordX + num / num3 * movement.speed, this.baseUnit.coordY + num2 / num3 * movement.speed, this.baseUnit.coordZ);
+                    this.baseUnit.coords = new Vector3(this.baseUnit.coordX + dx / distance * movement.speed, this.baseUnit.coordY + dy / distance * movement.speed, this.baseUnit.coordZ);
                 }
             }
         }
@@ -126,10 +126,10 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.REFREAD:
                         {
-                            string s = this.GetStringFromStack();
-                            if (this.heap.ContainsKey(s))
+                            string varName = this.GetStringFromStack();
+                            if (this.heap.ContainsKey(varName))
                             {
-                                this.stack.Push(this.heap[s]);
+                                this.stack.Push(this.heap[varName]);
                             }
                             else
                             {
@@ -141,8 +141,8 @@ public partial class CrplCore
                         {
                             if (this.stack.Count > 1)
                             {
-                                string s2 = this.GetStringFromStack();
-                                this.heap[s2] = this.stack.Pop();
+                                string varName = this.GetStringFromStack();
+                                this.heap[varName] = this.stack.Pop();
                                 break;
                             }
                             break;
@@ -155,10 +155,10 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.READ:
                         {
-                            string @string = command.data.GetString();
-                            if (this.heap.ContainsKey(@string))
+                            string varName = command.data.GetString();
+                            if (this.heap.ContainsKey(varName))
                             {
-                                this.stack.Push(this.heap[@string]);
+                                this.stack.Push(this.heap[varName]);
                             }
                             else
                             {
@@ -170,8 +170,8 @@ public partial class CrplCore
                         {
                             if (this.stack.Count > 0)
                             {
-                                string string2 = command.data.GetString();
-                                this.heap[string2] = this.stack.Pop();
+                                string varName = command.data.GetString();
+                                this.heap[varName] = this.stack.Pop();
                                 break;
                             }
                             break;
@@ -187,18 +187,18 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.NOTPERSIST:
                         {
-                            string item = this.GetStringFromStack();
-                            this.notPersist.Add(item);
+                            string varName = this.GetStringFromStack();
+                            this.notPersist.Add(varName);
                             break;
                         }
                     case CrplCore.STATEMENT.PERSISTCORE:
                         {
-                            int intFromStack = this.GetIntFromStack();
-                            int intFromStack2 = this.GetIntFromStack();
-                            UnitManager unitByUID = XMLHelper.GetUnitByUID(intFromStack2);
-                            if (unitByUID != null)
+                            int persist = this.GetIntFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                unitByUID.doNotPersist = (intFromStack == 0);
+                                unit.doNotPersist = (persist == 0);
                             }
                             break;
                         }
@@ -228,8 +228,8 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.ENDWHILE:
                         {
-                            CrplCore.Data data = this.whileStack.Peek();
-                            this.currentCommandIndex = data.GetInt();
+                            CrplCore.Data whileIndex = this.whileStack.Peek();
+                            this.currentCommandIndex = whileIndex.GetInt();
                             break;
                         }
                     case CrplCore.STATEMENT.BREAK:
@@ -250,34 +250,34 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.DO:
                         {
-                            int intFromStack3 = this.GetIntFromStack();
-                            int intFromStack4 = this.GetIntFromStack();
-                            if (intFromStack3 >= intFromStack4)
+                            int startValue = this.GetIntFromStack();
+                            int limit = this.GetIntFromStack();
+                            if (startValue >= limit)
                             {
                                 this.currentCommandIndex = command.data.GetInt();
                             }
                             else
                             {
                                 this.loopStack.Push(new CrplCore.Data(this.currentCommandIndex));
-                                this.loopStack.Push(new CrplCore.Data(intFromStack4));
-                                this.loopStack.Push(new CrplCore.Data(intFromStack3));
+                                this.loopStack.Push(new CrplCore.Data(limit));
+                                this.loopStack.Push(new CrplCore.Data(startValue));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.LOOP:
                         {
-                            CrplCore.Data data2 = this.loopStack.Pop();
-                            CrplCore.Data data3 = this.loopStack.Pop();
-                            CrplCore.Data data4 = this.loopStack.Pop();
-                            if (data2.GetInt() + 1 >= data3.GetInt())
+                            CrplCore.Data index = this.loopStack.Pop();
+                            CrplCore.Data limit = this.loopStack.Pop();
+                            CrplCore.Data doIndex = this.loopStack.Pop();
+                            if (index.GetInt() + 1 >= limit.GetInt())
                             {
                             }
                             else
                             {
-                                this.loopStack.Push(data4);
-                                this.loopStack.Push(data3);
-                                this.loopStack.Push(new CrplCore.Data(data2.GetInt() + 1));
-                                this.currentCommandIndex = data4.GetInt();
+                                this.loopStack.Push(doIndex);
+                                this.loopStack.Push(limit);
+                                this.loopStack.Push(new CrplCore.Data(index.GetInt() + 1));
+                                this.currentCommandIndex = doIndex.GetInt();
                             }
                             break;
                         }
@@ -286,30 +286,30 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.J:
                         {
-                            CrplCore.Data item2 = this.loopStack.Pop();
-                            CrplCore.Data item3 = this.loopStack.Pop();
-                            CrplCore.Data item4 = this.loopStack.Pop();
+                            CrplCore.Data innerIndex = this.loopStack.Pop();
+                            CrplCore.Data innerLimit = this.loopStack.Pop();
+                            CrplCore.Data innerDoIndex = this.loopStack.Pop();
                             this.stack.Push(this.loopStack.Peek());
-                            this.loopStack.Push(item4);
-                            this.loopStack.Push(item3);
-                            this.loopStack.Push(item2);
+                            this.loopStack.Push(innerDoIndex);
+                            this.loopStack.Push(innerLimit);
+                            this.loopStack.Push(innerIndex);
                             break;
                         }
                     case CrplCore.STATEMENT.K:
                         {
-                            CrplCore.Data item5 = this.loopStack.Pop();
-                            CrplCore.Data item6 = this.loopStack.Pop();
-                            CrplCore.Data item7 = this.loopStack.Pop();
-                            CrplCore.Data item8 = this.loopStack.Pop();
-                            CrplCore.Data item9 = this.loopStack.Pop();
-                            CrplCore.Data item10 = this.loopStack.Pop();
+                            CrplCore.Data innerIndex = this.loopStack.Pop();
+                            CrplCore.Data innerLimit = this.loopStack.Pop();
+                            CrplCore.Data innerDoIndex = this.loopStack.Pop();
+                            CrplCore.Data middleIndex = this.loopStack.Pop();
+                            CrplCore.Data middleLimit = this.loopStack.Pop();
+                            CrplCore.Data middleDoIndex = this.loopStack.Pop();
                             this.stack.Push(this.loopStack.Peek());
-                            this.loopStack.Push(item10);
-                            this.loopStack.Push(item9);
-                            this.loopStack.Push(item8);
-                            this.loopStack.Push(item7);
-                            this.loopStack.Push(item6);
-                            this.loopStack.Push(item5);
+                            this.loopStack.Push(middleDoIndex);
+                            this.loopStack.Push(middleLimit);
+                            this.loopStack.Push(middleIndex);
+                            this.loopStack.Push(innerDoIndex);
+                            this.loopStack.Push(innerLimit);
+                            this.loopStack.Push(innerIndex);
                             break;
                         }
                     case CrplCore.STATEMENT.ONCE:
@@ -336,21 +336,21 @@ public partial class CrplCore
                     case CrplCore.STATEMENT.DUP2:
                         if (this.stack.Count > 1)
                         {
-                            CrplCore.Data item11 = this.stack.Pop();
-                            CrplCore.Data item12 = this.stack.Pop();
-                            this.stack.Push(item12);
-                            this.stack.Push(item11);
-                            this.stack.Push(item12);
-                            this.stack.Push(item11);
+                            CrplCore.Data top = this.stack.Pop();
+                            CrplCore.Data second = this.stack.Pop();
+                            this.stack.Push(second);
+                            this.stack.Push(top);
+                            this.stack.Push(second);
+                            this.stack.Push(top);
                         }
                         break;
                     case CrplCore.STATEMENT.SWAP:
                         if (this.stack.Count > 1)
                         {
-                            CrplCore.Data item13 = this.stack.Pop();
-                            CrplCore.Data item14 = this.stack.Pop();
-                            this.stack.Push(item13);
-                            this.stack.Push(item14);
+                            CrplCore.Data top = this.stack.Pop();
+                            CrplCore.Data second = this.stack.Pop();
+                            this.stack.Push(top);
+                            this.stack.Push(second);
                         }
                         break;
                     case CrplCore.STATEMENT.POP:
@@ -368,17 +368,17 @@ public partial class CrplCore
                     case CrplCore.STATEMENT.ASINT:
                         if (this.stack.Count > 0)
                         {
-                            CrplCore.Data data5 = this.stack.Pop();
-                            int i = data5.GetInt();
-                            this.stack.Push(new CrplCore.Data(i));
+                            CrplCore.Data value = this.stack.Pop();
+                            int intValue = value.GetInt();
+                            this.stack.Push(new CrplCore.Data(intValue));
                         }
                         break;
                     case CrplCore.STATEMENT.ASFLOAT:
                         if (this.stack.Count > 0)
                         {
-                            CrplCore.Data data6 = this.stack.Pop();
-                            float f = data6.GetFloat();
-                            this.stack.Push(new CrplCore.Data(f));
+                            CrplCore.Data value = this.stack.Pop();
+                            float floatValue = value.GetFloat();
+                            this.stack.Push(new CrplCore.Data(floatValue));
                         }
                         break;
                     case CrplCore.STATEMENT.GT:
@@ -417,55 +417,55 @@ public partial class CrplCore
                     case CrplCore.STATEMENT.ABS:
                         if (this.stack.Count > 0)
                         {
-                            CrplCore.Data data7 = this.stack.Pop();
-                            if (data7.GetType() == CrplCore.Data.TYPE.FLOAT)
+                            CrplCore.Data value = this.stack.Pop();
+                            if (value.GetType() == CrplCore.Data.TYPE.FLOAT)
                             {
-                                this.stack.Push(new CrplCore.Data(Mathf.Abs(data7.GetFloat())));
+                                this.stack.Push(new CrplCore.Data(Mathf.Abs(value.GetFloat())));
                             }
-                            else if (data7.GetType() == CrplCore.Data.TYPE.INT)
+                            else if (value.GetType() == CrplCore.Data.TYPE.INT)
                             {
-                                int num2 = data7.GetInt();
-                                if (num2 < 0)
+                                int intValue = value.GetInt();
+                                if (intValue < 0)
                                 {
-                                    num2 = -num2;
+                                    intValue = -intValue;
                                 }
-                                this.stack.Push(new CrplCore.Data(num2));
+                                this.stack.Push(new CrplCore.Data(intValue));
                             }
                             else
                             {
-                                this.stack.Push(data7);
+                                this.stack.Push(value);
                             }
                         }
                         break;
                     case CrplCore.STATEMENT.ROUND:
                         if (this.stack.Count > 1)
                         {
-                            int intFromStack5 = this.GetIntFromStack();
-                            if (intFromStack5 < 0)
+                            int digits = this.GetIntFromStack();
+                            if (digits < 0)
                             {
-                                intFromStack5 = 0;
+                                digits = 0;
                             }
-                            float floatFromStack = this.GetFloatFromStack();
-                            float f2 = (float)System.Math.Round((double)floatFromStack, intFromStack5);
-                            this.stack.Push(new CrplCore.Data(f2));
+                            float value = this.GetFloatFromStack();
+                            float rounded = (float)System.Math.Round((double)value, digits);
+                            this.stack.Push(new CrplCore.Data(rounded));
                         }
                         break;
                     case CrplCore.STATEMENT.NEG:
                         if (this.stack.Count > 0)
                         {
-                            CrplCore.Data data8 = this.stack.Pop();
-                            if (data8.GetType() == CrplCore.Data.TYPE.FLOAT)
+                            CrplCore.Data value = this.stack.Pop();
+                            if (value.GetType() == CrplCore.Data.TYPE.FLOAT)
                             {
-                                this.stack.Push(new CrplCore.Data(-data8.GetFloat()));
+                                this.stack.Push(new CrplCore.Data(-value.GetFloat()));
                             }
-                            else if (data8.GetType() == CrplCore.Data.TYPE.INT)
+                            else if (value.GetType() == CrplCore.Data.TYPE.INT)
                             {
-                                int i = data8.GetInt();
-                                this.stack.Push(new CrplCore.Data(-i));
+                                int intValue = value.GetInt();
+                                this.stack.Push(new CrplCore.Data(-intValue));
                             }
                             else
                             {
-                                this.stack.Push(data8);
+                                this.stack.Push(value);
                             }
                         }
                         break;
@@ -489,9 +489,9 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.ATAN2:
                         {
-                            float floatFromStack2 = this.GetFloatFromStack();
-                            float floatFromStack3 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Atan2(floatFromStack3, floatFromStack2)));
+                            float x = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Atan2(y, x)));
                             break;
                         }
                     case CrplCore.STATEMENT.PI:
@@ -502,9 +502,9 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.POW:
                         {
-                            float floatFromStack4 = this.GetFloatFromStack();
-                            float floatFromStack5 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Pow(floatFromStack5, floatFromStack4)));
+                            float exponent = this.GetFloatFromStack();
+                            float value = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Pow(value, exponent)));
                             break;
                         }
                     case CrplCore.STATEMENT.SQRT:
@@ -512,9 +512,9 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.LOG:
                         {
-                            float floatFromStack6 = this.GetFloatFromStack();
-                            float floatFromStack7 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Log(floatFromStack7, floatFromStack6)));
+                            float logBase = this.GetFloatFromStack();
+                            float value = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Log(value, logBase)));
                             break;
                         }
                     case CrplCore.STATEMENT.LN:
@@ -525,16 +525,16 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.MIN:
                         {
-                            float floatFromStack8 = this.GetFloatFromStack();
-                            float floatFromStack9 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Min(floatFromStack9, floatFromStack8)));
+                            float right = this.GetFloatFromStack();
+                            float left = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Min(left, right)));
                             break;
                         }
                     case CrplCore.STATEMENT.MAX:
                         {
-                            float floatFromStack10 = this.GetFloatFromStack();
-                            float floatFromStack11 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Max(floatFromStack11, floatFromStack10)));
+                            float right = this.GetFloatFromStack();
+                            float left = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Max(left, right)));
                             break;
                         }
                     case CrplCore.STATEMENT.FLOOR:
@@ -545,16 +545,16 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.APPROXIMATELY:
                         {
-                            float floatFromStack12 = this.GetFloatFromStack();
-                            float floatFromStack13 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Mathf.Approximately(floatFromStack13, floatFromStack12) ? 1 : 0));
+                            float right = this.GetFloatFromStack();
+                            float left = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Mathf.Approximately(left, right) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.AND:
                         {
-                            int intFromStack6 = this.GetIntFromStack();
-                            int intFromStack7 = this.GetIntFromStack();
-                            if (intFromStack7 != 0 && intFromStack6 != 0)
+                            int right = this.GetIntFromStack();
+                            int left = this.GetIntFromStack();
+                            if (left != 0 && right != 0)
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
@@ -566,9 +566,9 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.OR:
                         {
-                            int intFromStack8 = this.GetIntFromStack();
-                            int intFromStack9 = this.GetIntFromStack();
-                            if (intFromStack9 != 0 || intFromStack8 != 0)
+                            int right = this.GetIntFromStack();
+                            int left = this.GetIntFromStack();
+                            if (left != 0 || right != 0)
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
@@ -580,9 +580,9 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.XOR:
                         {
-                            int intFromStack10 = this.GetIntFromStack();
-                            int intFromStack11 = this.GetIntFromStack();
-                            if ((intFromStack11 != 0 || intFromStack10 != 0) && (intFromStack11 == 0 || intFromStack10 == 0))
+                            int right = this.GetIntFromStack();
+                            int left = this.GetIntFromStack();
+                            if ((left != 0 || right != 0) && (left == 0 || right == 0))
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
@@ -613,22 +613,22 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.CREATELISTSTARTINGSIZE:
                         {
-                            int intFromStack14 = this.GetIntFromStack();
-                            List<CrplCore.Data> value = new List<CrplCore.Data>();
-                            for (int k = 0; k < intFromStack14; k++)
+                            int size = this.GetIntFromStack();
+                            List<CrplCore.Data> list = new List<CrplCore.Data>();
+                            for (int k = 0; k < size; k++)
                             {
-                                value.Add(new CrplCore.Data());
+                                list.Add(new CrplCore.Data());
                             }
-                            this.stack.Push(new CrplCore.Data(value));
+                            this.stack.Push(new CrplCore.Data(list));
                             break;
                         }
                     case CrplCore.STATEMENT.GETLISTELEMENT:
                         {
-                            int intFromStack15 = this.GetIntFromStack();
-                            List<CrplCore.Data> listFromStack = this.GetListFromStack();
-                            if (intFromStack15 >= 0 && intFromStack15 < listFromStack.Count)
+                            int index = this.GetIntFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            if (index >= 0 && index < list.Count)
                             {
-                                this.stack.Push(listFromStack[intFromStack15]);
+                                this.stack.Push(list[index]);
                             }
                             else
                             {
@@ -638,213 +638,213 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETLISTELEMENT:
                         {
-                            CrplCore.Data item15;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                item15 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                item15 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            int intFromStack16 = this.GetIntFromStack();
-                            List<CrplCore.Data> listFromStack2 = this.GetListFromStack();
-                            if (intFromStack16 >= 0 && intFromStack16 < listFromStack2.Count)
+                            int index = this.GetIntFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            if (index >= 0 && index < list.Count)
                             {
-                                listFromStack2[intFromStack16] = item15;
+                                list[index] = value;
                             }
-                            else if (intFromStack16 == listFromStack2.Count)
+                            else if (index == list.Count)
                             {
-                                listFromStack2.Add(item15);
+                                list.Add(value);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.APPENDTOLIST:
                         {
-                            CrplCore.Data item16;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                item16 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                item16 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            List<CrplCore.Data> listFromStack3 = this.GetListFromStack();
-                            listFromStack3.Add(item16);
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            list.Add(value);
                             break;
                         }
                     case CrplCore.STATEMENT.PREPENDTOLIST:
                         {
-                            CrplCore.Data item17;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                item17 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                item17 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            List<CrplCore.Data> listFromStack4 = this.GetListFromStack();
-                            listFromStack4.Insert(0, item17);
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            list.Insert(0, value);
                             break;
                         }
                     case CrplCore.STATEMENT.APPENDSTACKTOLIST:
                         {
-                            List<CrplCore.Data> listFromStack5 = this.GetListFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
                             while (this.stack.Count > 0)
                             {
-                                CrplCore.Data item18 = this.stack.Pop();
-                                listFromStack5.Add(item18);
+                                CrplCore.Data value = this.stack.Pop();
+                                list.Add(value);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.PREPENDSTACKTOLIST:
                         {
-                            List<CrplCore.Data> listFromStack6 = this.GetListFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
                             while (this.stack.Count > 0)
                             {
-                                CrplCore.Data item19 = this.stack.Pop();
-                                listFromStack6.Insert(0, item19);
+                                CrplCore.Data value = this.stack.Pop();
+                                list.Insert(0, value);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.INSERTLISTELEMENT:
                         {
-                            CrplCore.Data item20;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                item20 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                item20 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            int intFromStack17 = this.GetIntFromStack();
-                            List<CrplCore.Data> listFromStack7 = this.GetListFromStack();
-                            if (intFromStack17 >= 0 && intFromStack17 <= listFromStack7.Count)
+                            int index = this.GetIntFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            if (index >= 0 && index <= list.Count)
                             {
-                                listFromStack7.Insert(intFromStack17, item20);
+                                list.Insert(index, value);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.REMOVELISTELEMENT:
                         {
-                            int intFromStack18 = this.GetIntFromStack();
-                            List<CrplCore.Data> listFromStack8 = this.GetListFromStack();
-                            if (intFromStack18 >= 0 && intFromStack18 < listFromStack8.Count)
+                            int index = this.GetIntFromStack();
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            if (index >= 0 && index < list.Count)
                             {
-                                listFromStack8.RemoveAt(intFromStack18);
+                                list.RemoveAt(index);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETLISTCOUNT:
                         {
-                            List<CrplCore.Data> listFromStack9 = this.GetListFromStack();
-                            this.stack.Push(new CrplCore.Data(listFromStack9.Count));
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            this.stack.Push(new CrplCore.Data(list.Count));
                             break;
                         }
                     case CrplCore.STATEMENT.COPYLIST:
                         {
-                            List<CrplCore.Data> listFromStack10 = this.GetListFromStack();
-                            List<CrplCore.Data> value2 = new List<CrplCore.Data>(listFromStack10);
-                            this.stack.Push(new CrplCore.Data(value2));
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            List<CrplCore.Data> copy = new List<CrplCore.Data>(list);
+                            this.stack.Push(new CrplCore.Data(copy));
                             break;
                         }
                     case CrplCore.STATEMENT.DEEPCOPYLIST:
                         {
-                            List<CrplCore.Data> listFromStack11 = this.GetListFromStack();
-                            this.stack.Push(new CrplCore.Data(this.DeepCopyList(listFromStack11)));
+                            List<CrplCore.Data> list = this.GetListFromStack();
+                            this.stack.Push(new CrplCore.Data(this.DeepCopyList(list)));
                             break;
                         }
                     case CrplCore.STATEMENT.GETKEY:
                         {
-                            string text = this.GetStringFromStack();
+                            string keyName = this.GetStringFromStack();
                             try
                             {
-                                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), text, true);
+                                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), keyName, true);
                                 this.stack.Push(new CrplCore.Data(Input.GetKey(key) ? 1 : 0));
                             }
                             catch (Exception)
                             {
-                                this.traceQueue.Enqueue("WARNING: GetKey on illegal value: " + text + " at line " + command.lineNumber);
+                                this.traceQueue.Enqueue("WARNING: GetKey on illegal value: " + keyName + " at line " + command.lineNumber);
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETKEYDOWN:
                         {
-                            string text2 = this.GetStringFromStack();
+                            string keyName = this.GetStringFromStack();
                             try
                             {
-                                KeyCode key2 = (KeyCode)Enum.Parse(typeof(KeyCode), text2, true);
+                                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), keyName, true);
                                 if (GameSpace.instance.speedFrame)
                                 {
                                     this.stack.Push(new CrplCore.Data(0));
                                 }
                                 else
                                 {
-                                    this.stack.Push(new CrplCore.Data(Input.GetKeyDown(key2) ? 1 : 0));
+                                    this.stack.Push(new CrplCore.Data(Input.GetKeyDown(key) ? 1 : 0));
                                 }
                             }
                             catch (Exception)
                             {
-                                this.traceQueue.Enqueue("WARNING: GetKeyDown on illegal value: " + text2 + " at line " + command.lineNumber);
+                                this.traceQueue.Enqueue("WARNING: GetKeyDown on illegal value: " + keyName + " at line " + command.lineNumber);
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETKEYUP:
                         {
-                            string text3 = this.GetStringFromStack();
+                            string keyName = this.GetStringFromStack();
                             try
                             {
-                                KeyCode key3 = (KeyCode)Enum.Parse(typeof(KeyCode), text3, true);
+                                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), keyName, true);
                                 if (GameSpace.instance.speedFrame)
                                 {
                                     this.stack.Push(new CrplCore.Data(0));
                                 }
                                 else
                                 {
-                                    this.stack.Push(new CrplCore.Data(Input.GetKeyUp(key3) ? 1 : 0));
+                                    this.stack.Push(new CrplCore.Data(Input.GetKeyUp(key) ? 1 : 0));
                                 }
                             }
                             catch (Exception)
                             {
-                                this.traceQueue.Enqueue("WARNING: GetKeyUp on illegal value: " + text3 + " at line " + command.lineNumber);
+                                this.traceQueue.Enqueue("WARNING: GetKeyUp on illegal value: " + keyName + " at line " + command.lineNumber);
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETMOUSEBUTTON:
                         {
-                            int intFromStack19 = this.GetIntFromStack();
-                            this.stack.Push(new CrplCore.Data((UICamera.hoveredObject == null && Input.GetMouseButton(intFromStack19)) ? 1 : 0));
+                            int button = this.GetIntFromStack();
+                            this.stack.Push(new CrplCore.Data((UICamera.hoveredObject == null && Input.GetMouseButton(button)) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.GETMOUSEBUTTONDOWN:
                         {
-                            int intFromStack20 = this.GetIntFromStack();
+                            int button = this.GetIntFromStack();
                             if (GameSpace.instance.speedFrame)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data((UICamera.hoveredObject == null && Input.GetMouseButtonDown(intFromStack20)) ? 1 : 0));
+                                this.stack.Push(new CrplCore.Data((UICamera.hoveredObject == null && Input.GetMouseButtonDown(button)) ? 1 : 0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETMOUSEBUTTONUP:
                         {
-                            int intFromStack21 = this.GetIntFromStack();
+                            int button = this.GetIntFromStack();
                             if (GameSpace.instance.speedFrame)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(Input.GetMouseButtonUp(intFromStack21) ? 1 : 0));
+                                this.stack.Push(new CrplCore.Data(Input.GetMouseButtonUp(button) ? 1 : 0));
                             }
                             break;
                         }
@@ -858,47 +858,47 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.GETMOUSEPOSITION:
                         {
-                            Vector3 vector = GameSpace.instance.mainCamera.ScreenToWorldPoint(Input.mousePosition);
-                            this.stack.Push(new CrplCore.Data(vector.x));
-                            this.stack.Push(new CrplCore.Data(vector.y));
+                            Vector3 worldPos = GameSpace.instance.mainCamera.ScreenToWorldPoint(Input.mousePosition);
+                            this.stack.Push(new CrplCore.Data(worldPos.x));
+                            this.stack.Push(new CrplCore.Data(worldPos.y));
                             break;
                         }
                     case CrplCore.STATEMENT.GETMOUSECELL:
                         {
-                            Vector3 vector2 = GameSpace.instance.mainCamera.ScreenToWorldPoint(Input.mousePosition);
-                            this.stack.Push(new CrplCore.Data(GameSpace.instance.GetGameSpaceX(vector2.x)));
-                            this.stack.Push(new CrplCore.Data(GameSpace.instance.GetGameSpaceY(vector2.y)));
+                            Vector3 worldPos = GameSpace.instance.mainCamera.ScreenToWorldPoint(Input.mousePosition);
+                            this.stack.Push(new CrplCore.Data(GameSpace.instance.GetGameSpaceX(worldPos.x)));
+                            this.stack.Push(new CrplCore.Data(GameSpace.instance.GetGameSpaceY(worldPos.y)));
                             break;
                         }
                     case CrplCore.STATEMENT.ENABLENORMALKEYINPUT:
                         {
-                            int intFromStack22 = this.GetIntFromStack();
-                            GameSpace.instance.keyboardInput = ((intFromStack22 != 0) ? true : false);
+                            int enable = this.GetIntFromStack();
+                            GameSpace.instance.keyboardInput = ((enable != 0) ? true : false);
                             break;
                         }
                     case CrplCore.STATEMENT.ENABLENORMALMOUSE:
                         {
-                            int intFromStack23 = this.GetIntFromStack();
-                            GameSpace.instance.commandCenter.mouseDisabled = ((intFromStack23 != 0) ? false : true);
+                            int enable = this.GetIntFromStack();
+                            GameSpace.instance.commandCenter.mouseDisabled = ((enable != 0) ? false : true);
                             break;
                         }
                     case CrplCore.STATEMENT.ENABLEALTERNATECONTROLMODE:
                         {
-                            int intFromStack24 = this.GetIntFromStack();
-                            GameSpace.instance.alternateControlMode = ((intFromStack24 != 0) ? true : false);
+                            int enable = this.GetIntFromStack();
+                            GameSpace.instance.alternateControlMode = ((enable != 0) ? true : false);
                             break;
                         }
                     case CrplCore.STATEMENT.ENABLENORMALZOOMCONTROL:
                         {
-                            int intFromStack25 = this.GetIntFromStack();
-                            GameSpace.instance.zoomControl = (intFromStack25 != 0);
+                            int enable = this.GetIntFromStack();
+                            GameSpace.instance.zoomControl = (enable != 0);
                             break;
                         }
                     case CrplCore.STATEMENT.SETCAMERAPOSITION:
                         {
-                            float floatFromStack14 = this.GetFloatFromStack();
-                            float floatFromStack15 = this.GetFloatFromStack();
-                            GameSpace.instance.MoveMap(new Vector3(floatFromStack15, floatFromStack14, -500f));
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            GameSpace.instance.MoveMap(new Vector3(x, y, -500f));
                             break;
                         }
                     case CrplCore.STATEMENT.GETCAMERAPOSITION:
@@ -907,17 +907,17 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETCAMERAZOOM:
                         {
-                            float num3 = (float)this.GetIntFromStack();
-                            num3 += 4f;
-                            if (num3 < 4f)
+                            float zoom = (float)this.GetIntFromStack();
+                            zoom += 4f;
+                            if (zoom < 4f)
                             {
-                                num3 = 4f;
+                                zoom = 4f;
                             }
-                            else if (num3 > 16f)
+                            else if (zoom > 16f)
                             {
-                                num3 = 16f;
+                                zoom = 16f;
                             }
-                            GameSpace.instance.SetZoom(num3);
+                            GameSpace.instance.SetZoom(zoom);
                             GameSpace.instance.SetZoomSliderBasedOnNotch();
                             break;
                         }
@@ -932,22 +932,22 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETGAMETIME:
                         {
-                            float floatFromStack26 = this.GetFloatFromStack();
-                            if (floatFromStack26 < 0f)
+                            float seconds = this.GetFloatFromStack();
+                            if (seconds < 0f)
                             {
-                                floatFromStack26 = 0f;
+                                seconds = 0f;
                             }
-                            GameSpace.instance.updateCount = (int)(floatFromStack26 * 30f);
+                            GameSpace.instance.updateCount = (int)(seconds * 30f);
                             break;
                         }
                     case CrplCore.STATEMENT.SETGAMETIMEFRAMES:
                         {
-                            int intFromStack27 = this.GetIntFromStack();
-                            if (intFromStack27 < 0)
+                            int frames = this.GetIntFromStack();
+                            if (frames < 0)
                             {
-                                intFromStack27 = 0;
+                                frames = 0;
                             }
-                            GameSpace.instance.updateCount = intFromStack27;
+                            GameSpace.instance.updateCount = frames;
                             break;
                         }
                     case CrplCore.STATEMENT.GETGAMETIMEFRAMES:
@@ -976,8 +976,8 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETADDITIONALSCORE:
                         {
-                            int intFromStack28 = this.GetIntFromStack();
-                            GameSpace.instance.additionalScore = intFromStack28;
+                            int score = this.GetIntFromStack();
+                            GameSpace.instance.additionalScore = score;
                             break;
                         }
                     case CrplCore.STATEMENT.GETADDITIONALSCORE:
@@ -985,8 +985,8 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.ADDADDITIONALSCORE:
                         {
-                            int intFromStack29 = this.GetIntFromStack();
-                            GameSpace.instance.additionalScore += intFromStack29;
+                            int amount = this.GetIntFromStack();
+                            GameSpace.instance.additionalScore += amount;
                             break;
                         }
                     case CrplCore.STATEMENT.GETMISSIONMODE:
@@ -1009,25 +1009,25 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.EQ0:
                         {
-                            CrplCore.Data data9;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                data9 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                data9 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            bool flag = false;
-                            if (data9.GetType() == CrplCore.Data.TYPE.FLOAT)
+                            bool isZero = false;
+                            if (value.GetType() == CrplCore.Data.TYPE.FLOAT)
                             {
-                                flag = (data9.GetFloat() == 0f);
+                                isZero = (value.GetFloat() == 0f);
                             }
                             else
                             {
-                                flag = (data9.GetInt() == 0);
+                                isZero = (value.GetInt() == 0);
                             }
-                            if (flag)
+                            if (isZero)
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
@@ -1039,25 +1039,25 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.NEQ0:
                         {
-                            CrplCore.Data data10;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                data10 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                data10 = new CrplCore.Data(0);
+                                value = new CrplCore.Data(0);
                             }
-                            bool flag2 = false;
-                            if (data10.GetType() == CrplCore.Data.TYPE.FLOAT)
+                            bool isNonZero = false;
+                            if (value.GetType() == CrplCore.Data.TYPE.FLOAT)
                             {
-                                flag2 = (data10.GetFloat() != 0f);
+                                isNonZero = (value.GetFloat() != 0f);
                             }
                             else
                             {
-                                flag2 = (data10.GetInt() != 0);
+                                isNonZero = (value.GetInt() != 0);
                             }
-                            if (flag2)
+                            if (isNonZero)
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
@@ -1085,16 +1085,16 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.DEBUG:
                         {
-                            CrplCore.Data data11 = this.stack.Peek();
+                            CrplCore.Data value = this.stack.Peek();
                             Debug.Log(string.Concat(new object[]
                             {
-                            data11.GetType(),
+                            value.GetType(),
                             " ",
-                            data11.GetInt(),
+                            value.GetInt(),
                             " ",
-                            data11.GetFloat(),
+                            value.GetFloat(),
                             " ",
-                            data11.GetString()
+                            value.GetString()
                             }));
                             break;
                         }
@@ -1103,94 +1103,94 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.TRACE2:
                         {
-                            string text4 = this.GetStringFromStack();
-                            string item21 = this.GetStringFromStack();
-                            string item22 = item21 + " " + text4;
-                            this.traceQueue.Enqueue(item22);
+                            string second = this.GetStringFromStack();
+                            string first = this.GetStringFromStack();
+                            string message = first + " " + second;
+                            this.traceQueue.Enqueue(message);
                             break;
                         }
                     case CrplCore.STATEMENT.TRACE3:
                         {
-                            string text5 = this.GetStringFromStack();
-                            string arg = this.GetStringFromStack();
-                            string arg2 = this.GetStringFromStack();
-                            string item23 = string.Concat(new string[]
+                            string third = this.GetStringFromStack();
+                            string second = this.GetStringFromStack();
+                            string first = this.GetStringFromStack();
+                            string message = string.Concat(new string[]
                             {
-                            arg2,
+                            first,
                             " ",
-                            arg,
+                            second,
                             " ",
-                            text5
+                            third
                             });
-                            this.traceQueue.Enqueue(item23);
+                            this.traceQueue.Enqueue(message);
                             break;
                         }
                     case CrplCore.STATEMENT.TRACE4:
                         {
-                            string text6 = this.GetStringFromStack();
-                            string arg3 = this.GetStringFromStack();
-                            string arg4 = this.GetStringFromStack();
-                            string arg5 = this.GetStringFromStack();
-                            string item24 = string.Concat(new string[]
+                            string fourth = this.GetStringFromStack();
+                            string third = this.GetStringFromStack();
+                            string second = this.GetStringFromStack();
+                            string first = this.GetStringFromStack();
+                            string message = string.Concat(new string[]
                             {
-                            arg5,
+                            first,
                             " ",
-                            arg4,
+                            second,
                             " ",
-                            arg3,
+                            third,
                             " ",
-                            text6
+                            fourth
                             });
-                            this.traceQueue.Enqueue(item24);
+                            this.traceQueue.Enqueue(message);
                             break;
                         }
                     case CrplCore.STATEMENT.TRACE5:
                         {
-                            string text7 = this.GetStringFromStack();
-                            string arg6 = this.GetStringFromStack();
-                            string arg7 = this.GetStringFromStack();
-                            string arg8 = this.GetStringFromStack();
-                            string arg9 = this.GetStringFromStack();
-                            string item25 = string.Concat(new string[]
+                            string fifth = this.GetStringFromStack();
+                            string fourth = this.GetStringFromStack();
+                            string third = this.GetStringFromStack();
+                            string second = this.GetStringFromStack();
+                            string first = this.GetStringFromStack();
+                            string message = string.Concat(new string[]
                             {
-                            arg9,
+                            first,
                             " ",
-                            arg8,
+                            second,
                             " ",
-                            arg7,
+                            third,
                             " ",
-                            arg6,
+                            fourth,
                             " ",
-                            text7
+                            fifth
                             });
-                            this.traceQueue.Enqueue(item25);
+                            this.traceQueue.Enqueue(message);
                             break;
                         }
                     case CrplCore.STATEMENT.TRACESTACK:
                         {
                             StringBuilder sb = new StringBuilder();
-                            foreach (CrplCore.Data data12 in this.stack)
+                            foreach (CrplCore.Data value in this.stack)
                             {
-                                StringBuilder stringBuilder = new StringBuilder();
-                                if (data12.GetType() == CrplCore.Data.TYPE.INT)
+                                StringBuilder line = new StringBuilder();
+                                if (value.GetType() == CrplCore.Data.TYPE.INT)
                                 {
-                                    stringBuilder.Append("int: ");
+                                    line.Append("int: ");
                                 }
-                                else if (data12.GetType() == CrplCore.Data.TYPE.FLOAT)
+                                else if (value.GetType() == CrplCore.Data.TYPE.FLOAT)
                                 {
-                                    stringBuilder.Append("float: ");
+                                    line.Append("float: ");
                                 }
-                                else if (data12.GetType() == CrplCore.Data.TYPE.STRING)
+                                else if (value.GetType() == CrplCore.Data.TYPE.STRING)
                                 {
-                                    stringBuilder.Append("string: ");
+                                    line.Append("string: ");
                                 }
-                                else if (data12.GetType() == CrplCore.Data.TYPE.NONE)
+                                else if (value.GetType() == CrplCore.Data.TYPE.NONE)
                                 {
-                                    stringBuilder.Append("null: ");
+                                    line.Append("null: ");
                                 }
-                                stringBuilder.Append(data12.GetString());
-                                stringBuilder.Append("\n");
-                                sb.Append(stringBuilder);
+                                line.Append(value.GetString());
+                                line.Append("\n");
+                                sb.Append(line);
                             }
                             sb.Insert(0, "-- Stack Top --\n");
                             sb.Append("-- Stack Bottom --\n");
@@ -1214,16 +1214,16 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.RANDINT:
                         {
-                            int intFromStack30 = this.GetIntFromStack();
-                            int intFromStack31 = this.GetIntFromStack();
-                            int num4 = intFromStack30 - intFromStack31;
-                            double num5 = GameSpace.instance.RandDouble();
-                            if (num5 == 1.0)
+                            int max = this.GetIntFromStack();
+                            int min = this.GetIntFromStack();
+                            int range = max - min;
+                            double rand = GameSpace.instance.RandDouble();
+                            if (rand == 1.0)
                             {
-                                num5 = 0.99999;
+                                rand = 0.99999;
                             }
-                            int num6 = (int)(num5 * (double)num4);
-                            this.stack.Push(new CrplCore.Data(intFromStack31 + num6));
+                            int offset = (int)(rand * (double)range);
+                            this.stack.Push(new CrplCore.Data(min + offset));
                             break;
                         }
                     case CrplCore.STATEMENT.RANDFLOAT:
@@ -1231,60 +1231,60 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.RANDCOORDS:
                         {
-                            int data13 = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_WIDTH);
-                            int data14 = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_HEIGHT);
-                            this.stack.Push(new CrplCore.Data(data13));
-                            this.stack.Push(new CrplCore.Data(data14));
+                            int x = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_WIDTH);
+                            int y = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_HEIGHT);
+                            this.stack.Push(new CrplCore.Data(x));
+                            this.stack.Push(new CrplCore.Data(y));
                             break;
                         }
                     case CrplCore.STATEMENT.RANDCOORDSINRANGE:
                         {
-                            float floatFromStack16 = this.GetFloatFromStack();
-                            int intFromStack32 = this.GetIntFromStack();
-                            int intFromStack33 = this.GetIntFromStack();
-                            float num7 = floatFromStack16 * 2f + 1f;
-                            int num8 = 0;
-                            bool flag3 = false;
-                            while (!flag3)
+                            float range = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            float diameter = range * 2f + 1f;
+                            int attempts = 0;
+                            bool done = false;
+                            while (!done)
                             {
-                                int num9 = (int)((float)intFromStack33 - floatFromStack16 + (float)GameSpace.instance.RandDouble() * num7);
-                                int num10 = (int)((float)intFromStack32 - floatFromStack16 + (float)GameSpace.instance.RandDouble() * num7);
-                                if (num9 >= 0 && num10 >= 0 && num9 < GameSpace.GAMESPACE_WIDTH && num10 < GameSpace.GAMESPACE_HEIGHT && Mathf.Sqrt((float)((intFromStack33 - num9) * (intFromStack33 - num9) + (intFromStack32 - num10) * (intFromStack32 - num10))) <= floatFromStack16)
+                                int randX = (int)((float)x - range + (float)GameSpace.instance.RandDouble() * diameter);
+                                int randY = (int)((float)y - range + (float)GameSpace.instance.RandDouble() * diameter);
+                                if (randX >= 0 && randY >= 0 && randX < GameSpace.GAMESPACE_WIDTH && randY < GameSpace.GAMESPACE_HEIGHT && Mathf.Sqrt((float)((x - randX) * (x - randX) + (y - randY) * (y - randY))) <= range)
                                 {
-                                    this.stack.Push(new CrplCore.Data(num9));
-                                    this.stack.Push(new CrplCore.Data(num10));
+                                    this.stack.Push(new CrplCore.Data(randX));
+                                    this.stack.Push(new CrplCore.Data(randY));
                                     break;
                                 }
-                                num8++;
-                                if (num8 > 1000)
+                                attempts++;
+                                if (attempts > 1000)
                                 {
-                                    this.stack.Push(new CrplCore.Data(intFromStack33));
-                                    this.stack.Push(new CrplCore.Data(intFromStack32));
-                                    flag3 = true;
+                                    this.stack.Push(new CrplCore.Data(x));
+                                    this.stack.Push(new CrplCore.Data(y));
+                                    done = true;
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.RANDXCOORD:
                         {
-                            int data15 = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_WIDTH);
-                            this.stack.Push(new CrplCore.Data(data15));
+                            int x = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_WIDTH);
+                            this.stack.Push(new CrplCore.Data(x));
                             break;
                         }
                     case CrplCore.STATEMENT.RANDYCOORD:
                         {
-                            int data16 = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_HEIGHT);
-                            this.stack.Push(new CrplCore.Data(data16));
+                            int y = (int)(GameSpace.instance.RandDouble() * (double)GameSpace.GAMESPACE_HEIGHT);
+                            this.stack.Push(new CrplCore.Data(y));
                             break;
                         }
                     case CrplCore.STATEMENT.RANDUNITCOORDS:
                         {
-                            int data17;
-                            int data18;
-                            if (this.GetRandomUnit(out data17, out data18))
+                            int x;
+                            int y;
+                            if (this.GetRandomUnit(out x, out y))
                             {
-                                this.stack.Push(new CrplCore.Data(data17));
-                                this.stack.Push(new CrplCore.Data(data18));
+                                this.stack.Push(new CrplCore.Data(x));
+                                this.stack.Push(new CrplCore.Data(y));
                             }
                             else
                             {
@@ -1305,22 +1305,22 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETCURRENTCOORDS:
                         {
-                            int intFromStack34 = this.GetIntFromStack();
-                            int intFromStack35 = this.GetIntFromStack();
-                            this.baseUnit.coordX = GameSpace.instance.GetWorldX(intFromStack35);
-                            this.baseUnit.coordY = GameSpace.instance.GetWorldY(intFromStack34);
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.baseUnit.coordX = GameSpace.instance.GetWorldX(x);
+                            this.baseUnit.coordY = GameSpace.instance.GetWorldY(y);
                             break;
                         }
                     case CrplCore.STATEMENT.SETCURRENTX:
                         {
-                            int intFromStack36 = this.GetIntFromStack();
-                            this.baseUnit.coordX = GameSpace.instance.GetWorldX(intFromStack36);
+                            int x = this.GetIntFromStack();
+                            this.baseUnit.coordX = GameSpace.instance.GetWorldX(x);
                             break;
                         }
                     case CrplCore.STATEMENT.SETCURRENTY:
                         {
-                            int intFromStack37 = this.GetIntFromStack();
-                            this.baseUnit.coordY = GameSpace.instance.GetWorldY(intFromStack37);
+                            int y = this.GetIntFromStack();
+                            this.baseUnit.coordY = GameSpace.instance.GetWorldY(y);
                             break;
                         }
                     case CrplCore.STATEMENT.CURRENTPIXELCOORDS:
@@ -1334,68 +1334,68 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETSCREENMODE:
                         {
-                            int intFromStack38 = this.GetIntFromStack();
+                            int screenMode = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenMode = (intFromStack38 != 0);
+                                (this.baseUnit as CRPLTowerManager).screenMode = (screenMode != 0);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENCOORDS:
                         {
-                            float floatFromStack17 = this.GetFloatFromStack();
-                            float floatFromStack18 = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenX = floatFromStack18;
-                                (this.baseUnit as CRPLTowerManager).screenY = floatFromStack17;
+                                (this.baseUnit as CRPLTowerManager).screenX = x;
+                                (this.baseUnit as CRPLTowerManager).screenY = y;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENCOORDX:
                         {
-                            float floatFromStack19 = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenX = floatFromStack19;
+                                (this.baseUnit as CRPLTowerManager).screenX = x;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENCOORDY:
                         {
-                            float floatFromStack20 = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenY = floatFromStack20;
+                                (this.baseUnit as CRPLTowerManager).screenY = y;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENPIXELCOORDS:
                         {
-                            int intFromStack39 = this.GetIntFromStack();
-                            int intFromStack40 = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenX = (float)intFromStack40 / (float)Screen.width;
-                                (this.baseUnit as CRPLTowerManager).screenY = (float)intFromStack39 / (float)Screen.height;
+                                (this.baseUnit as CRPLTowerManager).screenX = (float)x / (float)Screen.width;
+                                (this.baseUnit as CRPLTowerManager).screenY = (float)y / (float)Screen.height;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENPIXELCOORDX:
                         {
-                            int intFromStack41 = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenX = (float)intFromStack41 / (float)Screen.width;
+                                (this.baseUnit as CRPLTowerManager).screenX = (float)x / (float)Screen.width;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCREENPIXELCOORDY:
                         {
-                            int intFromStack42 = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).screenY = (float)intFromStack42 / (float)Screen.height;
+                                (this.baseUnit as CRPLTowerManager).screenY = (float)y / (float)Screen.height;
                             }
                             break;
                         }
@@ -1407,153 +1407,153 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETTARGETOFFSETX:
                         {
-                            float floatFromStack21 = this.GetFloatFromStack();
-                            this.baseUnit.targetCoordOffsetX = floatFromStack21;
+                            float offset = this.GetFloatFromStack();
+                            this.baseUnit.targetCoordOffsetX = offset;
                             break;
                         }
                     case CrplCore.STATEMENT.SETTARGETOFFSETY:
                         {
-                            float floatFromStack22 = this.GetFloatFromStack();
-                            this.baseUnit.targetCoordOffsetY = floatFromStack22;
+                            float offset = this.GetFloatFromStack();
+                            this.baseUnit.targetCoordOffsetY = offset;
                             break;
                         }
                     case CrplCore.STATEMENT.GETUNITTARGETOFFSETX:
                         {
-                            int intFromStack43 = this.GetIntFromStack();
-                            UnitManager unitByUID2 = XMLHelper.GetUnitByUID(intFromStack43);
-                            if (unitByUID2 != null)
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                this.stack.Push(new CrplCore.Data(unitByUID2.targetCoordOffsetX));
+                                this.stack.Push(new CrplCore.Data(unit.targetCoordOffsetX));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETUNITTARGETOFFSETY:
                         {
-                            int intFromStack44 = this.GetIntFromStack();
-                            UnitManager unitByUID3 = XMLHelper.GetUnitByUID(intFromStack44);
-                            if (unitByUID3 != null)
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                this.stack.Push(new CrplCore.Data(unitByUID3.targetCoordOffsetY));
+                                this.stack.Push(new CrplCore.Data(unit.targetCoordOffsetY));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETUNITTARGETOFFSETX:
                         {
-                            float floatFromStack23 = this.GetFloatFromStack();
-                            int intFromStack45 = this.GetIntFromStack();
-                            UnitManager unitByUID4 = XMLHelper.GetUnitByUID(intFromStack45);
-                            if (unitByUID4 != null)
+                            float offset = this.GetFloatFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                unitByUID4.targetCoordOffsetX = floatFromStack23;
+                                unit.targetCoordOffsetX = offset;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETUNITTARGETOFFSETY:
                         {
-                            float floatFromStack24 = this.GetFloatFromStack();
-                            int intFromStack46 = this.GetIntFromStack();
-                            UnitManager unitByUID5 = XMLHelper.GetUnitByUID(intFromStack46);
-                            if (unitByUID5 != null)
+                            float offset = this.GetFloatFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                unitByUID5.targetCoordOffsetY = floatFromStack24;
+                                unit.targetCoordOffsetY = offset;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETUNITSELECTABLEOVERRIDE:
                         {
-                            int intFromStack47 = this.GetIntFromStack();
-                            int intFromStack48 = this.GetIntFromStack();
-                            UnitManager unitByUID6 = XMLHelper.GetUnitByUID(intFromStack48);
-                            if (unitByUID6 != null)
+                            int selectable = this.GetIntFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit != null)
                             {
-                                unitByUID6.overrideNoSelect = (intFromStack47 == 0);
+                                unit.overrideNoSelect = (selectable == 0);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.CELLTOPIXEL:
                         {
-                            int intFromStack49 = this.GetIntFromStack();
-                            int intFromStack50 = this.GetIntFromStack();
-                            float worldX = GameSpace.instance.GetWorldX(intFromStack50);
-                            float worldY = GameSpace.instance.GetWorldY(intFromStack49);
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            float worldX = GameSpace.instance.GetWorldX(x);
+                            float worldY = GameSpace.instance.GetWorldY(y);
                             this.stack.Push(new CrplCore.Data(worldX));
                             this.stack.Push(new CrplCore.Data(worldY));
                             break;
                         }
                     case CrplCore.STATEMENT.PIXELTOCELL:
                         {
-                            float floatFromStack25 = this.GetFloatFromStack();
-                            float floatFromStack26 = this.GetFloatFromStack();
-                            float gameSpaceX = GameSpace.instance.GetGameSpaceX(floatFromStack26);
-                            float gameSpaceY = GameSpace.instance.GetGameSpaceY(floatFromStack25);
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            float gameSpaceX = GameSpace.instance.GetGameSpaceX(x);
+                            float gameSpaceY = GameSpace.instance.GetGameSpaceY(y);
                             this.stack.Push(new CrplCore.Data(gameSpaceX));
                             this.stack.Push(new CrplCore.Data(gameSpaceY));
                             break;
                         }
                     case CrplCore.STATEMENT.CREATERUNNER:
                         {
-                            float floatFromStack27 = this.GetFloatFromStack();
-                            float floatFromStack28 = this.GetFloatFromStack();
-                            float floatFromStack29 = this.GetFloatFromStack();
-                            int intFromStack51 = this.GetIntFromStack();
-                            int intFromStack52 = this.GetIntFromStack();
-                            this.CreateRunner(intFromStack52, intFromStack51, floatFromStack29, floatFromStack28, this.GetCreeperFromFloat(floatFromStack27));
+                            float payload = this.GetFloatFromStack();
+                            float health = this.GetFloatFromStack();
+                            float speed = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.CreateRunner(x, y, speed, health, this.GetCreeperFromFloat(payload));
                             break;
                         }
                     case CrplCore.STATEMENT.CREATESPORE:
                         {
-                            float floatFromStack30 = this.GetFloatFromStack();
-                            float floatFromStack31 = this.GetFloatFromStack();
-                            int intFromStack53 = this.GetIntFromStack();
-                            int intFromStack54 = this.GetIntFromStack();
-                            int intFromStack55 = this.GetIntFromStack();
-                            int intFromStack56 = this.GetIntFromStack();
-                            this.CreateSpore(intFromStack56, intFromStack55, intFromStack54, intFromStack53, floatFromStack31, this.GetCreeperFromFloat(floatFromStack30));
+                            float payload = this.GetFloatFromStack();
+                            float health = this.GetFloatFromStack();
+                            int targetY = this.GetIntFromStack();
+                            int targetX = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.CreateSpore(x, y, targetX, targetY, health, this.GetCreeperFromFloat(payload));
                             break;
                         }
                     case CrplCore.STATEMENT.CREATEEFFECT:
                         {
-                            float floatFromStack32 = this.GetFloatFromStack();
-                            float floatFromStack33 = this.GetFloatFromStack();
-                            float floatFromStack34 = this.GetFloatFromStack();
-                            float floatFromStack35 = this.GetFloatFromStack();
-                            float floatFromStack36 = this.GetFloatFromStack();
-                            float floatFromStack37 = this.GetFloatFromStack();
-                            int intFromStack57 = this.GetIntFromStack();
-                            this.CreateEffect(intFromStack57, floatFromStack37, floatFromStack36, floatFromStack35, floatFromStack34, floatFromStack33, floatFromStack32, -1);
+                            float speed = this.GetFloatFromStack();
+                            float scaleY = this.GetFloatFromStack();
+                            float scaleX = this.GetFloatFromStack();
+                            float z = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            int effectType = this.GetIntFromStack();
+                            this.CreateEffect(effectType, x, y, z, scaleX, scaleY, speed, -1);
                             break;
                         }
                     case CrplCore.STATEMENT.CREATEEFFECTCLIPPED:
                         {
-                            int intFromStack58 = this.GetIntFromStack();
-                            float floatFromStack38 = this.GetFloatFromStack();
-                            float floatFromStack39 = this.GetFloatFromStack();
-                            float floatFromStack40 = this.GetFloatFromStack();
-                            float floatFromStack41 = this.GetFloatFromStack();
-                            float floatFromStack42 = this.GetFloatFromStack();
-                            float floatFromStack43 = this.GetFloatFromStack();
-                            int intFromStack59 = this.GetIntFromStack();
-                            this.CreateEffect(intFromStack59, floatFromStack43, floatFromStack42, floatFromStack41, floatFromStack40, floatFromStack39, floatFromStack38, intFromStack58);
+                            int abortTime = this.GetIntFromStack();
+                            float speed = this.GetFloatFromStack();
+                            float scaleY = this.GetFloatFromStack();
+                            float scaleX = this.GetFloatFromStack();
+                            float z = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            int effectType = this.GetIntFromStack();
+                            this.CreateEffect(effectType, x, y, z, scaleX, scaleY, speed, abortTime);
                             break;
                         }
                     case CrplCore.STATEMENT.CREATEMIST:
                         {
-                            int intFromStack60 = this.GetIntFromStack();
-                            int intFromStack61 = this.GetIntFromStack();
-                            int intFromStack62 = this.GetIntFromStack();
-                            float floatFromStack44 = this.GetFloatFromStack();
-                            float floatFromStack45 = this.GetFloatFromStack();
-                            float floatFromStack46 = this.GetFloatFromStack();
-                            MistManager.GetMist(floatFromStack46, floatFromStack45, floatFromStack44, new Color((float)intFromStack62 / 255f, (float)intFromStack61 / 255f, (float)intFromStack60 / 255f));
+                            int blue = this.GetIntFromStack();
+                            int green = this.GetIntFromStack();
+                            int red = this.GetIntFromStack();
+                            float z = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            MistManager.GetMist(x, y, z, new Color((float)red / 255f, (float)green / 255f, (float)blue / 255f));
                             break;
                         }
                     case CrplCore.STATEMENT.GETDIGITALIS:
                         {
-                            int intFromStack63 = this.GetIntFromStack();
-                            int intFromStack64 = this.GetIntFromStack();
-                            if (intFromStack64 >= 0 && intFromStack63 >= 0 && intFromStack64 < GameSpace.GAMESPACE_WIDTH && intFromStack63 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(this.GetFloatFromCreeper(GameSpace.instance.digitalis.GetDigitalis(intFromStack64, intFromStack63))));
+                                this.stack.Push(new CrplCore.Data(this.GetFloatFromCreeper(GameSpace.instance.digitalis.GetDigitalis(x, y))));
                             }
                             else
                             {
@@ -1563,27 +1563,27 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETDIGITALIS:
                         {
-                            float floatFromStack47 = this.GetFloatFromStack();
-                            int intFromStack65 = this.GetIntFromStack();
-                            int intFromStack66 = this.GetIntFromStack();
-                            if (intFromStack66 >= 0 && intFromStack65 >= 0 && intFromStack66 < GameSpace.GAMESPACE_WIDTH && intFromStack65 < GameSpace.GAMESPACE_HEIGHT && GameSpace.instance.digitalis.growthData[intFromStack66 + intFromStack65 * GameSpace.GAMESPACE_WIDTH])
+                            float amount = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT && GameSpace.instance.digitalis.growthData[x + y * GameSpace.GAMESPACE_WIDTH])
                             {
-                                int num11 = (int)(1000000f * floatFromStack47);
-                                if (floatFromStack47 < 0f)
+                                int raw = (int)(1000000f * amount);
+                                if (amount < 0f)
                                 {
-                                    num11 = -1000000;
+                                    raw = -1000000;
                                 }
-                                GameSpace.instance.digitalis.digitalisData[intFromStack66 + intFromStack65 * GameSpace.GAMESPACE_WIDTH] = num11;
+                                GameSpace.instance.digitalis.digitalisData[x + y * GameSpace.GAMESPACE_WIDTH] = raw;
                             }
                         }
                         break;
                     case CrplCore.STATEMENT.GETDIGITALISRAW:
                         {
-                            int intFromStack67 = this.GetIntFromStack();
-                            int intFromStack68 = this.GetIntFromStack();
-                            if (intFromStack68 >= 0 && intFromStack67 >= 0 && intFromStack68 < GameSpace.GAMESPACE_WIDTH && intFromStack67 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.GetDigitalis(intFromStack68, intFromStack67)));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.GetDigitalis(x, y)));
                             }
                             else
                             {
@@ -1593,22 +1593,22 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETDIGITALISRAW:
                         {
-                            int intFromStack69 = this.GetIntFromStack();
-                            int intFromStack70 = this.GetIntFromStack();
-                            int intFromStack71 = this.GetIntFromStack();
-                            if (intFromStack71 >= 0 && intFromStack70 >= 0 && intFromStack71 < GameSpace.GAMESPACE_WIDTH && intFromStack70 < GameSpace.GAMESPACE_HEIGHT && GameSpace.instance.digitalis.growthData[intFromStack71 + intFromStack70 * GameSpace.GAMESPACE_WIDTH])
+                            int amount = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT && GameSpace.instance.digitalis.growthData[x + y * GameSpace.GAMESPACE_WIDTH])
                             {
-                                GameSpace.instance.digitalis.digitalisData[intFromStack71 + intFromStack70 * GameSpace.GAMESPACE_WIDTH] = intFromStack69;
+                                GameSpace.instance.digitalis.digitalisData[x + y * GameSpace.GAMESPACE_WIDTH] = amount;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETDIGITALISGROWTH:
                         {
-                            int intFromStack72 = this.GetIntFromStack();
-                            int intFromStack73 = this.GetIntFromStack();
-                            if (intFromStack73 >= 0 && intFromStack72 >= 0 && intFromStack73 < GameSpace.GAMESPACE_WIDTH && intFromStack72 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.GetGrowthSpot(intFromStack73, intFromStack72) ? 1 : 0));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.GetGrowthSpot(x, y) ? 1 : 0));
                             }
                             else
                             {
@@ -1618,18 +1618,18 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETDIGITALISGROWTH:
                         {
-                            int intFromStack74 = this.GetIntFromStack();
-                            int intFromStack75 = this.GetIntFromStack();
-                            int intFromStack76 = this.GetIntFromStack();
-                            if (intFromStack76 >= 0 && intFromStack75 >= 0 && intFromStack76 < GameSpace.GAMESPACE_WIDTH && intFromStack75 < GameSpace.GAMESPACE_HEIGHT)
+                            int growth = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                if (intFromStack74 != 0)
+                                if (growth != 0)
                                 {
-                                    GameSpace.instance.digitalis.AddGrowthSpot(intFromStack76, intFromStack75, false);
+                                    GameSpace.instance.digitalis.AddGrowthSpot(x, y, false);
                                 }
                                 else
                                 {
-                                    GameSpace.instance.digitalis.RemoveGrowthSpot(intFromStack76, intFromStack75, false);
+                                    GameSpace.instance.digitalis.RemoveGrowthSpot(x, y, false);
                                 }
                                 GameSpace.instance.digitalis.forceRefresh = true;
                             }
@@ -1637,123 +1637,123 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.ISDIGITALISCONNECTED:
                         {
-                            int intFromStack77 = this.GetIntFromStack();
-                            int intFromStack78 = this.GetIntFromStack();
-                            this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.IsConnected(intFromStack78, intFromStack77) ? 1 : 0));
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.stack.Push(new CrplCore.Data(GameSpace.instance.digitalis.IsConnected(x, y) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.GETCREEPER:
                         {
-                            int intFromStack79 = this.GetIntFromStack();
-                            int intFromStack80 = this.GetIntFromStack();
-                            int creeper = GameSpace.instance.creeperSimulation.GetCreeper(intFromStack80, intFromStack79, false);
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            int creeper = GameSpace.instance.creeperSimulation.GetCreeper(x, y, false);
                             this.stack.Push(new CrplCore.Data(this.GetFloatFromCreeper(creeper)));
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPER:
                         {
-                            float floatFromStack48 = this.GetFloatFromStack();
-                            int intFromStack81 = this.GetIntFromStack();
-                            int intFromStack82 = this.GetIntFromStack();
-                            if (intFromStack82 >= 0 && intFromStack81 >= 0 && intFromStack82 < GameSpace.GAMESPACE_WIDTH && intFromStack81 < GameSpace.GAMESPACE_HEIGHT)
+                            float amount = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                GameSpace.instance.creeperSimulation.SetCreeper(this.GetCreeperFromFloat(floatFromStack48), intFromStack82, intFromStack81, false);
+                                GameSpace.instance.creeperSimulation.SetCreeper(this.GetCreeperFromFloat(amount), x, y, false);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERNOLOWER:
                         {
-                            float floatFromStack49 = this.GetFloatFromStack();
-                            int intFromStack83 = this.GetIntFromStack();
-                            int intFromStack84 = this.GetIntFromStack();
-                            if (intFromStack84 >= 0 && intFromStack83 >= 0 && intFromStack84 < GameSpace.GAMESPACE_WIDTH && intFromStack83 < GameSpace.GAMESPACE_HEIGHT)
+                            float amount = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                GameSpace.instance.creeperSimulation.SetCreeper(this.GetCreeperFromFloat(floatFromStack49), intFromStack84, intFromStack83, true);
+                                GameSpace.instance.creeperSimulation.SetCreeper(this.GetCreeperFromFloat(amount), x, y, true);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.ADDCREEPER:
                         {
-                            float floatFromStack50 = this.GetFloatFromStack();
-                            int intFromStack85 = this.GetIntFromStack();
-                            int intFromStack86 = this.GetIntFromStack();
-                            GameSpace.instance.creeperSimulation.AddCreeper(intFromStack86, intFromStack85, this.GetCreeperFromFloat(floatFromStack50), true, false);
+                            float amount = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            GameSpace.instance.creeperSimulation.AddCreeper(x, y, this.GetCreeperFromFloat(amount), true, false);
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATE:
                         {
-                            float floatFromStack51 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_RL = floatFromStack51 / 5f;
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_UD = floatFromStack51 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_RL = rate / 5f;
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_UD = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATERL:
                         {
-                            float floatFromStack52 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_RL = floatFromStack52 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_RL = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATEUD:
                         {
-                            float floatFromStack53 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_UD = floatFromStack53 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_UD = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATEONDIGITALIS:
                         {
-                            float floatFromStack54 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_RL = floatFromStack54 / 5f;
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_UD = floatFromStack54 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_RL = rate / 5f;
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_UD = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATEONDIGITALISRL:
                         {
-                            float floatFromStack55 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_RL = floatFromStack55 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_RL = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERFLOWRATEONDIGITALISUD:
                         {
-                            float floatFromStack56 = this.GetFloatFromStack();
-                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_UD = floatFromStack56 / 5f;
+                            float rate = this.GetFloatFromStack();
+                            GameSpace.instance.creeperSimulation.TRANSFER_MUL_DIG_UD = rate / 5f;
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPEREVAPORATIONLIMIT:
                         {
-                            int intFromStack87 = this.GetIntFromStack();
-                            if (intFromStack87 >= 0 && intFromStack87 <= 2147483647)
+                            int limit = this.GetIntFromStack();
+                            if (limit >= 0 && limit <= 2147483647)
                             {
-                                GameSpace.instance.creeperSimulation.MIN_HEAT = intFromStack87;
+                                GameSpace.instance.creeperSimulation.MIN_HEAT = limit;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERMAX:
                         {
-                            int intFromStack88 = this.GetIntFromStack();
-                            if (intFromStack88 >= 0 && intFromStack88 <= 2147483647)
+                            int max = this.GetIntFromStack();
+                            if (max >= 0 && max <= 2147483647)
                             {
-                                GameSpace.instance.creeperSimulation.MAX_HEAT = intFromStack88;
+                                GameSpace.instance.creeperSimulation.MAX_HEAT = max;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETANTICREEPERMAX:
                         {
-                            int intFromStack89 = this.GetIntFromStack();
-                            if (intFromStack89 >= 0 && intFromStack89 <= 2147483647)
+                            int max = this.GetIntFromStack();
+                            if (max >= 0 && max <= 2147483647)
                             {
-                                GameSpace.instance.creeperSimulation.MAX_ACHEAT = intFromStack89;
+                                GameSpace.instance.creeperSimulation.MAX_ACHEAT = max;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETCREEPERCOLORS:
                         {
-                            int intFromStack90 = this.GetIntFromStack();
-                            int intFromStack91 = this.GetIntFromStack();
-                            int intFromStack92 = this.GetIntFromStack();
-                            int intFromStack93 = this.GetIntFromStack();
-                            int intFromStack94 = this.GetIntFromStack();
-                            int intFromStack95 = this.GetIntFromStack();
-                            GameSpace.instance.creeperSimulation.RefreshCreeperTexture((float)intFromStack95 / 255f, (float)intFromStack94 / 255f, (float)intFromStack93 / 255f, (float)intFromStack92 / 255f, (float)intFromStack91 / 255f, (float)intFromStack90 / 255f);
+                            int acBlue = this.GetIntFromStack();
+                            int acGreen = this.GetIntFromStack();
+                            int acRed = this.GetIntFromStack();
+                            int blue = this.GetIntFromStack();
+                            int green = this.GetIntFromStack();
+                            int red = this.GetIntFromStack();
+                            GameSpace.instance.creeperSimulation.RefreshCreeperTexture((float)red / 255f, (float)green / 255f, (float)blue / 255f, (float)acRed / 255f, (float)acGreen / 255f, (float)acBlue / 255f);
                             break;
                         }
                     case CrplCore.STATEMENT.GETCREEPERCOLORS:
@@ -1766,78 +1766,78 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.FLOODFILLTERRAIN:
                         {
-                            int intFromStack96 = this.GetIntFromStack();
-                            int intFromStack97 = this.GetIntFromStack();
-                            int intFromStack98 = this.GetIntFromStack();
-                            int intFromStack99 = this.GetIntFromStack();
-                            int intFromStack100 = this.GetIntFromStack();
-                            int intFromStack101 = this.GetIntFromStack();
-                            int intFromStack102 = this.GetIntFromStack();
-                            if (intFromStack100 < 0)
+                            int limit = this.GetIntFromStack();
+                            int fullCellsOnly = this.GetIntFromStack();
+                            int avoidOccupied = this.GetIntFromStack();
+                            int maxHeight = this.GetIntFromStack();
+                            int minHeight = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (minHeight < 0)
                             {
-                                intFromStack100 = 500;
+                                minHeight = 500;
                             }
                             else
                             {
-                                intFromStack100--;
+                                minHeight--;
                             }
-                            if (intFromStack99 < 0)
+                            if (maxHeight < 0)
                             {
-                                intFromStack99 = 500;
+                                maxHeight = 500;
                             }
                             else
                             {
-                                intFromStack99--;
+                                maxHeight--;
                             }
-                            if (intFromStack96 < 0)
+                            if (limit < 0)
                             {
-                                intFromStack96 = int.MaxValue;
+                                limit = int.MaxValue;
                             }
-                            if (intFromStack102 < 0 || intFromStack101 < 0 || intFromStack102 >= GameSpace.GAMESPACE_WIDTH || intFromStack101 >= GameSpace.GAMESPACE_HEIGHT)
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(new List<CrplCore.Data>()));
                             }
                             else
                             {
-                                List<CrplCore.Data> value3;
-                                this.FloodFillTerrain(intFromStack102 + intFromStack101 * GameSpace.GAMESPACE_WIDTH, intFromStack100, intFromStack99, intFromStack98 == 1, intFromStack97 == 1, intFromStack96, out value3);
-                                this.stack.Push(new CrplCore.Data(value3));
+                                List<CrplCore.Data> cells;
+                                this.FloodFillTerrain(x + y * GameSpace.GAMESPACE_WIDTH, minHeight, maxHeight, avoidOccupied == 1, fullCellsOnly == 1, limit, out cells);
+                                this.stack.Push(new CrplCore.Data(cells));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.PATHFINDTERRAIN:
                         {
-                            int intFromStack103 = this.GetIntFromStack();
-                            int intFromStack104 = this.GetIntFromStack();
-                            int intFromStack105 = this.GetIntFromStack();
-                            int intFromStack106 = this.GetIntFromStack();
-                            int intFromStack107 = this.GetIntFromStack();
-                            int intFromStack108 = this.GetIntFromStack();
-                            int intFromStack109 = this.GetIntFromStack();
-                            int intFromStack110 = this.GetIntFromStack();
-                            if (intFromStack106 < 0)
+                            int fullCellsOnly = this.GetIntFromStack();
+                            int avoidOccupied = this.GetIntFromStack();
+                            int maxHeight = this.GetIntFromStack();
+                            int minHeight = this.GetIntFromStack();
+                            int goalY = this.GetIntFromStack();
+                            int goalX = this.GetIntFromStack();
+                            int startY = this.GetIntFromStack();
+                            int startX = this.GetIntFromStack();
+                            if (minHeight < 0)
                             {
-                                intFromStack106 = 500;
+                                minHeight = 500;
                             }
                             else
                             {
-                                intFromStack106--;
+                                minHeight--;
                             }
-                            if (intFromStack105 < 0)
+                            if (maxHeight < 0)
                             {
-                                intFromStack105 = 500;
+                                maxHeight = 500;
                             }
                             else
                             {
-                                intFromStack105--;
+                                maxHeight--;
                             }
-                            if (intFromStack110 < 0 || intFromStack109 < 0 || intFromStack110 >= GameSpace.GAMESPACE_WIDTH || intFromStack109 >= GameSpace.GAMESPACE_HEIGHT || intFromStack108 < 0 || intFromStack107 < 0 || intFromStack108 >= GameSpace.GAMESPACE_WIDTH || intFromStack107 >= GameSpace.GAMESPACE_HEIGHT)
+                            if (startX < 0 || startY < 0 || startX >= GameSpace.GAMESPACE_WIDTH || startY >= GameSpace.GAMESPACE_HEIGHT || goalX < 0 || goalY < 0 || goalX >= GameSpace.GAMESPACE_WIDTH || goalY >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(new List<CrplCore.Data>()));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(this.GetCourseTerrain(intFromStack110 + intFromStack109 * GameSpace.GAMESPACE_WIDTH, intFromStack108 + intFromStack107 * GameSpace.GAMESPACE_WIDTH, intFromStack106, intFromStack105, intFromStack104 == 1, intFromStack103 == 1)));
+                                this.stack.Push(new CrplCore.Data(this.GetCourseTerrain(startX + startY * GameSpace.GAMESPACE_WIDTH, goalX + goalY * GameSpace.GAMESPACE_WIDTH, minHeight, maxHeight, avoidOccupied == 1, fullCellsOnly == 1)));
                             }
                             break;
                         }
