@@ -1843,25 +1843,25 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.ISCREEPERINRANGE:
                         {
-                            int intFromStack111 = this.GetIntFromStack();
-                            int intFromStack112 = this.GetIntFromStack();
-                            int intFromStack113 = this.GetIntFromStack();
-                            int intFromStack114 = this.GetIntFromStack();
-                            int intFromStack115 = this.GetIntFromStack();
-                            int intFromStack116 = this.GetIntFromStack();
-                            int intFromStack117 = this.GetIntFromStack();
-                            this.stack.Push(new CrplCore.Data(this.IsCreeperInRange(intFromStack117, intFromStack116, intFromStack115, intFromStack114, intFromStack113 != 0, intFromStack112 != 0, intFromStack111 != 0) ? 1 : 0));
+                            int antiCreeper = this.GetIntFromStack();
+                            int square = this.GetIntFromStack();
+                            int lessThan = this.GetIntFromStack();
+                            int amount = this.GetIntFromStack();
+                            int range = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.stack.Push(new CrplCore.Data(this.IsCreeperInRange(x, y, range, amount, lessThan != 0, square != 0, antiCreeper != 0) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.DAMAGECREEPER:
                         {
-                            int intFromStack118 = this.GetIntFromStack();
-                            int value4 = this.GetIntFromStack();
-                            int intFromStack119 = this.GetIntFromStack();
-                            int intFromStack120 = this.GetIntFromStack();
-                            int intFromStack121 = this.GetIntFromStack();
-                            int intFromStack122 = this.GetIntFromStack();
-                            GameSpace.instance.creeperSimulation.DamageCreeper(intFromStack122, intFromStack121, intFromStack120, intFromStack119, -value4, intFromStack118 != 0);
+                            int followTerrain = this.GetIntFromStack();
+                            int amount = this.GetIntFromStack();
+                            int maxDist = this.GetIntFromStack();
+                            int count = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            GameSpace.instance.creeperSimulation.DamageCreeper(x, y, count, maxDist, -amount, followTerrain != 0);
                             break;
                         }
                     case CrplCore.STATEMENT.GETDEEPESTCREEPERCELL:
@@ -1881,18 +1881,18 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETNEARESTGROUNDENEMY:
                         {
-                            int intFromStack123 = this.GetIntFromStack();
-                            int intFromStack124 = this.GetIntFromStack();
-                            int intFromStack125 = this.GetIntFromStack();
-                            int intFromStack126 = this.GetIntFromStack();
-                            int intFromStack127 = this.GetIntFromStack();
-                            int intFromStack128 = this.GetIntFromStack();
-                            int intFromStack129 = this.GetIntFromStack();
-                            int data19;
-                            int data20;
-                            this.GetNearestGroundEnemy(intFromStack129, intFromStack128, intFromStack127, intFromStack126 != 0, intFromStack125 != 0, intFromStack124 != 0, intFromStack123 != 0, out data19, out data20);
-                            this.stack.Push(new CrplCore.Data(data19));
-                            this.stack.Push(new CrplCore.Data(data20));
+                            int antiCreeper = this.GetIntFromStack();
+                            int digitalis = this.GetIntFromStack();
+                            int creeper = this.GetIntFromStack();
+                            int los = this.GetIntFromStack();
+                            int range = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            int enemyX;
+                            int enemyY;
+                            this.GetNearestGroundEnemy(x, y, range, los != 0, creeper != 0, digitalis != 0, antiCreeper != 0, out enemyX, out enemyY);
+                            this.stack.Push(new CrplCore.Data(enemyX));
+                            this.stack.Push(new CrplCore.Data(enemyY));
                             break;
                         }
                     case CrplCore.STATEMENT.GETRUNNERCOUNT:
@@ -1903,84 +1903,84 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.GETCOMMANDNODECOUNT:
                         {
-                            int num12 = 0;
+                            int count = 0;
                             using (List<CommandNodeManager>.Enumerator enumerator = GameSpace.instance.commandNodes.GetEnumerator())
                             {
                                 while (enumerator.MoveNext())
                                 {
                                     if (!enumerator.Current.destroyed)
                                     {
-                                        num12++;
+                                        count++;
                                     }
                                 }
                             }
-                            this.stack.Push(new CrplCore.Data(num12));
+                            this.stack.Push(new CrplCore.Data(count));
                             break;
                         }
                     case CrplCore.STATEMENT.GETUNITCOUNTINRANGE:
                         {
-                            float floatFromStack57 = this.GetFloatFromStack();
-                            int intFromStack130 = this.GetIntFromStack();
-                            int intFromStack131 = this.GetIntFromStack();
-                            int unitCount = this.GetUnitCount(intFromStack131, intFromStack130, floatFromStack57);
+                            float range = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            int unitCount = this.GetUnitCount(x, y, range);
                             this.stack.Push(new CrplCore.Data(unitCount));
                             break;
                         }
                     case CrplCore.STATEMENT.ISTERRAINLOS:
                         {
-                            int intFromStack132 = this.GetIntFromStack();
-                            int intFromStack133 = this.GetIntFromStack();
-                            int intFromStack134 = this.GetIntFromStack();
-                            int intFromStack135 = this.GetIntFromStack();
-                            if (intFromStack132 < 0 || intFromStack133 < 0 || intFromStack132 >= GameSpace.GAMESPACE_WIDTH || intFromStack133 >= GameSpace.GAMESPACE_HEIGHT || intFromStack134 < 0 || intFromStack135 < 0 || intFromStack134 >= GameSpace.GAMESPACE_WIDTH || intFromStack135 >= GameSpace.GAMESPACE_HEIGHT)
+                            int toY = this.GetIntFromStack();
+                            int toX = this.GetIntFromStack();
+                            int fromY = this.GetIntFromStack();
+                            int fromX = this.GetIntFromStack();
+                            if (toY < 0 || toX < 0 || toY >= GameSpace.GAMESPACE_WIDTH || toX >= GameSpace.GAMESPACE_HEIGHT || fromY < 0 || fromX < 0 || fromY >= GameSpace.GAMESPACE_WIDTH || fromX >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(Util.hasLOS(intFromStack135, intFromStack134, intFromStack133, intFromStack132, false, false) ? 1 : 0));
+                                this.stack.Push(new CrplCore.Data(Util.hasLOS(fromX, fromY, toX, toY, false, false) ? 1 : 0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETALLUNITSINRANGE:
                         {
-                            int intFromStack136 = this.GetIntFromStack();
-                            float interval = this.GetFloatFromStack();
-                            int intFromStack137 = this.GetIntFromStack();
-                            int intFromStack138 = this.GetIntFromStack();
-                            this.GetAllUnitsInRange(intFromStack138, intFromStack137, interval, intFromStack136 != 0);
+                            int square = this.GetIntFromStack();
+                            float range = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.GetAllUnitsInRange(x, y, range, square != 0);
                             break;
                         }
                     case CrplCore.STATEMENT.GETUNITSINRANGE:
                         {
-                            float interval2 = this.GetFloatFromStack();
-                            int intFromStack139 = this.GetIntFromStack();
-                            int intFromStack140 = this.GetIntFromStack();
-                            this.GetUnitsInRange(intFromStack140, intFromStack139, interval2, false);
+                            float range = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.GetUnitsInRange(x, y, range, false);
                             break;
                         }
                     case CrplCore.STATEMENT.GETENEMYUNITSINRANGE:
                         {
-                            float interval3 = this.GetFloatFromStack();
-                            int intFromStack141 = this.GetIntFromStack();
-                            int intFromStack142 = this.GetIntFromStack();
-                            this.GetUnitsInRange(intFromStack142, intFromStack141, interval3, true);
+                            float range = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.GetUnitsInRange(x, y, range, true);
                             break;
                         }
                     case CrplCore.STATEMENT.GETCORESWITHVAR:
                         {
-                            CrplCore.Data data21;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                data21 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                data21 = new CrplCore.Data();
+                                value = new CrplCore.Data();
                                 this.traceQueue.Enqueue("WARNING: Taking item from an empty stack: " + this.commands[this.currentCommandIndex].statement.ToString() + " at line " + command.lineNumber);
                             }
-                            string key4 = this.GetStringFromStack();
-                            HashSet<CRPLTowerManager> crplCoresWithVar = this.GetCrplCoresWithVar(key4, data21);
+                            string varName = this.GetStringFromStack();
+                            HashSet<CRPLTowerManager> crplCoresWithVar = this.GetCrplCoresWithVar(varName, value);
                             foreach (CRPLTowerManager crpltowerManager in crplCoresWithVar)
                             {
                                 this.stack.Push(new CrplCore.Data((int)crpltowerManager.unitUID));
@@ -1990,19 +1990,19 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETUNITAT:
                         {
-                            int intFromStack143 = this.GetIntFromStack();
-                            int intFromStack144 = this.GetIntFromStack();
-                            int unitAt = this.GetUnitAt(intFromStack144, intFromStack143);
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            int unitAt = this.GetUnitAt(x, y);
                             this.stack.Push(new CrplCore.Data(unitAt));
                             break;
                         }
                     case CrplCore.STATEMENT.GETTECHARTIFACTTYPE:
                         {
-                            int intFromStack145 = this.GetIntFromStack();
-                            UnitManager unitByUID7 = XMLHelper.GetUnitByUID(intFromStack145);
-                            if (unitByUID7 is TechArtifactManager)
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is TechArtifactManager)
                             {
-                                this.stack.Push(new CrplCore.Data((unitByUID7 as TechArtifactManager).techType.ToString()));
+                                this.stack.Push(new CrplCore.Data((unit as TechArtifactManager).techType.ToString()));
                             }
                             else
                             {
@@ -2012,14 +2012,14 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETTECHARTIFACTTYPE:
                         {
-                            string text8 = this.GetStringFromStack();
-                            int intFromStack146 = this.GetIntFromStack();
-                            UnitManager unitByUID8 = XMLHelper.GetUnitByUID(intFromStack146);
-                            if (unitByUID8 is TechArtifactManager)
+                            string techType = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is TechArtifactManager)
                             {
                                 try
                                 {
-                                    (unitByUID8 as TechArtifactManager).techType = (TechArtifactManager.TECH_TYPE)Enum.Parse(typeof(TechArtifactManager.TECH_TYPE), text8.ToUpper());
+                                    (unit as TechArtifactManager).techType = (TechArtifactManager.TECH_TYPE)Enum.Parse(typeof(TechArtifactManager.TECH_TYPE), techType.ToUpper());
                                 }
                                 catch (Exception)
                                 {
@@ -2029,29 +2029,29 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETTERRAIN:
                         {
-                            int num13 = this.GetIntFromStack();
-                            if (num13 != -1)
+                            int height = this.GetIntFromStack();
+                            if (height != -1)
                             {
-                                num13--;
+                                height--;
                             }
-                            int intFromStack147 = this.GetIntFromStack();
-                            int intFromStack148 = this.GetIntFromStack();
-                            if (num13 >= -1 && num13 <= 9)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (height >= -1 && height <= 9)
                             {
-                                if (intFromStack148 >= 0 && intFromStack147 >= 0 && intFromStack148 < GameSpace.GAMESPACE_WIDTH && intFromStack147 < GameSpace.GAMESPACE_HEIGHT)
+                                if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                                 {
-                                    if (num13 == -1)
+                                    if (height == -1)
                                     {
-                                        num13 = 500;
+                                        height = 500;
                                     }
-                                    int num14 = GameSpace.instance.terrain.terrain[intFromStack148 + intFromStack147 * GameSpace.GAMESPACE_WIDTH];
-                                    GameSpace.instance.terrain.partialTerraform[intFromStack148 + intFromStack147 * GameSpace.GAMESPACE_WIDTH] = 0;
-                                    if (num13 != num14)
+                                    int currentHeight = GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
+                                    GameSpace.instance.terrain.partialTerraform[x + y * GameSpace.GAMESPACE_WIDTH] = 0;
+                                    if (height != currentHeight)
                                     {
-                                        GameSpace.instance.terrain.terrain[intFromStack148 + intFromStack147 * GameSpace.GAMESPACE_WIDTH] = num13;
+                                        GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH] = height;
                                         GameSpace.instance.terrain.PostProcessTerrain();
-                                        GameSpace.instance.terrain.RenderTerrain(intFromStack148, intFromStack147, 0, false);
-                                        this.UpdateCollectors(intFromStack148, intFromStack147);
+                                        GameSpace.instance.terrain.RenderTerrain(x, y, 0, false);
+                                        this.UpdateCollectors(x, y);
                                     }
                                 }
                             }
@@ -2059,183 +2059,183 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETVOID:
                         {
-                            int num15 = 500;
-                            int intFromStack149 = this.GetIntFromStack();
-                            int intFromStack150 = this.GetIntFromStack();
-                            if (intFromStack150 < 0 || intFromStack149 < 0 || intFromStack150 >= GameSpace.GAMESPACE_WIDTH || intFromStack149 >= GameSpace.GAMESPACE_HEIGHT)
+                            int voidHeight = 500;
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 break;
                             }
-                            int num16 = GameSpace.instance.terrain.terrain[intFromStack150 + intFromStack149 * GameSpace.GAMESPACE_WIDTH];
-                            if (num15 != num16)
+                            int currentHeight = GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
+                            if (voidHeight != currentHeight)
                             {
-                                GameSpace.instance.terrain.terraformLevels[intFromStack150 + intFromStack149 * GameSpace.GAMESPACE_WIDTH] = -1;
-                                GameSpace.instance.terrain.terrain[intFromStack150 + intFromStack149 * GameSpace.GAMESPACE_WIDTH] = num15;
+                                GameSpace.instance.terrain.terraformLevels[x + y * GameSpace.GAMESPACE_WIDTH] = -1;
+                                GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH] = voidHeight;
                                 GameSpace.instance.terrain.PostProcessTerrain();
-                                GameSpace.instance.terrain.RenderTerrain(intFromStack150, intFromStack149, 1, false);
-                                this.UpdateCollectors(intFromStack150, intFromStack149);
+                                GameSpace.instance.terrain.RenderTerrain(x, y, 1, false);
+                                this.UpdateCollectors(x, y);
                                 break;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETWALL:
                         {
-                            float num17 = this.GetFloatFromStack();
-                            int intFromStack151 = this.GetIntFromStack();
-                            int intFromStack152 = this.GetIntFromStack();
-                            if (num17 < 0f)
+                            float amount = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (amount < 0f)
                             {
-                                num17 = 0f;
+                                amount = 0f;
                             }
-                            if (num17 > 1f)
+                            if (amount > 1f)
                             {
-                                num17 = 1f;
+                                amount = 1f;
                             }
-                            if (intFromStack152 < 0 || intFromStack151 < 0 || intFromStack152 >= GameSpace.GAMESPACE_WIDTH || intFromStack151 >= GameSpace.GAMESPACE_HEIGHT)
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 break;
                             }
-                            int num18 = (int)(num17 * 1000000f);
-                            int num19 = GameSpace.instance.terrain.walls[intFromStack152 + intFromStack151 * GameSpace.GAMESPACE_WIDTH];
-                            if (num18 != num19)
+                            int wall = (int)(amount * 1000000f);
+                            int currentWall = GameSpace.instance.terrain.walls[x + y * GameSpace.GAMESPACE_WIDTH];
+                            if (wall != currentWall)
                             {
-                                GameSpace.instance.terrain.walls[intFromStack152 + intFromStack151 * GameSpace.GAMESPACE_WIDTH] = num18;
-                                this.UpdateCollectors(intFromStack152, intFromStack151);
+                                GameSpace.instance.terrain.walls[x + y * GameSpace.GAMESPACE_WIDTH] = wall;
+                                this.UpdateCollectors(x, y);
                                 GameSpace.instance.digitalis.forceRefresh = true;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETTERRAIN:
                         {
-                            int intFromStack153 = this.GetIntFromStack();
-                            int intFromStack154 = this.GetIntFromStack();
-                            if (intFromStack154 < 0 || intFromStack153 < 0 || intFromStack154 >= GameSpace.GAMESPACE_WIDTH || intFromStack153 >= GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(-1));
                             }
                             else
                             {
-                                int num20 = GameSpace.instance.terrain.terrain[intFromStack154 + intFromStack153 * GameSpace.GAMESPACE_WIDTH];
-                                if (num20 != 500)
+                                int height = GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
+                                if (height != 500)
                                 {
-                                    num20++;
+                                    height++;
                                 }
                                 else
                                 {
-                                    num20 = -1;
+                                    height = -1;
                                 }
-                                this.stack.Push(new CrplCore.Data(num20));
+                                this.stack.Push(new CrplCore.Data(height));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETVOID:
                         {
-                            int intFromStack155 = this.GetIntFromStack();
-                            int intFromStack156 = this.GetIntFromStack();
-                            if (intFromStack156 < 0 || intFromStack155 < 0 || intFromStack156 >= GameSpace.GAMESPACE_WIDTH || intFromStack155 >= GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(1));
                             }
                             else
                             {
-                                int num21 = GameSpace.instance.terrain.terrain[intFromStack156 + intFromStack155 * GameSpace.GAMESPACE_WIDTH];
-                                this.stack.Push(new CrplCore.Data((num21 == 500) ? 1 : 0));
+                                int height = GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
+                                this.stack.Push(new CrplCore.Data((height == 500) ? 1 : 0));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETWALL:
                         {
-                            int intFromStack157 = this.GetIntFromStack();
-                            int intFromStack158 = this.GetIntFromStack();
-                            if (intFromStack158 < 0 || intFromStack157 < 0 || intFromStack158 >= GameSpace.GAMESPACE_WIDTH || intFromStack157 >= GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             else
                             {
-                                int num22 = GameSpace.instance.terrain.walls[intFromStack158 + intFromStack157 * GameSpace.GAMESPACE_WIDTH];
-                                this.stack.Push(new CrplCore.Data(this.GetFloatFromCreeper(num22)));
+                                int wall = GameSpace.instance.terrain.walls[x + y * GameSpace.GAMESPACE_WIDTH];
+                                this.stack.Push(new CrplCore.Data(this.GetFloatFromCreeper(wall)));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETTERRAINOVERRIDE:
                         {
-                            int intFromStack159 = this.GetIntFromStack();
-                            int intFromStack160 = this.GetIntFromStack();
-                            int intFromStack161 = this.GetIntFromStack();
-                            if (intFromStack159 >= -1 && intFromStack159 <= 2147)
+                            int height = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (height >= -1 && height <= 2147)
                             {
-                                if (intFromStack161 >= 0 && intFromStack160 >= 0 && intFromStack161 < GameSpace.GAMESPACE_WIDTH && intFromStack160 < GameSpace.GAMESPACE_HEIGHT)
+                                if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                                 {
-                                    GameSpace.instance.creeperSimulation.terrainOverride[intFromStack161 + intFromStack160 * GameSpace.GAMESPACE_WIDTH] = intFromStack159;
+                                    GameSpace.instance.creeperSimulation.terrainOverride[x + y * GameSpace.GAMESPACE_WIDTH] = height;
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETTERRAINOVERRIDE:
                         {
-                            int intFromStack162 = this.GetIntFromStack();
-                            int intFromStack163 = this.GetIntFromStack();
-                            if (intFromStack163 < 0 || intFromStack162 < 0 || intFromStack163 >= GameSpace.GAMESPACE_WIDTH || intFromStack162 >= GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x < 0 || y < 0 || x >= GameSpace.GAMESPACE_WIDTH || y >= GameSpace.GAMESPACE_HEIGHT)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.terrainOverride[intFromStack163 + intFromStack162 * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.terrainOverride[x + y * GameSpace.GAMESPACE_WIDTH]));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETWIND:
                         {
-                            int intFromStack164 = this.GetIntFromStack();
-                            int intFromStack165 = this.GetIntFromStack();
-                            GameSpace.instance.creeperSimulation.RIGHTBIAS = intFromStack165;
-                            GameSpace.instance.creeperSimulation.DOWNBIAS = intFromStack164;
+                            int downBias = this.GetIntFromStack();
+                            int rightBias = this.GetIntFromStack();
+                            GameSpace.instance.creeperSimulation.RIGHTBIAS = rightBias;
+                            GameSpace.instance.creeperSimulation.DOWNBIAS = downBias;
                             break;
                         }
                     case CrplCore.STATEMENT.SETFIELDCELL:
                         {
-                            int intFromStack166 = this.GetIntFromStack();
-                            int intFromStack167 = this.GetIntFromStack();
-                            int intFromStack168 = this.GetIntFromStack();
-                            int intFromStack169 = this.GetIntFromStack();
-                            int intFromStack170 = this.GetIntFromStack();
-                            int intFromStack171 = this.GetIntFromStack();
-                            if (intFromStack171 >= 0 && intFromStack170 >= 0 && intFromStack171 < GameSpace.GAMESPACE_WIDTH && intFromStack170 < GameSpace.GAMESPACE_HEIGHT)
+                            int goodRightLeft = this.GetIntFromStack();
+                            int goodDownUp = this.GetIntFromStack();
+                            int evilRightLeft = this.GetIntFromStack();
+                            int evilDownUp = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                GameSpace.instance.creeperSimulation.fieldsEvilDownUp[intFromStack171 + intFromStack170 * GameSpace.GAMESPACE_WIDTH] = intFromStack169;
-                                GameSpace.instance.creeperSimulation.fieldsEvilRightLeft[intFromStack171 + intFromStack170 * GameSpace.GAMESPACE_WIDTH] = intFromStack168;
-                                GameSpace.instance.creeperSimulation.fieldsGoodDownUp[intFromStack171 + intFromStack170 * GameSpace.GAMESPACE_WIDTH] = intFromStack167;
-                                GameSpace.instance.creeperSimulation.fieldsGoodRightLeft[intFromStack171 + intFromStack170 * GameSpace.GAMESPACE_WIDTH] = intFromStack166;
+                                GameSpace.instance.creeperSimulation.fieldsEvilDownUp[x + y * GameSpace.GAMESPACE_WIDTH] = evilDownUp;
+                                GameSpace.instance.creeperSimulation.fieldsEvilRightLeft[x + y * GameSpace.GAMESPACE_WIDTH] = evilRightLeft;
+                                GameSpace.instance.creeperSimulation.fieldsGoodDownUp[x + y * GameSpace.GAMESPACE_WIDTH] = goodDownUp;
+                                GameSpace.instance.creeperSimulation.fieldsGoodRightLeft[x + y * GameSpace.GAMESPACE_WIDTH] = goodRightLeft;
                                 break;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETPINFIELDCELL:
                         {
-                            int intFromStack172 = this.GetIntFromStack();
-                            int intFromStack173 = this.GetIntFromStack();
-                            int intFromStack174 = this.GetIntFromStack();
-                            int intFromStack175 = this.GetIntFromStack();
-                            if (intFromStack175 >= 0 && intFromStack174 >= 0 && intFromStack175 < GameSpace.GAMESPACE_WIDTH && intFromStack174 < GameSpace.GAMESPACE_HEIGHT)
+                            int pinGood = this.GetIntFromStack();
+                            int pinEvil = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                GameSpace.instance.creeperSimulation.pinFieldsEvil[intFromStack175 + intFromStack174 * GameSpace.GAMESPACE_WIDTH] = intFromStack173;
-                                GameSpace.instance.creeperSimulation.pinFieldsGood[intFromStack175 + intFromStack174 * GameSpace.GAMESPACE_WIDTH] = intFromStack172;
+                                GameSpace.instance.creeperSimulation.pinFieldsEvil[x + y * GameSpace.GAMESPACE_WIDTH] = pinEvil;
+                                GameSpace.instance.creeperSimulation.pinFieldsGood[x + y * GameSpace.GAMESPACE_WIDTH] = pinGood;
                                 break;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETFIELDCELL:
                         {
-                            int intFromStack176 = this.GetIntFromStack();
-                            int intFromStack177 = this.GetIntFromStack();
-                            if (intFromStack177 >= 0 && intFromStack176 >= 0 && intFromStack177 < GameSpace.GAMESPACE_WIDTH && intFromStack176 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsEvilDownUp[intFromStack177 + intFromStack176 * GameSpace.GAMESPACE_WIDTH]));
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsEvilRightLeft[intFromStack177 + intFromStack176 * GameSpace.GAMESPACE_WIDTH]));
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsGoodDownUp[intFromStack177 + intFromStack176 * GameSpace.GAMESPACE_WIDTH]));
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsGoodRightLeft[intFromStack177 + intFromStack176 * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsEvilDownUp[x + y * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsEvilRightLeft[x + y * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsGoodDownUp[x + y * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.fieldsGoodRightLeft[x + y * GameSpace.GAMESPACE_WIDTH]));
                             }
                             else
                             {
@@ -2248,12 +2248,12 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETPINFIELDCELL:
                         {
-                            int intFromStack178 = this.GetIntFromStack();
-                            int intFromStack179 = this.GetIntFromStack();
-                            if (intFromStack179 >= 0 && intFromStack178 >= 0 && intFromStack179 < GameSpace.GAMESPACE_WIDTH && intFromStack178 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.pinFieldsEvil[intFromStack179 + intFromStack178 * GameSpace.GAMESPACE_WIDTH]));
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.pinFieldsGood[intFromStack179 + intFromStack178 * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.pinFieldsEvil[x + y * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.creeperSimulation.pinFieldsGood[x + y * GameSpace.GAMESPACE_WIDTH]));
                             }
                             else
                             {
@@ -2264,11 +2264,11 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETCELLOCCUPIEDCOUNT:
                         {
-                            int intFromStack180 = this.GetIntFromStack();
-                            int intFromStack181 = this.GetIntFromStack();
-                            if (intFromStack181 >= 0 && intFromStack180 >= 0 && intFromStack181 < GameSpace.GAMESPACE_WIDTH && intFromStack180 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                this.stack.Push(new CrplCore.Data(GameSpace.instance.occupiedMap[intFromStack181 + intFromStack180 * GameSpace.GAMESPACE_WIDTH]));
+                                this.stack.Push(new CrplCore.Data(GameSpace.instance.occupiedMap[x + y * GameSpace.GAMESPACE_WIDTH]));
                             }
                             else
                             {
@@ -2278,26 +2278,26 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETCELLOCCUPIEDCOUNT:
                         {
-                            int intFromStack182 = this.GetIntFromStack();
-                            int intFromStack183 = this.GetIntFromStack();
-                            int intFromStack184 = this.GetIntFromStack();
-                            if (intFromStack184 >= 0 && intFromStack183 >= 0 && intFromStack184 < GameSpace.GAMESPACE_WIDTH && intFromStack183 < GameSpace.GAMESPACE_HEIGHT)
+                            int count = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                GameSpace.instance.occupiedMap[intFromStack184 + intFromStack183 * GameSpace.GAMESPACE_WIDTH] = intFromStack182;
+                                GameSpace.instance.occupiedMap[x + y * GameSpace.GAMESPACE_WIDTH] = count;
                                 break;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.ENABLETOWERFIELD:
                         {
-                            int intFromStack185 = this.GetIntFromStack();
-                            float fs = this.GetFloatFromStack();
-                            int intFromStack186 = this.GetIntFromStack();
-                            int intFromStack187 = this.GetIntFromStack();
-                            int ld = this.GetIntFromStack();
+                            int linearDecay = this.GetIntFromStack();
+                            float angle = this.GetFloatFromStack();
+                            int goodStrength = this.GetIntFromStack();
+                            int evilStrength = this.GetIntFromStack();
+                            int radius = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).DeployField(ld, intFromStack187, intFromStack186, fs, intFromStack185 != 0);
+                                (this.baseUnit as CRPLTowerManager).DeployField(radius, evilStrength, goodStrength, angle, linearDecay != 0);
                             }
                             break;
                         }
@@ -2309,44 +2309,44 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.CREATEUNIT:
                         {
-                            int intFromStack188 = this.GetIntFromStack();
-                            int intFromStack189 = this.GetIntFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
                             string type = this.GetStringFromStack();
-                            this.stack.Push(new CrplCore.Data(this.CreateUnit(type, intFromStack189, intFromStack188)));
+                            this.stack.Push(new CrplCore.Data(this.CreateUnit(type, x, y)));
                             break;
                         }
                     case CrplCore.STATEMENT.ADDSCRIPTTOUNIT:
                         {
                             string path = this.GetStringFromStack();
-                            int fromUid = this.GetIntFromStack();
-                            this.AddScriptToUnit(fromUid, path);
+                            int uid = this.GetIntFromStack();
+                            this.AddScriptToUnit(uid, path);
                             break;
                         }
                     case CrplCore.STATEMENT.SETSCRIPTVAR:
                         {
-                            CrplCore.Data data22;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                data22 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                data22 = new CrplCore.Data();
+                                value = new CrplCore.Data();
                                 this.traceQueue.Enqueue("WARNING: Taking item from an empty stack: " + this.commands[this.currentCommandIndex].statement.ToString() + " at line " + command.lineNumber);
                             }
                             string varName = this.GetStringFromStack();
-                            string path2 = this.GetStringFromStack();
-                            int intFromStack190 = this.GetIntFromStack();
-                            this.SetScriptVar(intFromStack190, path2, varName, data22);
+                            string path = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            this.SetScriptVar(uid, path, varName, value);
                             break;
                         }
                     case CrplCore.STATEMENT.GETSCRIPTVAR:
                         {
-                            string varName2 = this.GetStringFromStack();
-                            string path3 = this.GetStringFromStack();
-                            int intFromStack191 = this.GetIntFromStack();
-                            CrplCore.Data data23 = this.GetScriptVar(intFromStack191, path3, varName2);
-                            this.stack.Push(data23);
+                            string varName = this.GetStringFromStack();
+                            string path = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            CrplCore.Data value = this.GetScriptVar(uid, path, varName);
+                            this.stack.Push(value);
                             break;
                         }
                     case CrplCore.STATEMENT.SELF:
@@ -2354,40 +2354,40 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.GETUNITATTRIBUTE:
                         {
-                            int intFromStack192 = this.GetIntFromStack();
-                            int intFromStack193 = this.GetIntFromStack();
-                            this.GetUnitAttribute(intFromStack193, intFromStack192);
+                            int attribute = this.GetIntFromStack();
+                            int uid = this.GetIntFromStack();
+                            this.GetUnitAttribute(uid, attribute);
                             break;
                         }
                     case CrplCore.STATEMENT.SETUNITATTRIBUTE:
                         {
-                            CrplCore.Data data24;
+                            CrplCore.Data value;
                             if (this.stack.Count > 0)
                             {
-                                data24 = this.stack.Pop();
+                                value = this.stack.Pop();
                             }
                             else
                             {
-                                data24 = new CrplCore.Data();
+                                value = new CrplCore.Data();
                                 this.traceQueue.Enqueue("WARNING: Taking item from an empty stack: " + this.commands[this.currentCommandIndex].statement.ToString() + " at line " + command.lineNumber);
                             }
-                            int intFromStack194 = this.GetIntFromStack();
-                            int intFromStack195 = this.GetIntFromStack();
-                            this.SetUnitAttribute(intFromStack195, intFromStack194, data24);
+                            int attribute = this.GetIntFromStack();
+                            int uid = this.GetIntFromStack();
+                            this.SetUnitAttribute(uid, attribute, value);
                             break;
                         }
                     case CrplCore.STATEMENT.GETUNITTYPE:
                         {
-                            int intFromStack196 = this.GetIntFromStack();
-                            this.stack.Push(new CrplCore.Data(this.GetUnitType(intFromStack196)));
+                            int uid = this.GetIntFromStack();
+                            this.stack.Push(new CrplCore.Data(this.GetUnitType(uid)));
                             break;
                         }
                     case CrplCore.STATEMENT.QUEUEMOVE:
                         {
-                            float floatFromStack58 = this.GetFloatFromStack();
-                            int intFromStack197 = this.GetIntFromStack();
-                            int intFromStack198 = this.GetIntFromStack();
-                            this.QueueMove(intFromStack198, intFromStack197, floatFromStack58);
+                            float speed = this.GetFloatFromStack();
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.QueueMove(x, y, speed);
                             break;
                         }
                     case CrplCore.STATEMENT.GETQUEUEDMOVECOUNT:
@@ -2401,213 +2401,213 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SUSPENDMOVE:
                         {
-                            int intFromStack199 = this.GetIntFromStack();
-                            if (intFromStack199 < 0)
+                            int cycles = this.GetIntFromStack();
+                            if (cycles < 0)
                             {
-                                intFromStack199 = 0;
+                                cycles = 0;
                             }
                             if (this.movementQueue.Count > 0)
                             {
-                                CrplCore.Movement value5 = this.movementQueue.First.Value;
-                                value5.suspendCount = intFromStack199;
+                                CrplCore.Movement movement = this.movementQueue.First.Value;
+                                movement.suspendCount = cycles;
                                 this.movementQueue.RemoveFirst();
-                                this.movementQueue.AddFirst(value5);
+                                this.movementQueue.AddFirst(movement);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.CLEARQUEUEDMOVES:
                         if (this.movementQueue.Count > 1)
                         {
-                            CrplCore.Movement value6 = this.movementQueue.First.Value;
+                            CrplCore.Movement movement = this.movementQueue.First.Value;
                             this.movementQueue.Clear();
-                            this.movementQueue.AddLast(value6);
+                            this.movementQueue.AddLast(movement);
                         }
                         break;
                     case CrplCore.STATEMENT.SETIMAGE:
                         {
-                            string tagName = this.GetStringFromStack();
+                            string tag = this.GetStringFromStack();
                             string imageURL = this.GetStringFromStack();
-                            int intFromStack200 = this.GetIntFromStack();
-                            UnitManager unitByUID9 = XMLHelper.GetUnitByUID(intFromStack200);
-                            if (unitByUID9 is CRPLTowerManager)
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                (unitByUID9 as CRPLTowerManager).SetImage(tagName, imageURL);
+                                (unit as CRPLTowerManager).SetImage(tag, imageURL);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.REMOVEIMAGES:
                         {
-                            int intFromStack201 = this.GetIntFromStack();
-                            UnitManager unitByUID10 = XMLHelper.GetUnitByUID(intFromStack201);
-                            if (unitByUID10 is CRPLTowerManager)
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                (unitByUID10 as CRPLTowerManager).RemoveImages();
+                                (unit as CRPLTowerManager).RemoveImages();
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGEPOSITION:
                         {
-                            float floatFromStack59 = this.GetFloatFromStack();
-                            float floatFromStack60 = this.GetFloatFromStack();
-                            float floatFromStack61 = this.GetFloatFromStack();
-                            string tagName2 = this.GetStringFromStack();
-                            int intFromStack202 = this.GetIntFromStack();
-                            UnitManager unitByUID11 = XMLHelper.GetUnitByUID(intFromStack202);
-                            if (unitByUID11 is CRPLTowerManager && !float.IsInfinity(floatFromStack61) && !float.IsInfinity(floatFromStack60) && !float.IsInfinity(floatFromStack59))
+                            float z = this.GetFloatFromStack();
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(x) && !float.IsInfinity(y) && !float.IsInfinity(z))
                             {
-                                CRPLTowerManager.ImageData imageData = (unitByUID11 as CRPLTowerManager).GetImageData(tagName2);
-                                if (imageData != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData.go.transform.localPosition = new Vector3(floatFromStack61, floatFromStack60, floatFromStack59);
+                                    image.go.transform.localPosition = new Vector3(x, y, z);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGEPOSITIONX:
                         {
-                            float floatFromStack63 = this.GetFloatFromStack();
-                            string tagName3 = this.GetStringFromStack();
-                            int intFromStack204 = this.GetIntFromStack();
-                            UnitManager unitByUID12 = XMLHelper.GetUnitByUID(intFromStack204);
-                            if (unitByUID12 is CRPLTowerManager && !float.IsInfinity(floatFromStack63))
+                            float x = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(x))
                             {
-                                CRPLTowerManager.ImageData imageData2 = (unitByUID12 as CRPLTowerManager).GetImageData(tagName3);
-                                if (imageData2 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData2.go.transform.localPosition = new Vector3(floatFromStack63, imageData2.go.transform.localPosition.y, imageData2.go.transform.localPosition.z);
+                                    image.go.transform.localPosition = new Vector3(x, image.go.transform.localPosition.y, image.go.transform.localPosition.z);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGEPOSITIONY:
                         {
-                            float floatFromStack64 = this.GetFloatFromStack();
-                            string tagName4 = this.GetStringFromStack();
-                            int intFromStack205 = this.GetIntFromStack();
-                            UnitManager unitByUID13 = XMLHelper.GetUnitByUID(intFromStack205);
-                            if (unitByUID13 is CRPLTowerManager && !float.IsInfinity(floatFromStack64))
+                            float y = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(y))
                             {
-                                CRPLTowerManager.ImageData imageData3 = (unitByUID13 as CRPLTowerManager).GetImageData(tagName4);
-                                if (imageData3 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData3.go.transform.localPosition = new Vector3(imageData3.go.transform.localPosition.x, floatFromStack64, imageData3.go.transform.localPosition.z);
+                                    image.go.transform.localPosition = new Vector3(image.go.transform.localPosition.x, y, image.go.transform.localPosition.z);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGEPOSITIONZ:
                         {
-                            float floatFromStack65 = this.GetFloatFromStack();
-                            string tagName5 = this.GetStringFromStack();
-                            int intFromStack206 = this.GetIntFromStack();
-                            UnitManager unitByUID14 = XMLHelper.GetUnitByUID(intFromStack206);
-                            if (unitByUID14 is CRPLTowerManager && !float.IsInfinity(floatFromStack65))
+                            float z = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(z))
                             {
-                                CRPLTowerManager.ImageData imageData4 = (unitByUID14 as CRPLTowerManager).GetImageData(tagName5);
-                                if (imageData4 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData4.go.transform.localPosition = new Vector3(imageData4.go.transform.localPosition.x, imageData4.go.transform.localPosition.y, floatFromStack65);
+                                    image.go.transform.localPosition = new Vector3(image.go.transform.localPosition.x, image.go.transform.localPosition.y, z);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGEROTATION:
                         {
-                            float floatFromStack66 = this.GetFloatFromStack();
-                            string tagName6 = this.GetStringFromStack();
-                            int intFromStack207 = this.GetIntFromStack();
-                            UnitManager unitByUID15 = XMLHelper.GetUnitByUID(intFromStack207);
-                            if (unitByUID15 is CRPLTowerManager && !float.IsInfinity(floatFromStack66))
+                            float angle = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(angle))
                             {
-                                CRPLTowerManager.ImageData imageData5 = (unitByUID15 as CRPLTowerManager).GetImageData(tagName6);
-                                if (imageData5 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData5.go.transform.eulerAngles = new Vector3(0f, 0f, floatFromStack66 * 57.29578f);
+                                    image.go.transform.eulerAngles = new Vector3(0f, 0f, angle * 57.29578f);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGESCALE:
                         {
-                            float floatFromStack67 = this.GetFloatFromStack();
-                            float floatFromStack68 = this.GetFloatFromStack();
-                            string tagName7 = this.GetStringFromStack();
-                            int intFromStack208 = this.GetIntFromStack();
-                            UnitManager unitByUID16 = XMLHelper.GetUnitByUID(intFromStack208);
-                            if (unitByUID16 is CRPLTowerManager && !float.IsInfinity(floatFromStack68) && !float.IsInfinity(floatFromStack67))
+                            float scaleY = this.GetFloatFromStack();
+                            float scaleX = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(scaleX) && !float.IsInfinity(scaleY))
                             {
-                                CRPLTowerManager.ImageData imageData6 = (unitByUID16 as CRPLTowerManager).GetImageData(tagName7);
-                                if (imageData6 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData6.go.transform.localScale = new Vector3(floatFromStack68, floatFromStack67, 1f);
+                                    image.go.transform.localScale = new Vector3(scaleX, scaleY, 1f);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGESCALEX:
                         {
-                            float floatFromStack69 = this.GetFloatFromStack();
-                            string tagName8 = this.GetStringFromStack();
-                            int intFromStack209 = this.GetIntFromStack();
-                            UnitManager unitByUID17 = XMLHelper.GetUnitByUID(intFromStack209);
-                            if (unitByUID17 is CRPLTowerManager && !float.IsInfinity(floatFromStack69))
+                            float scaleX = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(scaleX))
                             {
-                                CRPLTowerManager.ImageData imageData7 = (unitByUID17 as CRPLTowerManager).GetImageData(tagName8);
-                                if (imageData7 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData7.go.transform.localScale = new Vector3(floatFromStack69, imageData7.go.transform.localScale.y, 1f);
+                                    image.go.transform.localScale = new Vector3(scaleX, image.go.transform.localScale.y, 1f);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGESCALEY:
                         {
-                            float floatFromStack70 = this.GetFloatFromStack();
-                            string tagName9 = this.GetStringFromStack();
-                            int intFromStack210 = this.GetIntFromStack();
-                            UnitManager unitByUID18 = XMLHelper.GetUnitByUID(intFromStack210);
-                            if (unitByUID18 is CRPLTowerManager && !float.IsInfinity(floatFromStack70))
+                            float scaleY = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager && !float.IsInfinity(scaleY))
                             {
-                                CRPLTowerManager.ImageData imageData8 = (unitByUID18 as CRPLTowerManager).GetImageData(tagName9);
-                                if (imageData8 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData8.go.transform.localScale = new Vector3(imageData8.go.transform.localScale.x, floatFromStack70, 1f);
+                                    image.go.transform.localScale = new Vector3(image.go.transform.localScale.x, scaleY, 1f);
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETIMAGECOLOR:
                         {
-                            int intFromStack211 = this.GetIntFromStack();
-                            int intFromStack212 = this.GetIntFromStack();
-                            int intFromStack213 = this.GetIntFromStack();
-                            int intFromStack214 = this.GetIntFromStack();
-                            string tagName10 = this.GetStringFromStack();
-                            int intFromStack215 = this.GetIntFromStack();
-                            UnitManager unitByUID19 = XMLHelper.GetUnitByUID(intFromStack215);
-                            if (unitByUID19 is CRPLTowerManager)
+                            int alpha = this.GetIntFromStack();
+                            int blue = this.GetIntFromStack();
+                            int green = this.GetIntFromStack();
+                            int red = this.GetIntFromStack();
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData9 = (unitByUID19 as CRPLTowerManager).GetImageData(tagName10);
-                                if (imageData9 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    imageData9.go.GetComponent<CustomImageManager>().SetColor(new Color((float)intFromStack214 / 255f, (float)intFromStack213 / 255f, (float)intFromStack212 / 255f, (float)intFromStack211 / 255f));
+                                    image.go.GetComponent<CustomImageManager>().SetColor(new Color((float)red / 255f, (float)green / 255f, (float)blue / 255f, (float)alpha / 255f));
                                 }
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETIMAGEPOSITION:
                         {
-                            string tagName11 = this.GetStringFromStack();
-                            int intFromStack216 = this.GetIntFromStack();
-                            UnitManager unitByUID20 = XMLHelper.GetUnitByUID(intFromStack216);
-                            if (unitByUID20 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData10 = (unitByUID20 as CRPLTowerManager).GetImageData(tagName11);
-                                if (imageData10 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData10.go.transform.localPosition.x));
-                                    this.stack.Push(new CrplCore.Data(imageData10.go.transform.localPosition.y));
-                                    this.stack.Push(new CrplCore.Data(imageData10.go.transform.localPosition.z));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.x));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.y));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.z));
                                 }
                                 else
                                 {
@@ -2626,15 +2626,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGEPOSITIONX:
                         {
-                            string tagName12 = this.GetStringFromStack();
-                            int intFromStack217 = this.GetIntFromStack();
-                            UnitManager unitByUID21 = XMLHelper.GetUnitByUID(intFromStack217);
-                            if (unitByUID21 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData11 = (unitByUID21 as CRPLTowerManager).GetImageData(tagName12);
-                                if (imageData11 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData11.go.transform.localPosition.x));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.x));
                                 }
                                 else
                                 {
@@ -2649,15 +2649,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGEPOSITIONY:
                         {
-                            string tagName13 = this.GetStringFromStack();
-                            int intFromStack218 = this.GetIntFromStack();
-                            UnitManager unitByUID22 = XMLHelper.GetUnitByUID(intFromStack218);
-                            if (unitByUID22 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData12 = (unitByUID22 as CRPLTowerManager).GetImageData(tagName13);
-                                if (imageData12 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData12.go.transform.localPosition.y));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.y));
                                 }
                                 else
                                 {
@@ -2672,15 +2672,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGEPOSITIONZ:
                         {
-                            string tagName14 = this.GetStringFromStack();
-                            int intFromStack219 = this.GetIntFromStack();
-                            UnitManager unitByUID23 = XMLHelper.GetUnitByUID(intFromStack219);
-                            if (unitByUID23 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData13 = (unitByUID23 as CRPLTowerManager).GetImageData(tagName14);
-                                if (imageData13 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData13.go.transform.localPosition.z));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localPosition.z));
                                 }
                                 else
                                 {
@@ -2695,15 +2695,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGEROTATION:
                         {
-                            string tagName15 = this.GetStringFromStack();
-                            int intFromStack220 = this.GetIntFromStack();
-                            UnitManager unitByUID24 = XMLHelper.GetUnitByUID(intFromStack220);
-                            if (unitByUID24 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData14 = (unitByUID24 as CRPLTowerManager).GetImageData(tagName15);
-                                if (imageData14 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData14.go.transform.eulerAngles.z * 0.0174532924f));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.eulerAngles.z * 0.0174532924f));
                                 }
                                 else
                                 {
@@ -2718,16 +2718,16 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGESCALE:
                         {
-                            string tagName16 = this.GetStringFromStack();
-                            int intFromStack221 = this.GetIntFromStack();
-                            UnitManager unitByUID25 = XMLHelper.GetUnitByUID(intFromStack221);
-                            if (unitByUID25 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData15 = (unitByUID25 as CRPLTowerManager).GetImageData(tagName16);
-                                if (imageData15 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData15.go.transform.localScale.x));
-                                    this.stack.Push(new CrplCore.Data(imageData15.go.transform.localScale.y));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localScale.x));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localScale.y));
                                 }
                                 else
                                 {
@@ -2744,15 +2744,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGESCALEX:
                         {
-                            string tagName17 = this.GetStringFromStack();
-                            int intFromStack222 = this.GetIntFromStack();
-                            UnitManager unitByUID26 = XMLHelper.GetUnitByUID(intFromStack222);
-                            if (unitByUID26 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData16 = (unitByUID26 as CRPLTowerManager).GetImageData(tagName17);
-                                if (imageData16 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData16.go.transform.localScale.x));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localScale.x));
                                 }
                                 else
                                 {
@@ -2767,15 +2767,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGESCALEY:
                         {
-                            string tagName18 = this.GetStringFromStack();
-                            int intFromStack223 = this.GetIntFromStack();
-                            UnitManager unitByUID27 = XMLHelper.GetUnitByUID(intFromStack223);
-                            if (unitByUID27 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData17 = (unitByUID27 as CRPLTowerManager).GetImageData(tagName18);
-                                if (imageData17 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    this.stack.Push(new CrplCore.Data(imageData17.go.transform.localScale.y));
+                                    this.stack.Push(new CrplCore.Data(image.go.transform.localScale.y));
                                 }
                                 else
                                 {
@@ -2790,15 +2790,15 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.GETIMAGECOLOR:
                         {
-                            string tagName19 = this.GetStringFromStack();
-                            int intFromStack224 = this.GetIntFromStack();
-                            UnitManager unitByUID28 = XMLHelper.GetUnitByUID(intFromStack224);
-                            if (unitByUID28 is CRPLTowerManager)
+                            string tag = this.GetStringFromStack();
+                            int uid = this.GetIntFromStack();
+                            UnitManager unit = XMLHelper.GetUnitByUID(uid);
+                            if (unit is CRPLTowerManager)
                             {
-                                CRPLTowerManager.ImageData imageData18 = (unitByUID28 as CRPLTowerManager).GetImageData(tagName19);
-                                if (imageData18 != null)
+                                CRPLTowerManager.ImageData image = (unit as CRPLTowerManager).GetImageData(tag);
+                                if (image != null)
                                 {
-                                    Color color = imageData18.go.GetComponent<CustomImageManager>().color;
+                                    Color color = image.go.GetComponent<CustomImageManager>().color;
                                     this.stack.Push(new CrplCore.Data((int)(color.r * 255f)));
                                     this.stack.Push(new CrplCore.Data((int)(color.g * 255f)));
                                     this.stack.Push(new CrplCore.Data((int)(color.b * 255f)));
@@ -2826,37 +2826,37 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.DROPFROMORBIT:
                         {
-                            int intFromStack225 = this.GetIntFromStack();
-                            int intFromStack226 = this.GetIntFromStack();
-                            this.baseUnit.DropFromOrbit(GameSpace.instance.GetWorldX(intFromStack226), GameSpace.instance.GetWorldY(intFromStack225), false);
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            this.baseUnit.DropFromOrbit(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), false);
                             break;
                         }
                     case CrplCore.STATEMENT.MAKERAIN:
                         {
-                            float floatFromStack73 = this.GetFloatFromStack();
-                            int num23 = this.GetIntFromStack();
-                            this.MakeItRain(this.GetCreeperFromFloat(floatFromStack73), num23);
+                            float amount = this.GetFloatFromStack();
+                            int count = this.GetIntFromStack();
+                            this.MakeItRain(this.GetCreeperFromFloat(amount), count);
                             break;
                         }
                     case CrplCore.STATEMENT.FIREAOO:
                         {
-                            int intFromStack227 = this.GetIntFromStack();
-                            int intFromStack228 = this.GetIntFromStack();
-                            string text9 = this.GetStringFromStack();
-                            if (intFromStack228 >= 0 && intFromStack227 >= 0 && intFromStack228 < GameSpace.GAMESPACE_WIDTH && intFromStack227 < GameSpace.GAMESPACE_HEIGHT)
+                            int y = this.GetIntFromStack();
+                            int x = this.GetIntFromStack();
+                            string type = this.GetStringFromStack();
+                            if (x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
                             {
-                                string text10 = text9.ToUpper();
-                                if (text10 == "FREEZE")
+                                string typeUpper = type.ToUpper();
+                                if (typeUpper == "FREEZE")
                                 {
-                                    GameSpace.instance.FireOrbitalWeapon(1, intFromStack228, intFromStack227, true);
+                                    GameSpace.instance.FireOrbitalWeapon(1, x, y, true);
                                 }
-                                else if (text10 == "MASS")
+                                else if (typeUpper == "MASS")
                                 {
-                                    GameSpace.instance.FireOrbitalWeapon(2, intFromStack228, intFromStack227, true);
+                                    GameSpace.instance.FireOrbitalWeapon(2, x, y, true);
                                 }
-                                else if (text10 == "CONVERT")
+                                else if (typeUpper == "CONVERT")
                                 {
-                                    GameSpace.instance.FireOrbitalWeapon(3, intFromStack228, intFromStack227, true);
+                                    GameSpace.instance.FireOrbitalWeapon(3, x, y, true);
                                 }
                             }
                             break;
@@ -2866,8 +2866,8 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.PLAYSOUND:
                         {
-                            string str = this.GetStringFromStack();
-                            CustomSounds.Play(str);
+                            string sound = this.GetStringFromStack();
+                            CustomSounds.Play(sound);
                             break;
                         }
                     case CrplCore.STATEMENT.SHOWCONVERSATION:
@@ -2878,11 +2878,11 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.ADDCONVERSATIONMESSAGE:
                         {
-                            string text11 = this.GetStringFromStack();
-                            int intFromStack229 = this.GetIntFromStack();
+                            string message = this.GetStringFromStack();
+                            int character = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).AddMessageDialogMessage(intFromStack229, text11);
+                                (this.baseUnit as CRPLTowerManager).AddMessageDialogMessage(character, message);
                             }
                             break;
                         }
@@ -2900,11 +2900,11 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SHOWOPENINGCONVERSATION:
                         {
-                            MessageDialogManager component = UberFind.Find("UI Root (2D)", "MessageDialog").GetComponent<MessageDialogManager>();
-                            if (component.messages.Count > 0)
+                            MessageDialogManager dialog = UberFind.Find("UI Root (2D)", "MessageDialog").GetComponent<MessageDialogManager>();
+                            if (dialog.messages.Count > 0)
                             {
-                                component.currentMessage = 0;
-                                component.Show();
+                                dialog.currentMessage = 0;
+                                dialog.Show();
                             }
                             break;
                         }
@@ -2943,31 +2943,31 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SETPOPUPTEXTALWAYSVISIBLE:
                         {
-                            int intFromStack230 = this.GetIntFromStack();
+                            int alwaysVisible = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).popupTextAlwaysVisible = (intFromStack230 != 0);
+                                (this.baseUnit as CRPLTowerManager).popupTextAlwaysVisible = (alwaysVisible != 0);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETTEXT:
                         {
-                            string text12 = this.GetStringFromStack();
+                            string label = this.GetStringFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).text = text12;
+                                (this.baseUnit as CRPLTowerManager).text = label;
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETTEXTCOLOR:
                         {
-                            int intFromStack231 = this.GetIntFromStack();
-                            int intFromStack232 = this.GetIntFromStack();
-                            int intFromStack233 = this.GetIntFromStack();
-                            int intFromStack234 = this.GetIntFromStack();
+                            int alpha = this.GetIntFromStack();
+                            int blue = this.GetIntFromStack();
+                            int green = this.GetIntFromStack();
+                            int red = this.GetIntFromStack();
                             if (this.baseUnit is CRPLTowerManager)
                             {
-                                (this.baseUnit as CRPLTowerManager).textColor = new Color((float)intFromStack234 / 255f, (float)intFromStack233 / 255f, (float)intFromStack232 / 255f, (float)intFromStack231 / 255f);
+                                (this.baseUnit as CRPLTowerManager).textColor = new Color((float)red / 255f, (float)green / 255f, (float)blue / 255f, (float)alpha / 255f);
                             }
                             break;
                         }
@@ -3038,10 +3038,10 @@ public partial class CrplCore
                         {
                             GameSpace.instance.messageY = this.GetFloatFromStack();
                             GameSpace.instance.messageX = this.GetFloatFromStack();
-                            string text13 = this.GetStringFromStack();
-                            text13 = text13.Replace("\\n", "\n");
-                            text13 = text13.Replace("\\t", "\t");
-                            GameSpace.instance.message = text13;
+                            string message = this.GetStringFromStack();
+                            message = message.Replace("\\n", "\n");
+                            message = message.Replace("\\t", "\t");
+                            GameSpace.instance.message = message;
                             GameSpace.instance.messageDismissible = false;
                             break;
                         }
@@ -3049,10 +3049,10 @@ public partial class CrplCore
                         {
                             GameSpace.instance.messageY = this.GetFloatFromStack();
                             GameSpace.instance.messageX = this.GetFloatFromStack();
-                            string text14 = this.GetStringFromStack();
-                            text14 = text14.Replace("\\n", "\n");
-                            text14 = text14.Replace("\\t", "\t");
-                            GameSpace.instance.message = text14;
+                            string message = this.GetStringFromStack();
+                            message = message.Replace("\\n", "\n");
+                            message = message.Replace("\\t", "\t");
+                            GameSpace.instance.message = message;
                             GameSpace.instance.messageDismissible = true;
                             break;
                         }
@@ -3062,17 +3062,17 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.CONVERSATIONSHOWING:
                         {
-                            GameObject gameObject = UberFind.Find("UI Root (2D)", "MessageDialogPanel");
-                            int num24 = 0;
-                            for (int l = 0; l < gameObject.transform.childCount && num24 == 0; l++)
+                            GameObject panel = UberFind.Find("UI Root (2D)", "MessageDialogPanel");
+                            int showing = 0;
+                            for (int i = 0; i < panel.transform.childCount && showing == 0; i++)
                             {
-                                if (gameObject.transform.GetChild(l).gameObject.activeSelf)
+                                if (panel.transform.GetChild(i).gameObject.activeSelf)
                                 {
                                     this.stack.Push(new CrplCore.Data(1));
-                                    num24 = 1;
+                                    showing = 1;
                                 }
                             }
-                            if (num24 == 0)
+                            if (showing == 0)
                             {
                                 this.stack.Push(new CrplCore.Data(0));
                             }
@@ -3080,24 +3080,24 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.SHOWGAMEEVENTTAG:
                         {
-                            float floatFromStack74 = this.GetFloatFromStack();
-                            float floatFromStack75 = this.GetFloatFromStack();
-                            string type2 = this.GetStringFromStack();
-                            string title2 = this.GetStringFromStack();
-                            string message = this.GetStringFromStack();
-                            string tagName20 = this.GetStringFromStack();
-                            this.CreateGameEventTag(tagName20, message, title2, type2, floatFromStack75, floatFromStack74);
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            string line2 = this.GetStringFromStack();
+                            string line1 = this.GetStringFromStack();
+                            string icon = this.GetStringFromStack();
+                            string color = this.GetStringFromStack();
+                            this.CreateGameEventTag(color, icon, line1, line2, x, y);
                             break;
                         }
                     case CrplCore.STATEMENT.CREATEINDICATORARROW:
                         {
-                            float floatFromStack76 = this.GetFloatFromStack();
-                            float floatFromStack77 = this.GetFloatFromStack();
-                            string text15 = this.GetStringFromStack();
-                            GameObject gameObject2 = IndicatorArrowManager.Create("indicatorarrow_" + text15);
-                            if (gameObject2 != null)
+                            float y = this.GetFloatFromStack();
+                            float x = this.GetFloatFromStack();
+                            string tag = this.GetStringFromStack();
+                            GameObject arrow = IndicatorArrowManager.Create("indicatorarrow_" + tag);
+                            if (arrow != null)
                             {
-                                gameObject2.transform.localPosition = new Vector3(floatFromStack77 - (float)(Screen.width / 2), floatFromStack76 - (float)(Screen.height / 2), -1f);
+                                arrow.transform.localPosition = new Vector3(x - (float)(Screen.width / 2), y - (float)(Screen.height / 2), -1f);
                             }
                             break;
                         }
@@ -3131,14 +3131,14 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.DESTROY:
                         {
-                            int intFromStack235 = this.GetIntFromStack();
-                            int fromUid2 = this.GetIntFromStack();
-                            this.DestroyUnit(fromUid2, intFromStack235);
+                            int mode = this.GetIntFromStack();
+                            int uid = this.GetIntFromStack();
+                            this.DestroyUnit(uid, mode);
                             break;
                         }
                     case CrplCore.STATEMENT.DESTROYALLENEMYUNITS:
                         {
-                            int intFromStack236 = this.GetIntFromStack();
+                            int mode = this.GetIntFromStack();
                             List<UnitManager> nullifierTargets = NullifierManager.GetNullifierTargets(0, 0, 100000);
                             if (nullifierTargets != null)
                             {
@@ -3146,7 +3146,7 @@ public partial class CrplCore
                                 {
                                     if (!unitManager.destroyed)
                                     {
-                                        this.DestroyUnit(unitManager, intFromStack236);
+                                        this.DestroyUnit(unitManager, mode);
                                     }
                                 }
                             }
@@ -3154,9 +3154,9 @@ public partial class CrplCore
                         }
                     case CrplCore.STATEMENT.DAMAGE:
                         {
-                            float floatFromStack78 = this.GetFloatFromStack();
-                            int fromUid3 = this.GetIntFromStack();
-                            this.DamageUnit(fromUid3, floatFromStack78);
+                            float amount = this.GetFloatFromStack();
+                            int uid = this.GetIntFromStack();
+                            this.DamageUnit(uid, amount);
                             break;
                         }
                     case CrplCore.STATEMENT.ARTIFACTCOLLECTED:
@@ -3174,63 +3174,63 @@ public partial class CrplCore
                     }
                     case CrplCore.STATEMENT.SETBUILDLIMIT:
                         {
-                            int intFromStack237 = this.GetIntFromStack();
-                            if (intFromStack237 < -1)
+                            int limit = this.GetIntFromStack();
+                            if (limit < -1)
                             {
-                                intFromStack237 = -1;
+                                limit = -1;
                             }
-                            string key5 = this.GetStringFromStack().ToUpper();
-                            if (CrplCore.UNITS.ContainsKey(key5))
+                            string unitName = this.GetStringFromStack().ToUpper();
+                            if (CrplCore.UNITS.ContainsKey(unitName))
                             {
-                                string key6 = CrplCore.UNITS[key5];
-                                UnitSettings.SetUnitLimit(key6, intFromStack237);
+                                string unitType = CrplCore.UNITS[unitName];
+                                UnitSettings.SetUnitLimit(unitType, limit);
                             }
-                            else if (key5 == "COMMANDNODE")
+                            else if (unitName == "COMMANDNODE")
                             {
-                                UnitSettings.SetUnitLimit(UnitSettings.UNIT_COMMANDNODE, intFromStack237);
+                                UnitSettings.SetUnitLimit(UnitSettings.UNIT_COMMANDNODE, limit);
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.GETTECHLIMIT:
                     {
-                        string value7 = this.GetStringFromStack();
-                        if (value7.ToUpper() == "ENERGYSTORAGE")
+                        string tech = this.GetStringFromStack();
+                        if (tech.ToUpper() == "ENERGYSTORAGE")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechEnergyStorage"]));
                         }
-                        else if (value7.ToUpper() == "ACSTORAGE")
+                        else if (tech.ToUpper() == "ACSTORAGE")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechACStorage"]));
                         }
-                        else if (value7.ToUpper() == "PACKETSPEED")
+                        else if (tech.ToUpper() == "PACKETSPEED")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechPacketSpeed"]));
                         }
-                        else if (value7.ToUpper() == "ENERGYEFFICIENCY")
+                        else if (tech.ToUpper() == "ENERGYEFFICIENCY")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechEnergyEfficiency"]));
                         }
-                        else if (value7.ToUpper() == "OREEFFICIENCY")
+                        else if (tech.ToUpper() == "OREEFFICIENCY")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechOreEfficiency"]));
                         }
-                        else if (value7.ToUpper() == "BUILDSPEED")
+                        else if (tech.ToUpper() == "BUILDSPEED")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechBuildSpeed"]));
                         }
-                        else if (value7.ToUpper() == "MOVESPEED")
+                        else if (tech.ToUpper() == "MOVESPEED")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechMoveSpeed"]));
                         }
-                        else if (value7.ToUpper() == "FIRERATE")
+                        else if (tech.ToUpper() == "FIRERATE")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechFireRate"]));
                         }
-                        else if (value7.ToUpper() == "FIRERANGE")
+                        else if (tech.ToUpper() == "FIRERANGE")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.techLimits["TechFireRange"]));
                         }
-                        else if (value7.ToUpper() == "SINGULARITY")
+                        else if (tech.ToUpper() == "SINGULARITY")
                         {
                             this.stack.Push(new CrplCore.Data(UnitSettings.allowSingularity ? 1 : 0));
                         }
@@ -3242,227 +3242,227 @@ public partial class CrplCore
                     }
                     case CrplCore.STATEMENT.SETTECHLIMIT:
                     {
-                        int intFromStack238 = this.GetIntFromStack();
-                        string value8 = this.GetStringFromStack();
-                        if (intFromStack238 < -1)
+                        int limit = this.GetIntFromStack();
+                        string tech = this.GetStringFromStack();
+                        if (limit < -1)
                         {
-                            intFromStack238 = -1;
+                            limit = -1;
                         }
-                        if (value8.ToUpper() == "ENERGYSTORAGE")
+                        if (tech.ToUpper() == "ENERGYSTORAGE")
                         {
-                            UnitSettings.techLimits["TechEnergyStorage"] = intFromStack238;
+                            UnitSettings.techLimits["TechEnergyStorage"] = limit;
                         }
-                        else if (value8.ToUpper() == "ACSTORAGE")
+                        else if (tech.ToUpper() == "ACSTORAGE")
                         {
-                            UnitSettings.techLimits["TechACStorage"] = intFromStack238;
+                            UnitSettings.techLimits["TechACStorage"] = limit;
                         }
-                        else if (value8.ToUpper() == "PACKETSPEED")
+                        else if (tech.ToUpper() == "PACKETSPEED")
                         {
-                            UnitSettings.techLimits["TechPacketSpeed"] = intFromStack238;
+                            UnitSettings.techLimits["TechPacketSpeed"] = limit;
                         }
-                        else if (value8.ToUpper() == "ENERGYEFFICIENCY")
+                        else if (tech.ToUpper() == "ENERGYEFFICIENCY")
                         {
-                            if (intFromStack238 > 10)
+                            if (limit > 10)
                             {
-                                intFromStack238 = 10;
+                                limit = 10;
                             }
-                            UnitSettings.techLimits["TechEnergyEfficiency"] = intFromStack238;
+                            UnitSettings.techLimits["TechEnergyEfficiency"] = limit;
                         }
-                        else if (value8.ToUpper() == "OREEFFICIENCY")
+                        else if (tech.ToUpper() == "OREEFFICIENCY")
                         {
-                            if (intFromStack238 > 10)
+                            if (limit > 10)
                             {
-                                intFromStack238 = 10;
+                                limit = 10;
                             }
-                            UnitSettings.techLimits["TechOreEfficiency"] = intFromStack238;
+                            UnitSettings.techLimits["TechOreEfficiency"] = limit;
                         }
-                        else if (value8.ToUpper() == "BUILDSPEED")
+                        else if (tech.ToUpper() == "BUILDSPEED")
                         {
-                            if (intFromStack238 > 10)
+                            if (limit > 10)
                             {
-                                intFromStack238 = 10;
+                                limit = 10;
                             }
-                            UnitSettings.techLimits["TechBuildSpeed"] = intFromStack238;
+                            UnitSettings.techLimits["TechBuildSpeed"] = limit;
                         }
-                        else if (value8.ToUpper() == "MOVESPEED")
+                        else if (tech.ToUpper() == "MOVESPEED")
                         {
-                            if (intFromStack238 > 5)
+                            if (limit > 5)
                             {
-                                intFromStack238 = 5;
+                                limit = 5;
                             }
-                            UnitSettings.techLimits["TechMoveSpeed"] = intFromStack238;
+                            UnitSettings.techLimits["TechMoveSpeed"] = limit;
                         }
-                        else if (value8.ToUpper() == "FIRERATE")
+                        else if (tech.ToUpper() == "FIRERATE")
                         {
-                            if (intFromStack238 > 5)
+                            if (limit > 5)
                             {
-                                intFromStack238 = 5;
+                                limit = 5;
                             }
-                            UnitSettings.techLimits["TechFireRate"] = intFromStack238;
+                            UnitSettings.techLimits["TechFireRate"] = limit;
                         }
-                        else if (value8.ToUpper() == "FIRERANGE")
+                        else if (tech.ToUpper() == "FIRERANGE")
                         {
-                            if (intFromStack238 > 5)
+                            if (limit > 5)
                             {
-                                intFromStack238 = 5;
+                                limit = 5;
                             }
-                            UnitSettings.techLimits["TechFireRange"] = intFromStack238;
+                            UnitSettings.techLimits["TechFireRange"] = limit;
                         }
-                        else if (value8.ToUpper() == "SINGULARITY")
+                        else if (tech.ToUpper() == "SINGULARITY")
                         {
-                            UnitSettings.allowSingularity = (intFromStack238 != 0);
+                            UnitSettings.allowSingularity = (limit != 0);
                         }
                         break;
                     }
                     case CrplCore.STATEMENT.DISTANCE:
                         {
-                            float floatFromStack79 = this.GetFloatFromStack();
-                            float floatFromStack80 = this.GetFloatFromStack();
-                            float floatFromStack81 = this.GetFloatFromStack();
-                            float floatFromStack82 = this.GetFloatFromStack();
-                            float d = Mathf.Sqrt((floatFromStack82 - floatFromStack80) * (floatFromStack82 - floatFromStack80) + (floatFromStack81 - floatFromStack79) * (floatFromStack81 - floatFromStack79));
-                            this.stack.Push(new CrplCore.Data(d));
+                            float toY = this.GetFloatFromStack();
+                            float toX = this.GetFloatFromStack();
+                            float fromY = this.GetFloatFromStack();
+                            float fromX = this.GetFloatFromStack();
+                            float distance = Mathf.Sqrt((fromX - toX) * (fromX - toX) + (fromY - toY) * (fromY - toY));
+                            this.stack.Push(new CrplCore.Data(distance));
                             break;
                         }
                     case CrplCore.STATEMENT.SHORTESTANGLE:
                         {
-                            float floatFromStack83 = this.GetFloatFromStack();
-                            float floatFromStack84 = this.GetFloatFromStack();
-                            this.stack.Push(new CrplCore.Data(Util.AngleSpan(floatFromStack84 * 57.29578f, floatFromStack83 * 57.29578f) * 0.0174532924f));
+                            float toAngle = this.GetFloatFromStack();
+                            float fromAngle = this.GetFloatFromStack();
+                            this.stack.Push(new CrplCore.Data(Util.AngleSpan(fromAngle * 57.29578f, toAngle * 57.29578f) * 0.0174532924f));
                             break;
                         }
                     case CrplCore.STATEMENT.CONCAT:
                         {
-                            string str2 = this.GetStringFromStack();
-                            string str3 = this.GetStringFromStack();
-                            string value9 = str3 + str2;
-                            this.stack.Push(new CrplCore.Data(value9));
+                            string second = this.GetStringFromStack();
+                            string first = this.GetStringFromStack();
+                            string result = first + second;
+                            this.stack.Push(new CrplCore.Data(result));
                             break;
                         }
                     case CrplCore.STATEMENT.SUBSTRING:
                         {
-                            int intFromStack239 = this.GetIntFromStack();
-                            int intFromStack240 = this.GetIntFromStack();
-                            string text16 = this.GetStringFromStack();
-                            if (intFromStack240 < 0 || intFromStack239 < 0 || intFromStack240 + intFromStack239 > text16.Length)
+                            int length = this.GetIntFromStack();
+                            int startIndex = this.GetIntFromStack();
+                            string source = this.GetStringFromStack();
+                            if (startIndex < 0 || length < 0 || startIndex + length > source.Length)
                             {
                                 this.stack.Push(new CrplCore.Data(string.Empty));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(text16.Substring(intFromStack240, intFromStack239)));
+                                this.stack.Push(new CrplCore.Data(source.Substring(startIndex, length)));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.STARTSWITH:
                         {
-                            string value10 = this.GetStringFromStack();
-                            string text17 = this.GetStringFromStack();
-                            this.stack.Push(new CrplCore.Data(text17.StartsWith(value10) ? 1 : 0));
+                            string prefix = this.GetStringFromStack();
+                            string source = this.GetStringFromStack();
+                            this.stack.Push(new CrplCore.Data(source.StartsWith(prefix) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.ENDSWITH:
                         {
-                            string value11 = this.GetStringFromStack();
-                            string text18 = this.GetStringFromStack();
-                            this.stack.Push(new CrplCore.Data(text18.EndsWith(value11) ? 1 : 0));
+                            string suffix = this.GetStringFromStack();
+                            string source = this.GetStringFromStack();
+                            this.stack.Push(new CrplCore.Data(source.EndsWith(suffix) ? 1 : 0));
                             break;
                         }
                     case CrplCore.STATEMENT.SPLIT:
                         {
-                            string s3 = this.GetStringFromStack();
-                            string text19 = this.GetStringFromStack();
-                            string[] array = text19.Split(s3.ToCharArray());
+                            string separators = this.GetStringFromStack();
+                            string source = this.GetStringFromStack();
+                            string[] parts = source.Split(separators.ToCharArray());
                             List<CrplCore.Data> list = new List<CrplCore.Data>();
-                            foreach (string value12 in array)
+                            foreach (string part in parts)
                             {
-                                list.Add(new CrplCore.Data(value12));
+                                list.Add(new CrplCore.Data(part));
                             }
                             this.stack.Push(new CrplCore.Data(list));
                             break;
                         }
                     case CrplCore.STATEMENT.STRINGTOLIST:
                         {
-                            string text20 = this.GetStringFromStack();
-                            List<CrplCore.Data> list2 = new List<CrplCore.Data>();
-                            for (int m = 0; m < text20.Length; m++)
+                            string source = this.GetStringFromStack();
+                            List<CrplCore.Data> list = new List<CrplCore.Data>();
+                            for (int i = 0; i < source.Length; i++)
                             {
-                                list2.Add(new CrplCore.Data(text20.Substring(m, 1)));
+                                list.Add(new CrplCore.Data(source.Substring(i, 1)));
                             }
-                            this.stack.Push(new CrplCore.Data(list2));
+                            this.stack.Push(new CrplCore.Data(list));
                             break;
                         }
                     case CrplCore.STATEMENT.STRINGLENGTH:
                     {
-                        string text21 = this.GetStringFromStack();
-                        this.stack.Push(new CrplCore.Data(text21.Length));
+                        string source = this.GetStringFromStack();
+                        this.stack.Push(new CrplCore.Data(source.Length));
                         break;
                     }
                     case CrplCore.STATEMENT.TOUPPER:
                     {
-                        string text22 = this.GetStringFromStack();
-                        this.stack.Push(new CrplCore.Data(text22.ToUpper()));
+                        string source = this.GetStringFromStack();
+                        this.stack.Push(new CrplCore.Data(source.ToUpper()));
                         break;
                     }
                     case CrplCore.STATEMENT.TOLOWER:
                     {
-                        string text23 = this.GetStringFromStack();
-                        this.stack.Push(new CrplCore.Data(text23.ToLower()));
+                        string source = this.GetStringFromStack();
+                        this.stack.Push(new CrplCore.Data(source.ToLower()));
                         break;
                     }
                     case CrplCore.STATEMENT.STRINGREPLACE:
                         {
-                            string str4 = this.GetStringFromStack();
+                            string newValue = this.GetStringFromStack();
                             string oldValue = this.GetStringFromStack();
-                            string text24 = this.GetStringFromStack();
+                            string source = this.GetStringFromStack();
                             if (oldValue == string.Empty)
                             {
-                                this.stack.Push(new CrplCore.Data(text24));
+                                this.stack.Push(new CrplCore.Data(source));
                             }
                             else
                             {
-                                this.stack.Push(new CrplCore.Data(text24.Replace(oldValue, str4)));
+                                this.stack.Push(new CrplCore.Data(source.Replace(oldValue, newValue)));
                             }
                             break;
                         }
                     case CrplCore.STATEMENT.SETTIMER0:
                         {
-                            int intFromStack241 = this.GetIntFromStack();
-                            if (intFromStack241 < 0)
+                            int frames = this.GetIntFromStack();
+                            if (frames < 0)
                             {
-                                intFromStack241 = 0;
+                                frames = 0;
                             }
-                            this.timers[0] = intFromStack241;
+                            this.timers[0] = frames;
                             break;
                         }
                     case CrplCore.STATEMENT.SETTIMER1:
                         {
-                            int intFromStack242 = this.GetIntFromStack();
-                            if (intFromStack242 < 0)
+                            int frames = this.GetIntFromStack();
+                            if (frames < 0)
                             {
-                                intFromStack242 = 0;
+                                frames = 0;
                             }
-                            this.timers[1] = intFromStack242;
+                            this.timers[1] = frames;
                             break;
                         }
                     case CrplCore.STATEMENT.SETTIMER2:
                         {
-                            int intFromStack243 = this.GetIntFromStack();
-                            if (intFromStack243 < 0)
+                            int frames = this.GetIntFromStack();
+                            if (frames < 0)
                             {
-                                intFromStack243 = 0;
+                                frames = 0;
                             }
-                            this.timers[2] = intFromStack243;
+                            this.timers[2] = frames;
                             break;
                         }
                     case CrplCore.STATEMENT.SETTIMER3:
                         {
-                            int intFromStack244 = this.GetIntFromStack();
-                            if (intFromStack244 < 0)
+                            int frames = this.GetIntFromStack();
+                            if (frames < 0)
                             {
-                                intFromStack244 = 0;
+                                frames = 0;
                             }
-                            this.timers[3] = intFromStack244;
+                            this.timers[3] = frames;
                             break;
                         }
                     case CrplCore.STATEMENT.GETTIMER0:
@@ -3482,10 +3482,10 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.SETSYSTEMINHIBITED:
                         {
-                            int intFromStack245 = this.GetIntFromStack();
+                            int inhibited = this.GetIntFromStack();
                             if (GameSpace.systemGUIDToUninhibit != null && GameSpace.systemGUIDToUninhibit != string.Empty && SectorManager.ID == 1)
                             {
-                                InhibitedManager.SetInhibited(GameSpace.systemGUIDToUninhibit, intFromStack245 != 0);
+                                InhibitedManager.SetInhibited(GameSpace.systemGUIDToUninhibit, inhibited != 0);
                             }
                             break;
                         }
@@ -3535,17 +3535,17 @@ public partial class CrplCore
                         break;
                     case CrplCore.STATEMENT.RESERVED0:
                         {
-                            int intFromStack246 = this.GetIntFromStack();
+                            int unused = this.GetIntFromStack();
                             break;
                         }
                     case CrplCore.STATEMENT.RESERVED1:
                         {
-                            int intFromStack247 = this.GetIntFromStack();
+                            int unused = this.GetIntFromStack();
                             break;
                         }
                     case CrplCore.STATEMENT.RESERVED2:
                         {
-                            int intFromStack248 = this.GetIntFromStack();
+                            int unused = this.GetIntFromStack();
                             break;
                         }
                     case CrplCore.STATEMENT.RESERVED3:
