@@ -3710,16 +3710,16 @@ public partial class CrplCore
             }
             if (this.createdUnits.Count > 0)
             {
-                foreach (UnitManager unitManager2 in this.createdUnits)
+                foreach (UnitManager createdUnit in this.createdUnits)
                 {
-                    if (unitManager2 is CRPLTowerManager && (unitManager2 as CRPLTowerManager).crplCores != null)
+                    if (createdUnit is CRPLTowerManager && (createdUnit as CRPLTowerManager).crplCores != null)
                     {
-                        foreach (CrplCore crplCore in (unitManager2 as CRPLTowerManager).crplCores)
+                        foreach (CrplCore crplCore in (createdUnit as CRPLTowerManager).crplCores)
                         {
                             crplCore.PreGameUpdate();
                         }
                     }
-                    unitManager2.GameUpdate();
+                    createdUnit.GameUpdate();
                 }
                 this.createdUnits.Clear();
             }
