@@ -194,16 +194,8 @@ public class WorldManager : MonoBehaviour
 				GalaxyPathManager prevPath = GetPathTo( _pathIndicatorNextWorld );
 				prevPath.gameObject.SetActiveRecursively( this.secured || _pathIndicatorNextWorld.secured );
 				prevPath.ResetColor();
-				
-				// turn the new one on
-				GalaxyPathManager newPath = GetPathTo( value );
-				newPath.gameObject.SetActiveRecursively( true );
-				if( this.secured || value.secured )
-					newPath.SetColor( new Color( 0.2f,0.25f,1f ) );
-				else
-					newPath.SetColor( new Color( 1f,0f,0f ) );
 			}
-			else
+			if( value != null )
 			{
 				// turn the new one on
 				GalaxyPathManager path = GetPathTo( value );
