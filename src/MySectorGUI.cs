@@ -135,25 +135,10 @@ public class MySectorGUI
 		this.scrollPos = GUILayout.BeginScrollView(this.scrollPos, new GUILayoutOption[0]);
 		if (this.mapToDelete != null)
 		{
-			GUILayout.Label("Delete " + System.IO.Path.GetFileName(this.mapToDelete) + "?", GalManager.instance.skin.GetStyle("ConfirmLabel"), new GUILayoutOption[0]);
-			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-			if (GUILayout.Button("Yes", new GUILayoutOption[0]))
-			{
-				try
-				{
-					Directory.Delete(this.mapToDelete, true);
-				}
-				catch (Exception ex)
-				{
-					UnityEngine.Debug.Log(ex.Message);
-				}
-				this.mapToDelete = null;
-			}
-			if (GUILayout.Button("No", new GUILayoutOption[0]))
+			if (this.ConfirmDelete(this.mapToDelete))
 			{
 				this.mapToDelete = null;
 			}
-			GUILayout.EndHorizontal();
 		}
 		else
 		{
@@ -192,6 +177,27 @@ public class MySectorGUI
 		GUILayout.EndScrollView();
 	}
 
+	private bool ConfirmDelete(string dir)
+	{
+		GUILayout.Label("Delete " + System.IO.Path.GetFileName(dir) + "?", GalManager.instance.skin.GetStyle("ConfirmLabel"), new GUILayoutOption[0]);
+		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+		bool yes = GUILayout.Button("Yes", new GUILayoutOption[0]);
+		if (yes)
+		{
+			try
+			{
+				Directory.Delete(dir, true);
+			}
+			catch (Exception ex)
+			{
+				UnityEngine.Debug.Log(ex.Message);
+			}
+		}
+		bool no = GUILayout.Button("No", new GUILayoutOption[0]);
+		GUILayout.EndHorizontal();
+		return yes || no;
+	}
+
 	private void DoFinalizedEditorWindow(int windowID)
 	{
 		this.finalizedScrollPos = GUILayout.BeginScrollView(this.finalizedScrollPos, new GUILayoutOption[0]);
@@ -209,25 +215,10 @@ public class MySectorGUI
 		}
 		else if (this.finalizedMapToDelete != null)
 		{
-			GUILayout.Label("Delete " + System.IO.Path.GetFileName(this.finalizedMapToDelete) + "?", GalManager.instance.skin.GetStyle("ConfirmLabel"), new GUILayoutOption[0]);
-			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-			if (GUILayout.Button("Yes", new GUILayoutOption[0]))
-			{
-				try
-				{
-					Directory.Delete(this.finalizedMapToDelete, true);
-				}
-				catch (Exception ex)
-				{
-					UnityEngine.Debug.Log(ex.Message);
-				}
-				this.finalizedMapToDelete = null;
-			}
-			if (GUILayout.Button("No", new GUILayoutOption[0]))
+			if (this.ConfirmDelete(this.finalizedMapToDelete))
 			{
 				this.finalizedMapToDelete = null;
 			}
-			GUILayout.EndHorizontal();
 		}
 		else if (this.finalizedMapToUpload != null)
 		{
