@@ -5,8 +5,8 @@ using UnityEngine;
 
 public class CustomImages
 {
-    private const float ATLASWIDTH = 271;
-    private const float ATLASHEIGHT = 137;
+    private const float ATLASWIDTH = 2048;
+    private const float ATLASHEIGHT = 2048;
     private const int MAXIMAGES = 163;
 
     private List<Texture2D> customUnitImages;

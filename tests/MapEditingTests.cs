@@ -121,6 +121,7 @@ endonce
 		Assert.Equal(Orange, gs.customImageAtlas.GetPixel(66, 133));
 		Assert.Equal(new Color(0f, 0f, 0f, 0f), gs.customImageAtlas.GetPixel(67, 70));
 		Assert.Same(gs.customImageAtlas, tower.GetImageData("main").go.GetComponent<Renderer>().material.mainTexture);
+		Assert.Equal(new Vector2(3f / gs.customImageAtlas.width, 70f / gs.customImageAtlas.height), tower.GetImageData("main").go.GetComponent<MeshFilter>().mesh.uv[1]);
 		Assert.NotNull(GameObject.Find("AudioObject CustomMisc3"));
 		Assert.NotNull(GameObject.Find("AudioObject errorBeep"));
 		Assert.Equal("Mind the creeper.", gs.crplMdm.messageText.text);
