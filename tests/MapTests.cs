@@ -160,6 +160,20 @@ public class MapTests
 		Preview("alpha_Nowhere_0", SectorManager.ALPHA_SECTOR, out preview);
 		Assert.Equal(ProceduralMap.GetSettingsForGUID("alpha_Nowhere_0", false).mapHeight, preview.height);
 
+		// the world preview draws the world at the X, Y and Z typed: another X, another map
+		UIInput inputX = new GameObject("InputWorldX").AddComponent<UIInput>();
+		new GameObject("InputWorldY").AddComponent<UIInput>();
+		new GameObject("InputWorldZ").AddComponent<UIInput>();
+		new GameObject("SampleWorld").AddComponent<MeshRenderer>();
+		GameObject world = new GameObject("WorldPreview");
+		world.AddComponent<UITexture>();
+		world.AddComponent<PreviewManager>();
+		Engine.Frame();
+		Color[] first = ((Texture2D)world.GetComponent<UITexture>().material.mainTexture).GetPixels();
+		inputX.text = "7";
+		Engine.Frame();
+		Assert.NotEqual(first, ((Texture2D)world.GetComponent<UITexture>().material.mainTexture).GetPixels());
+
 		// the galaxy screen's Finish lets go of its previews
 		GameMap.Finish();
 		Assert.True(texture == null);

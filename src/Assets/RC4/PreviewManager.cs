@@ -45,7 +45,7 @@ public class PreviewManager : MonoBehaviour {
 
 	if(iX != lastX || iY != lastY || iZ != lastZ){
 
-	ProceduralMap map = new ProceduralMap(new ProceduralMap.Settings());
+	ProceduralMap map = new ProceduralMap(ProceduralMap.GetSettingsForGUID(iX + "," + iY + "," + iZ, false));
 	map.CreateMap();
 
 		Texture2D imageTexture = map.GeneratePreviewTexture(FilterMode.Point);
