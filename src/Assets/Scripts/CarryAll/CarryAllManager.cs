@@ -86,7 +86,7 @@ public class CarryAllManager : UnitManager {
 		switch (currentState) {
 		case(State.Landed):
 			if (gameSpaceX == landingPadManager.gameSpaceX && gameSpaceY == landingPadManager.gameSpaceY) {
-				if (ammo <= .0001 && landingPadManager.deployedStartGameSpaceX != -1 && landingPadManager.deployedStartGameSpaceY != -1) {
+				if (ammo < 1f && landingPadManager.deployedStartGameSpaceX != -1 && landingPadManager.deployedStartGameSpaceY != -1) {
 					FlyTo(landingPadManager.deployedStartGameSpaceX,landingPadManager.deployedStartGameSpaceY);
 				} else {
 					UnloadOre();
